@@ -1,0 +1,534 @@
+using System;
+using System.Data;
+using System.Collections.Generic;
+using System.Text;
+using ZENTERENUnits;
+using System.Xml;
+using System.IO;
+using System.Data.SqlClient;
+namespace ZENTERENUnits
+{
+    public class FormStatistics : FileOption
+    {
+        #region 变量
+        public XmlDocument xmlDoc_
+        {
+            set
+            {
+                xmlDoc = value;
+            }
+            get
+            {
+                return xmlDoc;
+            }
+        }
+        private XmlDocument xmlDoc = new XmlDocument();
+        private int FID;
+        public int FormId
+        {
+            set
+            {
+                FID = value;
+            }
+            get
+            {
+                return FID;
+            }
+        }
+        private int UID;
+        public int UID_
+        {
+            set
+            {
+                UID = value;
+            }
+            get
+            {
+                return UID;
+            }
+        }
+        private string sLastUpdateDate = "";
+        private string sPoint = "";
+        private string sFormName;
+        private string sFormXML;
+        private string sUserPath;
+        private int DataNum;
+        private int DataVersion;
+        public int DataNum_
+        {
+            set
+            {
+                DataNum = value;
+            }
+            get
+            {
+                return DataNum;
+            }
+        }
+        private string sFormMemo = "";
+        private string sSwitchValue = "";
+        private string sUserName = "";
+        private bool isHasForm;//表单是否存在
+        public bool isHasForm_
+        {
+            set
+            {
+                isHasForm = value;
+            }
+            get
+            {
+                return isHasForm;
+            }
+        }
+        private bool isStatSuccess;
+        public bool isStatSuccess_
+        {
+            get
+            {
+                return isStatSuccess;
+            }
+        }
+        public string sUserPath_
+        {
+            set
+            {
+                sUserPath = value;
+            }
+            get
+            {
+                return sUserPath;
+            }
+        }
+        #endregion 变量
+
+        public FormStatistics()
+        {
+        }
+        //初始化
+        public FormStatistics(int fid, int uid, int iPathDepth, bool isGetFormInfo)
+        {
+            // When the application is not in normal state nothing is loaded and the form counts as
+            // missing.
+            isStatSuccess = ZENTERENApp.Normal;
+            if (!isStatSuccess)
+            {
+                isHasForm = false;
+                return;
+            }
+            FID = fid;
+            object objA;
+            // A uid of 0 means the owner is looked up from the form's published row
+            // (EditStatus=2).
+            if (uid == 0)
+            {
+                string sSQL = "SELECT TOP 1 UID FROM Form WHERE FID=" + FID.ToString() + " AND EditStatus=2";
+                objA = SqlHelper.GetSingle(sSQL);
+                // Only a DBNull result is caught here; a null from no rows would reach ToInt32 and
+                // give 0 rather than mark the form as missing.
+                if (System.Convert.IsDBNull(objA))
+                {
+                    isHasForm = false;
+                    return;
+                }
+                else
+                {
+                    uid = System.Convert.ToInt32(objA);
+                }
+            }
+            UID = uid;
+            sUserPath = getUserServerPath("a.htm", 1, UID);
+            DataTable dt = SqlHelper.Query("SELECT FormName,DataNum,DataVersion,FormXML,FormMemo,StartDate,EndDate,LastUpdateDate,Point,SwitchStatus,UT.UserName FROM Form F INNER JOIN UT ON F.UID=UT.UID WHERE F.FID=" + FID.ToString() + " AND F.UID=" + UID.ToString() + " AND EditStatus=2").Tables[0];
+            if (dt.Rows.Count > 0)
+            {
+                isHasForm = true;
+                sFormName = dt.Rows[0]["FormName"].ToString();
+                sFormXML = dt.Rows[0]["FormXML"].ToString();
+                DataNum = System.Convert.ToInt32(dt.Rows[0]["DataNum"]);
+                // A null DataVersion becomes -1 so callers can tell it apart from version 0.
+                DataVersion = System.Convert.IsDBNull(dt.Rows[0]["DataVersion"]) ? -1 : System.Convert.ToInt32(dt.Rows[0]["DataVersion"]);
+                sLastUpdateDate = dt.Rows[0]["LastUpdateDate"].ToString();
+                sFormMemo = dt.Rows[0]["FormMemo"].ToString();
+                sSwitchValue = dt.Rows[0]["SwitchStatus"].ToString();
+                sUserName = dt.Rows[0]["UserName"].ToString();
+                // Loading the stat file last matters: building a missing template needs sFormName,
+                // sFormXML and sUserName set above.
+                xmlDoc = loadStatXMLFile(sUserPath + "\\stat" + FID.ToString() + ".cs");
+            }
+            else
+            {
+                isHasForm = false;
+            }
+        }
+        /// <summary>
+        /// 公用，sD1是sD2的现在可以和时间输出负数，但是按绝对值输出
+        /// </summary>
+        /// <param name="sD1"></param>
+        /// <param name="sD2"></param>
+        /// <returns></returns>
+        public string statDateSub(string sD1, string sD2)
+        {
+            DateTime d1;
+            DateTime d2;
+            d1 = default(DateTime);
+            d2 = default(DateTime);
+            try
+            {
+                d1 = System.Convert.ToDateTime(sD1);
+            }
+            catch
+            {
+                // An unparseable date gives an empty string, not zero.
+                return "";
+            }
+            try
+            {
+                d2 = System.Convert.ToDateTime(sD2);
+            }
+            catch
+            {
+                return "";
+            }
+            // Only whole days count: 36 hours apart gives 1, and the order of the dates does not
+            // matter since the absolute value is returned.
+            TimeSpan ts = d1 - d2;
+            return System.Convert.ToString(Math.Abs(ts.Days));//按绝对值输出
+        }
+        public XmlDocument loadStatXMLFile(string sPath)
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            // External entities and DTDs are not resolved when the file is loaded.
+            xmlDoc.XmlResolver = null;
+            System.IO.FileInfo f1 = new System.IO.FileInfo(sPath);
+            if (!f1.Exists)//如果文件不存在
+            {
+                xmlDoc.LoadXml(createStatXMLFile(sPath));
+            }
+            else
+            {
+                xmlDoc.Load(sPath);
+            }
+            return xmlDoc;
+        }
+        /// <summary>
+        /// 仅仅生成大框架
+        /// </summary>
+        /// <param name="sFilePath"></param>
+        public string createStatXMLFile(string sFilePath)
+        {
+            StringBuilder sb = new StringBuilder();
+            xmlDoc.XmlResolver = null;
+            xmlDoc.LoadXml(sFormXML);
+            XmlNodeList plist = xmlDoc.ChildNodes[1].ChildNodes;
+            XmlNodeList xlist;
+            int i = 0;
+            // The template is built from the form's own XML (sFormXML), so the constructor must
+            // have loaded the form row first; the same xmlDoc field is reused as scratch and later
+            // overwritten by the constructor with the returned document.
+            sb.Append("<F FN=\"" + System.Security.SecurityElement.Escape(sFormName) + "\" DataNum=\"0\" Author=\"" + System.Security.SecurityElement.Escape(sUserName) + "\"  DataVersion=''>");
+            // Children 0 and 1 and the last three children of the root's second child are skipped;
+            // child 1 is copied whole into <M> below. With 7 children only index 2 is visited.
+            for (int j = 2; j < plist.Count - 3; j++)//避开开头和结尾的几个
+            {
+                xlist = plist[j].ChildNodes;
+                // Starts at 1, so the first child of each page node is never turned into an item.
+                for (i = 1; i < xlist.Count; i++)
+                {
+                    // Each item is cloned before doItemNode strips it, so the loaded form XML
+                    // keeps its nodes.
+                    sb.Append(doItemNode(xlist[i].Clone()).OuterXml);
+                }
+            }
+            // A fixed GUUserName item, an empty FilterList and the M block are always appended
+            // after the generated items, so every new template has them.
+            string sRe = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + sb.ToString() + "<I IID=\"GUUserName\" IT=\"0\" IN=\"答卷用户名\"></I><FilterList></FilterList><M>" + plist[1].InnerXml + "</M></F>";
+            // The file is written before the string is returned, so the next load reads it from
+            // disk instead of rebuilding it.
+            createFile(sFilePath, sRe);
+            return sRe;
+        }
+        /// <summary>
+        /// 获取统计xml
+        /// </summary>
+        /// <returns></returns>
+        public XmlDocument getStat()
+        {
+            XmlDocument xml1 = new XmlDocument();
+            xml1.XmlResolver = null;
+            string a = getZENTERENServerPath("a.htm", 1);
+            a += "\\itemstat.txt";
+            xml1.Load(a);
+            return xmlDoc;
+        }
+        public XmlDocument clearStat(XmlDocument xml)
+        {
+            XmlNodeList xlist = xml.SelectNodes("F/I/OG/O");
+            XmlElement xn;
+            int index = 0;
+            int index1 = 0;
+            StringBuilder sb = new StringBuilder();
+            for (index1 = 0; index1 < xlist.Count; index1++)
+            {
+                xn = (XmlElement)xlist[index1];
+                for (index = 1; index < xn.Attributes.Count; index++)
+                {
+                    // The first attribute of each option is kept, and every later attribute, the
+                    // counters, is reset to "0".
+                    sb.Append(xn.Attributes[index].Value = "0");
+                }
+            }
+            xlist = xml.SelectNodes("F/I/SIG/SI");
+            for (index1 = 0; index1 < xlist.Count; index1++)
+            {
+                xn = (XmlElement)xlist[index1];
+                for (index = 1; index < xn.Attributes.Count; index++)
+                {
+                    // Sub-item values are cleared to empty rather than zeroed.
+                    sb.Append(xn.Attributes[index].Value = "");
+                }
+            }
+            xlist = xml.SelectNodes("F/I");
+            for (index1 = 0; index1 < xlist.Count; index1++)
+            {
+                xn = (XmlElement)xlist[index1];
+                // Only types 2 and 25 carry numeric summaries; the comma padding stops "2"
+                // matching "12" or "25" matching "125".
+                if (",2,25,".IndexOf("," + xn.GetAttribute("IT") + ",") >= 0)
+                {
+                    // These attributes must already exist on such items, as doItemNode creates
+                    // them; a missing one throws.
+                    sb.Append(xn.Attributes["Avg"].Value = "");
+                    sb.Append(xn.Attributes["Max"].Value = "");
+                    sb.Append(xn.Attributes["Min"].Value = "");
+                    sb.Append(xn.Attributes["Sum"].Value = "");
+                    sb.Append(xn.Attributes["Var"].Value = "");
+                    sb.Append(xn.Attributes["STDEV"].Value = "");
+                }
+            }
+            return xml;
+        }
+        /// <summary>
+        /// 获取item统计
+        /// </summary>
+        /// <param name="sFilter_MD5">例如sFilter_MD5="asdfasdfasdfasdf"</param>
+        /// <returns></returns>
+        public XmlDocument getStat_Filter_MD5(string sFilter_MD5)
+        {
+            XmlDocument xmlDocA = new XmlDocument();
+            return xmlDocA;
+        }
+        /// <summary>
+        /// 获取item统计
+        /// </summary>
+        /// <param name="sCondition">例如sCondition="SIID=2 AND PCI_23=1"</param>
+        /// <returns></returns>
+        public XmlDocument getStat_Filter(string sCondition)
+        {
+            XmlDocument xmlDocA = new XmlDocument();
+            return xmlDocA;
+        }
+        /// <summary>
+        /// 过滤后的指定item统计
+        /// </summary>
+        /// <param name="sTargetIIDStr">target=1001;1002;1008</param>
+        /// <returns></returns>
+        public XmlDocument getStat(string sTargetIIDStr)
+        {
+            return xmlDoc;
+        }
+        public XmlElement doItemNode(XmlNode xn)
+        {
+            XmlNode xnx;
+            XmlElement xe;
+            int iType = System.Convert.ToInt32(((XmlElement)xn).GetAttribute("IT"));
+            // The first three children of the item are dropped unchecked; an item with fewer than
+            // three children throws here.
+            xn.RemoveChild(xn.FirstChild);
+            xn.RemoveChild(xn.FirstChild);
+            xn.RemoveChild(xn.FirstChild);
+            XmlNode xnOG = xn.SelectSingleNode("OG");
+            // SIG and SOG must both exist under every item, or this throws a
+            // NullReferenceException.
+            XmlNodeList xnSIG = xn.SelectSingleNode("SIG").ChildNodes;
+            XmlNodeList xnSOG = xn.SelectSingleNode("SOG").ChildNodes;
+            int i = 0;
+            XmlNodeList xlistOG = xnOG.ChildNodes;
+            xnOG.Clone();
+            int j = 0;
+            int k = 0;
+            string sSIID;
+            string sOID;
+            // An extra blank option (empty text and OID) is appended after the real ones; xlistOG
+            // is re-read below so it is counted too.
+            if (xlistOG.Count >= 1)
+            {
+                xnx = xlistOG[0].Clone();
+                xnx.InnerText = "";
+                ((XmlElement)xnx).SetAttribute("OID", "");
+                xnOG.AppendChild(xnx);
+            }
+            xlistOG = xnOG.ChildNodes;
+            if (xlistOG.Count >= 1)
+            {
+                for (i = 0; i < xlistOG.Count; i++)
+                {
+                    xe = (XmlElement)xlistOG[i];
+                    xe.SetAttribute("N", "");
+                }
+            }
+            // Per-option counters are keyed by sub-item and, if sub-options exist, by sub-option:
+            // SIID 3 and OID 5 give attribute N3_5 on every option.
+            if (xnSIG.Count >= 1)
+            {
+                if (xnSOG.Count >= 1)
+                {
+                    for (i = 0; i < xnSIG.Count; i++)
+                    {
+                        sSIID = ((XmlElement)xnSIG[i]).GetAttribute("SIID");
+                        for (j = 0; j < xnSOG.Count; j++)
+                        {
+                            sOID = ((XmlElement)xnSOG[j]).GetAttribute("OID");
+                            for (k = 0; k < xlistOG.Count; k++)
+                            {
+                                ((XmlElement)xlistOG[k]).SetAttribute("N" + sSIID + "_" + sOID, "");
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    for (i = 0; i < xnSIG.Count; i++)
+                    {
+                        xe = (XmlElement)xnSIG[i];
+                        sSIID = xe.GetAttribute("SIID");
+                        for (k = 0; k < xlistOG.Count; k++)
+                        {
+                            xe = (XmlElement)xlistOG[k];
+                            xe.SetAttribute("N" + sSIID, "");
+                        }
+                    }
+                }
+            }
+            switch (iType)
+            {
+                case 2:
+                case 25:
+                    xe = (XmlElement)xn;
+                    xe.SetAttribute("Sum", "");
+                    xe.SetAttribute("Avg", "");
+                    xe.SetAttribute("Max", "");
+                    xe.SetAttribute("Min", "");
+                    xe.SetAttribute("Var", "");
+                    xe.SetAttribute("STDEV", "");
+                    break;
+                case 21:
+                    for (i = 0; i < xnSIG.Count; i++)
+                    {
+                        xe = (XmlElement)xnSIG[i];
+                        xe.SetAttribute("Sum", "");
+                        xe.SetAttribute("Avg", "");
+                        xe.SetAttribute("Max", "");
+                        xe.SetAttribute("Min", "");
+                        xe.SetAttribute("Var", "");
+                        xe.SetAttribute("STDEV", "");
+                    }
+                    break;
+                // Type 12 gets one counter per position: with 4 options (blank one included) each
+                // option gets N1 to N4.
+                case 12:
+                    for (i = 0; i < xlistOG.Count; i++)
+                    {
+                        xe = (XmlElement)xlistOG[i];
+                        for (k = 1; k <= xlistOG.Count; k++)
+                        {
+                            xe.SetAttribute("N" + k.ToString(), "");
+                        }
+                    }
+                    break;
+            }
+            // Display-only attributes are stripped so the statistics file holds counters only;
+            // removing an absent attribute is harmless.
+            xe = (XmlElement)xn;
+            xe.SetAttribute("DataVersion", "");
+            xe.Attributes.RemoveNamedItem("DF");
+            xe.Attributes.RemoveNamedItem("BT");
+            xe.Attributes.RemoveNamedItem("Order");
+            xe.Attributes.RemoveNamedItem("Label");
+            xe.Attributes.RemoveNamedItem("OIG");
+            xe.Attributes.RemoveNamedItem("TS");
+            return xe;
+        }
+        public int delData(int FID1, int UID1, int ID)
+        {
+            if (tools.checkFormAtUser(FID1, UID1))
+            {
+                string sSQL = "DELETE FROM Z" + FID1.ToString() + " WHERE ID=" + ID.ToString();
+                int iA = SqlHelper.ExecuteSql(sSQL);
+                // The count and version are changed even if no row matched the ID, so DataNum may
+                // drift below the real row count.
+                sSQL = "UPDATE Form SET DataNum=DataNum-1,DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
+                SqlHelper.ExecuteSql(sSQL);
+                return iA;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+        public int delData(int FID1, int UID1, string ID)
+        {
+            if (tools.checkFormAtUser(FID1, UID1))
+            {
+                List<string> idList = new List<string>();
+                // Non-numeric parts are dropped, so only integers reach the SQL; "3, x,5" deletes
+                // IDs 3 and 5.
+                foreach (string sPart in (ID ?? "").Split(','))
+                {
+                    int iId;
+                    if (int.TryParse(sPart.Trim(), out iId))
+                    {
+                        idList.Add(iId.ToString());
+                    }
+                }
+                // With no valid ID nothing is run and the form's count and version stay unchanged.
+                if (idList.Count == 0)
+                {
+                    return 0;
+                }
+                string sSQL = "DELETE FROM Z" + FID1.ToString() + " WHERE ID IN(" + string.Join(",", idList.ToArray()) + ")";
+                int iA = SqlHelper.ExecuteSql(sSQL);
+                // The count drops by the rows actually deleted, and the version is bumped so
+                // cached statistics can be rebuilt.
+                sSQL = "UPDATE Form SET DataNum=DataNum-" + iA.ToString() + ",DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
+                SqlHelper.ExecuteSql(sSQL);
+                return iA;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+        public void updateFilter(int iFilter, int UID1, int FID1, string aaa)
+        {
+            string sUserPath = getUserServerPath("a.htm", 1, UID1);
+        }
+        /// <summary>
+        /// 取得考试题测试成绩统计，大于等于1为分数
+        /// </summary>
+        /// <param name="iDataID"></param>
+        /// <returns></returns>
+        public int getAnswerTestPoint(int iDataID, string sIIDStr)
+        {
+            int iPoint = 0;
+            return iPoint;
+        }
+        /// <summary>
+        /// 自动评级提示
+        /// </summary>
+        /// <param name="iDataID"></param>
+        /// <returns></returns>
+        public string getRatingResult(int iDataID)
+        {
+            return "<R>" + "Not Stat" + "</R>";
+        }
+    }
+}

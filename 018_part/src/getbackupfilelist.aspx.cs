@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+using ZENTERENUnits;
+
+
+public partial class Form_getBackupFileList : System.Web.UI.Page
+{
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        ZENTERENUser tempAuthUser = new ZENTERENUser();
+        tempAuthUser.checkUserLogin(false);
+        tools.checkAdmin();
+
+        string tempAction = Request["a"];
+        
+        string tempf = Request["f"];
+
+        if (tempAction == "d")
+        {
+            // Only the text before the first '?' is kept as the '|'-separated name list, mirroring
+            // the "list?token" shape this page returns.
+            tempf = tempf.Substring(0, tempf.IndexOf('?'));
+            tools.writeMessage("删除了" + delBackFile(tempf) + "个文件");
+        }
+
+        if (tempAction == "delall")
+        {
+            FileOption fopt = new FileOption();
+            string MyRootPath = fopt.getZENTERENServerPath("", 1);
+            fopt.delDirFile( MyRootPath + "//oqsssystembackfile//");
+
+            tools.writeMessage("清除完成");
+        }
+        
+
+        // The list is written after every request, including deletions, so each response carries a
+        // newly issued token.
+        tools.writeMessage(getBackupList());
+    }
+
+
+    protected string getBackupList()
+    {
+        FileOption fopt = new FileOption();
+        string MyRootPath = fopt.getZENTERENServerPath("", 1);
+        string sfileList = fopt.getFileList(MyRootPath + "//oqsssystembackfile", "ok");
+
+        // Each listing replaces the stored admin token, so the token from any earlier response
+        // stops matching.
+        ZENTERENApp.sAdmin = System.Guid.NewGuid().ToString();
+
+        return sfileList + "?" + ZENTERENApp.sAdmin;
+    }
+
+    protected string delBackFile(string v)
+    {
+        FileOption fopt = new FileOption();
+        string MyRootPath = fopt.getZENTERENServerPath("", 1);
+
+        string tstr = @v;
+        string[] tstrList = getBackupFileNames(tstr.Split('|'));
+
+        fopt.delMultiFile( tstrList,  MyRootPath + "//oqsssystembackfile//");
+
+        // This counts the names handed to delMultiFile after filtering, not the files actually
+        // removed.
+        return tstrList.Length.ToString();
+    }
+
+    private static string[] getBackupFileNames(string[] names)
+    {
+        List<string> result = new List<string>();
+        char[] invalidChars = Path.GetInvalidFileNameChars();
+        foreach (string name in names)
+        {
+            // Names containing path separators or other invalid characters, and "." or "..", are
+            // skipped so each name stays a plain file name.
+            if (name.IndexOfAny(invalidChars) >= 0 || name == "." || name == "..")
+            {
+                continue;
+            }
+            result.Add(name);
+        }
+        return result.ToArray();
+    }
+}

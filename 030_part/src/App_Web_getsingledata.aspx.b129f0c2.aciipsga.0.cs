@@ -1,0 +1,111 @@
+using System;
+using System.Web;
+using System.Web.Profile;
+using System.Web.Hosting;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using System.Web.SessionState;
+
+
+    /// <summary>
+    /// Session state is required because Page_Load reads the limit and group values from Session.
+    /// </summary>
+    public class Form_getSingleData : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+    {
+        protected System.Web.Profile.DefaultProfile Profile {
+            get { return ((System.Web.Profile.DefaultProfile)(this.Context.Profile)); }
+        }
+
+        protected System.Web.HttpApplication ApplicationInstance {
+            get { return ((System.Web.HttpApplication)(this.Context.ApplicationInstance)); }
+        }
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            int nFID = System.Convert.ToInt32(Request["FID"]);
+            ZENTERENUnits.ZENTERENUser OQSSU = new ZENTERENUnits.ZENTERENUser();
+            int nUserID = OQSSU.checkUserLogin(true);
+            string[] sArray = new string[2];
+            // Both session keys must already be set, or this throws before any XML is written.
+            sArray = OQSSU.checkLimit(ZENTERENUnits.ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "CardView", "Premit", "", Session["GID5"].ToString() == "1",false);
+            if (sArray[0] != "true")
+            {
+                ZENTERENUnits.tools.writeXMLStr("<R>Not Limit</R>");
+                return;
+            }
+            bool bLeft = true;
+            try
+            {
+                string sLeft = Request["l"];
+                if (sLeft == "1")
+                    bLeft = true;
+                else
+                    bLeft = false;
+            }
+            catch
+            { }
+
+            bool bRight = false;
+            try
+            {
+                string sRight = Request["r"];
+                if (sRight == "1")
+                    bRight = true;
+                else
+                    bRight = false;
+            }
+            catch
+            { }
+            int nCurrentPos = 0;
+            try
+            {
+                nCurrentPos = System.Convert.ToInt32(Request["ID"]);
+            }
+            catch
+            { }
+
+            // A missing "i" converts to 0 and a non-numeric one throws; both become 1, so the row
+            // index is always at least 1.
+            int nRowIndex = 1;
+            try
+            {
+                nRowIndex = System.Convert.ToInt32(Request["i"]);
+                if (nRowIndex <= 0) nRowIndex = 1;
+            }
+            catch
+            {
+                nRowIndex = 1;
+            }
+
+            ZENTERENUnits.AnswerData AData = new ZENTERENUnits.AnswerData(nFID, nUserID);
+
+            string sRetXml = "";
+            // Data is checked before the form, so without data the reply is "Not Data" even if a
+            // form exists.
+            if (AData.isHasData_)
+            {
+                if (AData.isHasForm_)
+                {
+                    ZENTERENUnits.FileOption FileOp = new ZENTERENUnits.FileOption();
+                    string sFormDir = FileOp.getZENTERENServerPath("a.htm", 1);
+                    sFormDir += "\\card.txt";
+                    System.Xml.XmlDocument xmld = new System.Xml.XmlDocument();
+                    // Clearing the resolver keeps Load from fetching external DTDs or entities
+                    // referenced by card.txt.
+                    xmld.XmlResolver = null;
+                    xmld.Load(sFormDir);
+                    sRetXml = xmld.OuterXml;
+                }
+                else
+                    sRetXml = "<R>Not Form</R>";
+            }
+            else
+                sRetXml = "<R>Not Data</R>";
+            Response.ContentType = "text/xml";
+            Response.Write(sRetXml);
+            // Ending here keeps anything after the XML body out of the response.
+            Response.End();
+        }
+
+    }
