@@ -92,7 +92,7 @@ public class Form_CRating : System.Web.UI.Page
                 break;
         }
         //5 stat
-        ZENTERENUnits.stat stat = new ZENTERENUnits.stat(FID, uID == 0 ? -1 : uID, 0, true);
+        ZENTERENUnits.FormStatistics stat = new ZENTERENUnits.FormStatistics(FID, uID == 0 ? -1 : uID, 0, true);
      
         //6 Get Result
         ID = dataID == 0 ? ID : dataID;

@@ -59,7 +59,7 @@ public partial class Form_CreateOncePSW : System.Web.UI.Page
         {
             // The export writes the spreadsheet straight into the response, so Response.End
             // follows to stop anything else being appended.
-            tools.ExportExcel("ZENTEREN_PSW_" + uid.ToString(), opt.getOncePSWList(uType, uid, 0), ".xls", (Page)HttpContext.Current.Handler);
+            new FileOption().ExportExcel("ZENTEREN_PSW_" + uid.ToString(), opt.getOncePSWList(uType, uid, 0), ".xls", (Page)HttpContext.Current.Handler);
             msg = "ExportComplete";
             Response.End();
         }

@@ -26,7 +26,7 @@ public partial class Form_getRating : System.Web.UI.Page {
             ZENTERENUnits.tools.writeXMLStr("<R>Error D</R>");
         }
         // A user id of 0 is passed on as -1.
-        ZENTERENUnits.stat statistics = new ZENTERENUnits.stat(formId, userId == 0 ? -1 : userId, 0, true);
+        ZENTERENUnits.FormStatistics statistics = new ZENTERENUnits.FormStatistics(formId, userId == 0 ? -1 : userId, 0, true);
         string ratingXml = statistics.getRatingResult(itemId);
         ZENTERENUnits.tools.writeXMLStr(createResult(ratingXml).OuterXml);
     }

@@ -68,7 +68,7 @@ public partial class Form_getstat : System.Web.UI.Page
         catch
         { }
         // A user ID of 0 is passed on as -1 rather than 0.
-        ZENTERENUnits.stat stat = new ZENTERENUnits.stat(fid, userID == 0 ? -1 : userID, 0, true);
+        ZENTERENUnits.FormStatistics stat = new ZENTERENUnits.FormStatistics(fid, userID == 0 ? -1 : userID, 0, true);
         string re_str = "";
         if (stat.isStatSuccess_)
         {

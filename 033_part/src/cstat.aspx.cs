@@ -98,7 +98,7 @@ public partial class Form_getstat_CStat : System.Web.UI.Page
         {
             areatype = -1;
         }
-        ZENTERENUnits.stat mystat = new ZENTERENUnits.stat(FID, areatype, 0, true);
+        ZENTERENUnits.FormStatistics mystat = new ZENTERENUnits.FormStatistics(FID, areatype, 0, true);
         string xmlstr = "";
         // A failed stat takes precedence over a form with no data.
         if (mystat.isStatSuccess_)

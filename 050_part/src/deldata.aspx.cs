@@ -29,7 +29,7 @@ public partial class Form_deldata : System.Web.UI.Page
         // A missing FID arrives as null, which Convert.ToInt32 turns into 0; non-numeric text
         // throws FormatException.
         int iFId = Convert.ToInt32(Request.Form["FID"]);
-        ZENTERENUnits.stat objStat = new ZENTERENUnits.stat();
+        ZENTERENUnits.FormStatistics objStat = new ZENTERENUnits.FormStatistics();
         ZENTERENUnits.tools.writeXMLStr(objStat.delData(iFId, iUserID, sData).ToString());
     }
 }

@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 
 using System.Data.Common;
 using ZENTERENUnits;
-using Oracle.DataAccess;
 
 /// <summary>
 /// Main portal page; sClientJs is emitted into the page so its script gets the logged-in user's id
