@@ -133,7 +133,7 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                 // 成功！ 写入配置文件
                 sReturn[0] = "OK";
                 // 默认资料
-                sPath = Server.MapPath("a.htm");
+                sPath = Server.MapPath("a.htm").Replace('/', '\\');
                 sPath = sPath.Substring(0, sPath.LastIndexOf('\\'));
                 sPath = sPath.Substring(0, sPath.LastIndexOf('\\')) + "\\limit.config";
                 rootWebConfig.Settings["Limit"].Value = sPath;
@@ -190,7 +190,7 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
     protected string getTextFileContent(string sFileName)
     {
         ZENTERENUnits.FileOption fo = new ZENTERENUnits.FileOption();
-        string sPath = Server.MapPath("a.htm");
+        string sPath = Server.MapPath("a.htm").Replace('/', '\\');
         sPath = sPath.Substring(0, sPath.LastIndexOf('\\')) + "\\" + sFileName;
         return fo.readFile(sPath);
     }
