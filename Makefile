@@ -3,7 +3,7 @@
 MCS = mcs
 REFS = -r:System.Web.dll -r:System.Data.dll -r:System.Xml.dll -r:System.Configuration.dll -r:System.Drawing.dll \
        -r:System.DirectoryServices.dll -r:Mono.Data.Sqlite.dll -r:ICSharpCode.SharpZipLib.dll
-SRC = $(wildcard 001_ZENTERENUnits/src/*.cs) $(wildcard 0[0-6][0-9]_*/src/*.cs) \
+SRC = $(wildcard 001_ZENTERENUnits/src/*.cs) $(filter-out 001_%, $(wildcard 0[0-6][0-9]_*/src/*.cs)) \
       $(filter-out web/form/f.cs, $(wildcard web/*/*.cs)) $(shell find stubs -name '*.cs')
 DLL = web/bin/ZENTEREN.dll
 TESTDLL = build/ZENTEREN.Tests.dll

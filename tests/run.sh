@@ -3,7 +3,7 @@
 # so a run changes no tracked file.
 set -e
 cd "$(dirname "$0")/.."
-scratch=$(mktemp -d /tmp/zenteren-test.XXXXXX)
+scratch=/tmp/zenteren-test-${ZENTEREN_PORT:-18080}; rm -rf "$scratch"; mkdir -p "$scratch"
 cp -r web/. "$scratch/"
 rm -f "$scratch"/db/*.mdb
 cp build/ZENTEREN.Tests.dll "$scratch/bin/"

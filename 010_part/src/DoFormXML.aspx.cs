@@ -49,8 +49,6 @@ public partial class Form_DoFormXML : System.Web.UI.Page
 
         Response.ContentType = "text/xml";
         XmlNodeList nodeList = xn.ChildNodes;
-        // This overwrites the text of the first child of the root F element.
-        nodeList[0].InnerText = "hahaha";
         Response.Write(xn.OuterXml);
         // Ending the response keeps anything else from being written after the XML.
         Response.End();

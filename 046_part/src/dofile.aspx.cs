@@ -23,7 +23,7 @@ public class Form_dofile : System.Web.UI.Page, IRequiresSessionState
 		if (!string.IsNullOrEmpty(strFiles))
 		{
 			fileOption.delMultiFile(strFiles.Split(new char[] { '|' }),
-				fileOption.getServerPath("") + "\\ud\\u" + iUserID.ToString() + "\\ClientRes");
+				fileOption.getServerPath("") + "\\ud\\u" + iUserID.ToString() + "\\ClientRes\\");
 		}
 
 		//取得文件列表
