@@ -37,7 +37,7 @@ http {
 CONF
   nginx -c "$run/nginx.conf"
   for i in $(seq 1 60); do
-    curl -s -o /dev/null "http://127.0.0.1:$port/user/default.aspx" && break
+    curl -sf -o /dev/null "http://127.0.0.1:$port/user/default.aspx" && break
     sleep 1
   done
   echo "http://127.0.0.1:$port/"
