@@ -5,6 +5,7 @@ namespace ZENTERENUnits
     using System.Data;
     using System.Data.OleDb;
     using System.Globalization;
+    using System.Security;
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Xml;
@@ -23,7 +24,9 @@ namespace ZENTERENUnits
 
         /// <summary>
         /// When ZENTERENApp.Normal is false, FID and UID stay at 0 and isHasForm is false. A uid of 0
-        /// means the owner is looked up from the Form table.
+        /// means the owner is looked up from the Form table. Otherwise the survey counts only when
+        /// it is uid's and published, and its published form XML (f&lt;FID&gt;.cs in the owner's
+        /// folder) is loaded into xmlDoc.
         /// </summary>
         public AnswerData(int fid, int uid)
         {
@@ -44,8 +47,6 @@ namespace ZENTERENUnits
                     if (reader.Read())
                     {
                         uid = Convert.ToInt32(reader["UID"]);
-                        // sFormName is set only on this lookup path, never when a uid is passed
-                        // in.
                         this.sFormName = reader["FormName"].ToString();
                         this.isHasForm = true;
                         // The reader is closed on both branches, before the early return as well.
@@ -59,6 +60,18 @@ namespace ZENTERENUnits
                     }
                 }
                 this.UID = uid;
+                DataTable dt = SqlHelper.Query("SELECT DataNum,DataVersion FROM Form WHERE FID=@FID AND UID=@UID AND EditStatus=2", new OleDbParameter[] { new OleDbParameter("@FID", this.FID), new OleDbParameter("@UID", this.UID) }).Tables[0];
+                if (dt.Rows.Count == 0)
+                {
+                    this.isHasForm = false;
+                    return;
+                }
+                this.DataNum = Convert.ToInt32(dt.Rows[0]["DataNum"]);
+                // A null DataVersion becomes -1, as in FormStatistics.
+                this.DataVersion = Convert.IsDBNull(dt.Rows[0]["DataVersion"]) ? -1 : Convert.ToInt32(dt.Rows[0]["DataVersion"]);
+                this.sUserPath = this.getUserServerPath("a.htm", 1, this.UID);
+                this.xmlDoc.XmlResolver = null;
+                this.xmlDoc.LoadXml(this.readFile(this.sUserPath + @"\f" + this.FID.ToString() + ".cs"));
             }
         }
 
@@ -308,16 +321,96 @@ namespace ZENTERENUnits
         }
 
         /// <summary>
-        /// Returns the export template document read from excelfile.txt under the server path. The
-        /// paging and filter arguments are not read.
+        /// Returns an Excel XML workbook of page iPageNo of iPageSize answers, counted from the
+        /// newest, of at most the iMaxExportNum newest answers that match sCondition: one header
+        /// block and one row per answer, then a sheet per IT 23 item. isUseOptionCode writes the
+        /// option codes of the OptionCode page function instead of the option texts.
         /// </summary>
         public string exportData(int iPageSize, int iPageNo, bool isGetItemInfo, bool isGetMemberInfo, string sExportdataTemplate, bool isUseOptionCode, bool isUseDataListSetup, string sCondition, int iMaxExportNum)
         {
-            string path = new FileOption().getZENTERENServerPath("a.htm", 1) + @"\excelfile.txt";
-            XmlDocument document = new XmlDocument();
-            document.XmlResolver = null;
-            document.Load(path);
-            return document.OuterXml;
+            int iRecordCount;
+            DataTable dt = this.getPageData(iPageSize, iPageNo, isGetMemberInfo, sCondition, iMaxExportNum, out iRecordCount);
+            XmlNodeList xnlItem = this.xmlDoc.SelectNodes("F/P/I");
+            string[,] aField = this.getExportDataField(xnlItem);
+            // The three member fields come last in the field table.
+            string[] aFieldSort = new string[aField.GetLength(0) - (isGetMemberInfo ? 0 : 3)];
+            for (int i = 0; i < aFieldSort.Length; i++)
+            {
+                aFieldSort[i] = i.ToString();
+                aField[i, 2] = SecurityElement.Escape(aField[i, 2]);
+            }
+            string[,] aOption = this.getOption(this.xmlDoc.SelectNodes("F/P/I/OG/O"), Convert.ToInt32(this.xmlDoc.DocumentElement.GetAttribute("OID")) + 1, isUseOptionCode ? this.xmlDoc.SelectSingleNode("F/Expand/PageFunction/OptionCode").InnerText : "");
+            for (int i = 0; i < aOption.GetLength(0); i++)
+            {
+                aOption[i, 0] = SecurityElement.Escape(aOption[i, 0]);
+                aOption[i, 1] = SecurityElement.Escape(aOption[i, 1]);
+            }
+            // The answers' own text is escaped once here, before the cells are written from it.
+            foreach (DataRow dr in dt.Rows)
+            {
+                for (int i = 0; i < dt.Columns.Count; i++)
+                {
+                    if (dr[i] is string)
+                    {
+                        dr[i] = SecurityElement.Escape((string) dr[i]);
+                    }
+                }
+            }
+            int[] aRowsIndex = this.getRowsIndex(aFieldSort, aField, xnlItem);
+            StringBuilder builder = new StringBuilder();
+            builder.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?><?mso-application progid=\"Excel.Sheet\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Styles><Style ss:ID=\"s37\"><Alignment ss:Vertical=\"Center\" ss:WrapText=\"1\"/></Style></Styles>");
+            builder.Append("<Worksheet ss:Name=\"F" + this.FID.ToString() + "\"><Table>");
+            builder.Append(this.getTableHead(aFieldSort, aField, xnlItem, this.getTableHeadRowNum(aField, aFieldSort), this.getTableColumnNum(xnlItem) + aFieldSort.Length - xnlItem.Count, aRowsIndex));
+            foreach (DataRow dr in dt.Rows)
+            {
+                builder.Append(this.getTableBody(aFieldSort, aField, xnlItem, dr, aOption, isUseOptionCode ? 1 : 0));
+            }
+            builder.Append("</Table></Worksheet>");
+            builder.Append(this.getItem23SheetTable(xnlItem, dt));
+            builder.Append("</Workbook>");
+            return builder.ToString();
+        }
+
+        /// <summary>
+        /// Reads page iPageNo of iPageSize answers matching the saved filter sCondition, as
+        /// getSQL pages them: page 1 holds the newest answers, each page oldest first. Only the
+        /// iMaxNum newest answers are reached. With isGetMemberInfo each row also has the
+        /// member fields GGUID, GUUserName and Status. iRecordCount is the number of matching
+        /// answers.
+        /// </summary>
+        private DataTable getPageData(int iPageSize, int iPageNo, bool isGetMemberInfo, string sCondition, int iMaxNum, out int iRecordCount)
+        {
+            string sWhere = (sCondition == "") ? "" : analyzeCondition(sCondition, true)[0];
+            iRecordCount = Convert.ToInt32(SqlHelper.GetSingle("SELECT COUNT(1) FROM Z" + this.FID.ToString() + sWhere));
+            int iGetNum = Math.Min(Math.Min(iPageSize * iPageNo, iRecordCount), iMaxNum);
+            int iTopNum = iGetNum - (iPageSize * (iPageNo - 1));
+            if (iTopNum <= 0)
+            {
+                return new DataTable();
+            }
+            // The member form query also carries a filter, since the plain one has no place for it.
+            string sSQL = (isGetMemberInfo || (sWhere != "")) ? this.getSQL(true, isGetMemberInfo ? sMemberField.Split(new char[] { ',' }) : new string[0], sWhere) : this.getSQL(false, null, "");
+            return SqlHelper.Query(sSQL.Replace("<$TopNum$>", iTopNum.ToString()).Replace("<$GetNum$>", iGetNum.ToString())).Tables[0];
+        }
+
+        /// <summary>
+        /// One D element per row, holding one element per column, named as the column.
+        /// </summary>
+        private static string getDataListXML(DataTable dt)
+        {
+            StringBuilder builder = new StringBuilder("<DataList>");
+            foreach (DataRow dr in dt.Rows)
+            {
+                builder.Append("<D>");
+                foreach (DataColumn dc in dt.Columns)
+                {
+                    string sName = XmlConvert.EncodeLocalName(dc.ColumnName);
+                    builder.Append("<" + sName + ">" + SecurityElement.Escape(dr[dc].ToString()) + "</" + sName + ">");
+                }
+                builder.Append("</D>");
+            }
+            builder.Append("</DataList>");
+            return builder.ToString();
         }
 
         /// <summary>
@@ -516,10 +609,19 @@ namespace ZENTERENUnits
         private string sFormName;
         private string sFormXML;
         private string sUserPath;
+        private const string sMemberField = "G.MID AS GGUID,GUUserName,Status";
 
+        /// <summary>
+        /// Returns page iPageNo of iPageSize answers matching the saved filter sCondition, as
+        /// getPageData reads them: &lt;Root DataNum DataVersion RecordCount PageSize PageNo&gt;, the
+        /// survey's form XML in ItemList when isGetItemInfo, then DataList with one D per answer.
+        /// isGetMemberInfo adds the answering member's GGUID, GUUserName and Status to each D.
+        /// </summary>
         public string getAnswerDataList(int iPageSize, int iPageNo, bool isGetItemInfo, bool isGetMemberInfo, string sCondition)
         {
-            return "";
+            int iRecordCount;
+            DataTable dt = this.getPageData(iPageSize, iPageNo, isGetMemberInfo, sCondition, int.MaxValue, out iRecordCount);
+            return "<Root DataNum=\"" + this.DataNum.ToString() + "\" DataVersion=\"" + this.DataVersion.ToString() + "\" RecordCount=\"" + iRecordCount.ToString() + "\" PageSize=\"" + iPageSize.ToString() + "\" PageNo=\"" + iPageNo.ToString() + "\">" + (isGetItemInfo ? ("<ItemList>" + this.xmlDoc.DocumentElement.OuterXml + "</ItemList>") : "") + getDataListXML(dt) + "</Root>";
         }
 
         /// <summary>
@@ -534,7 +636,7 @@ namespace ZENTERENUnits
 
         /// <summary>
         /// Writes one worksheet per item with IT 23. The header row is ID followed by each child's
-        /// text.
+        /// text, copied as markup.
         /// </summary>
         public string getItem23SheetTable(XmlNodeList xnl, DataTable dt)
         {
@@ -551,13 +653,13 @@ namespace ZENTERENUnits
                 element = (XmlElement) xnl[i];
                 if (element.GetAttribute("IT") == "23")
                 {
-                    builder.Append("<Worksheet ss:Name=\"" + element.GetAttribute("IN") + "\"><Table><Row>");
+                    builder.Append("<Worksheet ss:Name=\"" + SecurityElement.Escape(element.GetAttribute("IN")) + "\"><Table><Row>");
                     strName = "F" + element.GetAttribute("IID");
                     list3 = xnl[i].FirstChild.ChildNodes;
                     builder.Append(str + "ID" + str2);
                     for (num = 0; num < list3.Count; num++)
                     {
-                        builder.Append(str + list3[num].InnerText + str2);
+                        builder.Append(str + list3[num].InnerXml + str2);
                     }
                     builder.Append("</Row>");
                     num = 0;
@@ -676,7 +778,8 @@ namespace ZENTERENUnits
                         continue;
 
                     case 0x13:
-                        num += ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length + 1;
+                        // Each sub item has an option cell and an input cell.
+                        num += ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length * 2;
                         continue;
 
                     case 0x12:
@@ -728,9 +831,20 @@ namespace ZENTERENUnits
             return num;
         }
 
+        /// <summary>
+        /// Returns one answer as &lt;Root DataNum DataVersion [RecordCount]&gt;&lt;ItemList&gt;(the survey's
+        /// form XML, F/P/I/OG/O)&lt;/ItemList&gt;&lt;DataList&gt;&lt;D&gt;(one element per column: ID, GUID,
+        /// F&lt;IID&gt; ...)&lt;/D&gt;&lt;/DataList&gt;&lt;/Root&gt;. The answer is the one with ID when ID &gt; 0,
+        /// else the iIndex-th newest of those matching the saved filter sCondition. DataList is
+        /// empty when there is none. RecordCount, the number of matching answers, only when
+        /// isGetRecordCount.
+        /// </summary>
         public string getSingleData(string sCondition, int iIndex, int ID, string sFinger, bool isGetRecordCount)
         {
-            return "";
+            string sWhere = (sCondition == "") ? "" : analyzeCondition(sCondition, true)[0];
+            DataTable dt = SqlHelper.Query(this.getSQL_SingleData(true, new string[0], sWhere, iIndex, ID, sFinger)).Tables[0];
+            string sRecordCount = isGetRecordCount ? (" RecordCount=\"" + Convert.ToInt32(SqlHelper.GetSingle("SELECT COUNT(1) FROM Z" + this.FID.ToString() + sWhere)).ToString() + "\"") : "";
+            return "<Root DataNum=\"" + this.DataNum.ToString() + "\" DataVersion=\"" + this.DataVersion.ToString() + "\"" + sRecordCount + "><ItemList>" + this.xmlDoc.DocumentElement.OuterXml + "</ItemList>" + getDataListXML(dt) + "</Root>";
         }
 
         /// <summary>
@@ -913,7 +1027,9 @@ namespace ZENTERENUnits
 
                     case 2:
                     case 0x19:
-                        builder.Append(str5 + ((strA == null) ? "^Null" : strA) + str6);
+                        // An empty value is written as an empty text cell, since an empty Number
+                        // cell is not valid.
+                        builder.Append(((strA == "") ? str4 : str5) + ((strA == null) ? "^Null" : strA) + str6);
                         continue;
 
                     case 4:
@@ -927,7 +1043,7 @@ namespace ZENTERENUnits
                         if ((num2 == 5) || (num2 == 0x1a))
                         {
                             str3 = dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input"].ToString();
-                            builder.Append("IT26:" + str4 + ((str3 == null) ? "^Null" : str3) + str6);
+                            builder.Append(str4 + ((str3 == null) ? "^Null" : str3) + str6);
                         }
                         continue;
 
@@ -1121,7 +1237,7 @@ namespace ZENTERENUnits
                             foreach (string str13 in ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }))
                             {
                                 strA = dr["F" + str13].ToString();
-                                builder.Append(str5 + strA + str6);
+                                builder.Append(((strA == "") ? str4 : str5) + strA + str6);
                             }
                             continue;
                         }
@@ -1277,7 +1393,8 @@ namespace ZENTERENUnits
 
         /// <summary>
         /// Builds up to three header rows. A single-column field spans all rows with MergeDown. A
-        /// grouped field puts its title on the first row and its parts on the lower rows.
+        /// grouped field puts its title on the first row and its parts on the lower rows. Part
+        /// labels are copied as markup (InnerXml), so they stay escaped.
         /// </summary>
         public string getTableHead(string[] aFieldSort, string[,] aField, XmlNodeList xnlItem, int iTableHeadRowsNum, int iTableColumnNum, int[] aRowsIndex)
         {
@@ -1337,10 +1454,10 @@ namespace ZENTERENUnits
                         {
                             XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
                             builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((int)(list.Count - 1)) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerText + str8);
+                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerXml + str8);
                             for (int i = 1; i < list.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerText + str8);
+                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerXml + str8);
                             }
                             break;
                         }
@@ -1349,10 +1466,10 @@ namespace ZENTERENUnits
                         {
                             XmlNodeList childNodes = ((XmlElement)xnlItem[num2]).FirstChild.ChildNodes;
                             builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((int)(childNodes.Count - 1)) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + childNodes[0].InnerText + str8);
+                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + childNodes[0].InnerXml + str8);
                             for (int i = 1; i < childNodes.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + childNodes[i].InnerText + str8);
+                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + childNodes[i].InnerXml + str8);
                             }
                             break;
                         }
@@ -1360,10 +1477,10 @@ namespace ZENTERENUnits
                         {
                             XmlNodeList list = ((XmlElement)xnlItem[num2]).FirstChild.ChildNodes;
                             builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * 2) - 1)) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerText + str8 + str3 + ">" + str7 + "输入项" + str8);
+                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerXml + str8 + str3 + ">" + str7 + "输入项" + str8);
                             for (int i = 1; i < list.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerText + str8 + str3 + ">" + str7 + "输入项" + str8);
+                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerXml + str8 + str3 + ">" + str7 + "输入项" + str8);
                             }
                             break;
                         }
@@ -1373,10 +1490,10 @@ namespace ZENTERENUnits
                             // MergeAcross is the option count without -1, because the extra input
                             // column follows the options.
                             builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString(list.Count) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerText + str8);
+                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerXml + str8);
                             for (int i = 1; i < list.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerText + str8);
+                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerXml + str8);
                             }
                             builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + "输入项" + str8);
                             break;
@@ -1390,7 +1507,7 @@ namespace ZENTERENUnits
                             int count = list.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + " ss:MergeAcross=\"" + Convert.ToString((int)(count - 1)) + "\">" + str7 + list[i].InnerText + str8);
+                                builderArray[1].Append(((i == 0) ? str4 : str3) + " ss:MergeAcross=\"" + Convert.ToString((int)(count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
                                 builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + "排列1" + str8);
                                 for (int j = 2; j <= count; j++)
                                 {
@@ -1407,11 +1524,11 @@ namespace ZENTERENUnits
                             int count = list.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerText + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerText + str8);
+                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
+                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
                                 for (int j = 1; j < list3.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerText + str8);
+                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
                                 }
                             }
                             break;
@@ -1420,11 +1537,11 @@ namespace ZENTERENUnits
                         {
                             XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
                             builderArray[0].Append(str3 + "  ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * 2) - 1)) + "\">" + str7 + str + str8);
-                            builderArray[1].Append(str4 + "  ss:MergeAcross=\"1\">" + str7 + list[0].InnerText + str8);
+                            builderArray[1].Append(str4 + "  ss:MergeAcross=\"1\">" + str7 + list[0].InnerXml + str8);
                             builderArray[2].Append(str5 + ">" + str7 + "选项" + str8 + str3 + ">" + str7 + "输入项" + str8);
                             for (int i = 1; i < list.Count; i++)
                             {
-                                builderArray[1].Append(str3 + "  ss:MergeAcross=\"1\">" + str7 + list[i].InnerText + str8);
+                                builderArray[1].Append(str3 + "  ss:MergeAcross=\"1\">" + str7 + list[i].InnerXml + str8);
                                 builderArray[2].Append(str3 + ">" + str7 + "选项" + str8 + str3 + ">" + str7 + "输入项" + str8);
                             }
                             break;
@@ -1439,11 +1556,11 @@ namespace ZENTERENUnits
                             int count = list.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + " ss:MergeAcross=\"" + Convert.ToString(list3.Count) + "\">" + str7 + list[i].InnerText + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerText + str8);
+                                builderArray[1].Append(((i == 0) ? str4 : str3) + " ss:MergeAcross=\"" + Convert.ToString(list3.Count) + "\">" + str7 + list[i].InnerXml + str8);
+                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
                                 for (int j = 1; j < list3.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerText + str8);
+                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
                                 }
                                 builderArray[2].Append(str3 + ">" + str7 + "输入项" + str8);
                             }
@@ -1457,11 +1574,11 @@ namespace ZENTERENUnits
                             int count = list.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerText + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerText + str8);
+                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
+                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
                                 for (int j = 1; j < list3.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerText + str8);
+                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
                                 }
                             }
                             break;
@@ -1475,11 +1592,11 @@ namespace ZENTERENUnits
                             int count = list.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerText + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerText + str8);
+                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
+                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
                                 for (int j = 1; j < list3.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerText + str8);
+                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
                                 }
                             }
                             break;

@@ -36,8 +36,10 @@ public partial class Form_exportdata : System.Web.UI.Page
 
         try
         {
-            // A missing FileNum converts to 0, and a non-numeric one keeps the default 1.
+            // Files count from 1; a missing FileNum converts to 0 and becomes 1, and a
+            // non-numeric one keeps the default 1.
             FileIndex = Convert.ToInt32(Request["FileNum"]);
+            FileIndex = (FileIndex <= 0) ? 1 : FileIndex;
         }
         catch
         { }

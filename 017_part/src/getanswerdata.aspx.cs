@@ -1,6 +1,5 @@
 using System;
 using ZENTERENUnits;
-using System.Xml;
 
 public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
 {
@@ -39,9 +38,9 @@ public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IR
         Int32 page = 20;
         Int32 pages = 1;
         try{
-            // A missing "p" converts to 0, so sNum becomes 0; only malformed input keeps the
-            // default 1.
+            // Pages count from 1; a missing "p" converts to 0 and becomes 1.
             pages = Convert.ToInt32(Request["p"]);
+            pages = (pages <= 0) ? 1 : pages;
         }
         catch{}
 
@@ -86,7 +85,7 @@ public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IR
         {
         }
 
-        search = (Request["i"] == "1");
+        bool isItem = (Request["i"] == "1");
         isMore = (Request["m"] == "1");
 
         AnswerData ansData = new AnswerData(p_fid, uid); 
@@ -97,12 +96,7 @@ public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IR
         {
             if (ansData.isHasForm_)
             {
-                FileOption fileOption = new FileOption();
-                string file = fileOption.getZENTERENServerPath("a.htm", 1);
-                file = file + "\\datalist.txt";
-                XmlDocument doc = new XmlDocument();
-                doc.Load(file);
-                XMLString = doc.OuterXml;
+                XMLString = ansData.getAnswerDataList(page, pages, isItem, isMore, query);
             }
             else
             {

@@ -87,15 +87,22 @@ using System.Web.SessionState;
             {
                 if (AData.isHasForm_)
                 {
-                    ZENTERENUnits.FileOption FileOp = new ZENTERENUnits.FileOption();
-                    string sFormDir = FileOp.getZENTERENServerPath("a.htm", 1);
-                    sFormDir += "\\card.txt";
-                    System.Xml.XmlDocument xmld = new System.Xml.XmlDocument();
-                    // Clearing the resolver keeps Load from fetching external DTDs or entities
-                    // referenced by card.txt.
-                    xmld.XmlResolver = null;
-                    xmld.Load(sFormDir);
-                    sRetXml = xmld.OuterXml;
+                    // i picks the answer by position and ID by its id; r adds the record count,
+                    // l the list of the user's published surveys.
+                    sRetXml = AData.getSingleData("", nRowIndex, nCurrentPos, "", bRight);
+                    if (bLeft)
+                    {
+                        ZENTERENUnits.DataPage dp = new ZENTERENUnits.DataPage(10, "SELECT COUNT(0) FROM Form WHERE UID=" + nUserID.ToString() + " AND EditStatus=2");
+                        string sFormList = dp.getDataXML("SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> FID,FormName,EditStatus,CreateDate,ActiveStatus FROM Form WHERE UID=" + nUserID.ToString() + " AND EditStatus=2 ORDER BY FID DESC) T ORDER BY FID", 1);
+                        System.Xml.XmlDocument xmld = new System.Xml.XmlDocument();
+                        System.Xml.XmlDocument xmldList = new System.Xml.XmlDocument();
+                        xmld.LoadXml(sRetXml);
+                        xmldList.LoadXml(sFormList);
+                        System.Xml.XmlElement xeFormList = xmld.CreateElement("FormList");
+                        xeFormList.InnerXml = xmldList.SelectSingleNode("DataInfo").InnerXml;
+                        xmld.DocumentElement.AppendChild(xeFormList);
+                        sRetXml = xmld.OuterXml;
+                    }
                 }
                 else
                     sRetXml = "<R>Not Form</R>";
