@@ -7,6 +7,7 @@ SRC = $(wildcard 001_ZENTERENUnits/src/*.cs) $(filter-out 001_%, $(wildcard 0[0-
       $(filter-out web/form/f.cs, $(wildcard web/*/*.cs)) $(shell find stubs -name '*.cs')
 DLL = web/bin/ZENTEREN.dll
 TESTDLL = build/ZENTEREN.Tests.dll
+TESTSRC = $(wildcard tests/*.cs)
 
 all: $(DLL)
 
@@ -14,12 +15,12 @@ $(DLL): $(SRC)
 	mkdir -p web/bin
 	$(MCS) -sdk:4.5 -target:library -nowarn:436,618,612,219,168,414,649,169,162,1591 -out:$@ $(REFS) $(SRC)
 
-$(TESTDLL): $(DLL) $(wildcard tests/*.cs)
+$(TESTDLL): $(DLL) $(TESTSRC)
 	mkdir -p build
-	$(MCS) -sdk:4.5 -target:library -pkg:nunit -nowarn:436,618 -out:$@ $(REFS) -r:$(DLL) $(wildcard tests/*.cs)
+	$(MCS) -sdk:4.5 -target:library -pkg:nunit -nowarn:436,618 -out:$@ $(REFS) -r:$(DLL) $(TESTSRC)
 
 test: $(TESTDLL)
-	bash tests/run.sh
+	bash tests/run.sh $(TESTDLL)
 
 clean:
 	rm -rf web/bin build
