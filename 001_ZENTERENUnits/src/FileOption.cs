@@ -105,7 +105,7 @@ namespace ZENTERENUnits {
 
         /// <param name="sFilePath">如：/aa/b/cc.aspx</param>
         public string getServerPath(string sFilePath) {
-            return (HttpContext.Current.Server.MapPath(sFilePath).Replace('/', '\\').TrimEnd('\\'));
+            return (HttpContext.Current.Server.MapPath(sFilePath == "" ? "." : sFilePath).Replace('/', '\\').TrimEnd('\\'));
         }
 
         /// <summary>
