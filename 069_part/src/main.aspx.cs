@@ -27,7 +27,7 @@ public class Form_Main : System.Web.UI.Page, IRequiresSessionState
         int iUser = oUser.checkUserLogin(true);
         // The cookie name goes through JavaScriptStringEncode because it sits inside a
         // single-quoted script literal; a quote in it would otherwise end the string.
-        sClientJs = "$M.UID=" + iUser.ToString() + ";$M.UN='" + HttpUtility.JavaScriptStringEncode(Request.Cookies["UserName5"].Value) + "';";
+        sClientJs = "$M.UID=" + iUser.ToString() + ";$M.UN='" + HttpUtility.JavaScriptStringEncode(tools.readCookies("UserName5")) + "';";
         LogoImg.Src = tools.getWebConfigKeyContent("Logo");
         Soft.Style.Value = "display:"+(ZENTERENApp.Normal?"none":"block");
         // Appends to the existing markup, keeping it.
