@@ -106,7 +106,7 @@ public partial class Form_backupdb : System.Web.UI.Page, System.Web.SessionState
         try
         {
             // Removes the staging files after packing, even when an earlier step failed.
-            fo.delMultiFile(new String[2] { "dbbak.bak", "userdatabak.zip" }, sTargetDir);
+            fo.delMultiFile(new String[2] { "DbBak.bak", "UserDataBak.zip" }, sTargetDir);
         }
         catch (Exception e)
         {

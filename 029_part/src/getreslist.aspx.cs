@@ -88,7 +88,7 @@ public partial class Form_getreslist : System.Web.UI.Page
                 }
                 if (Request.Cookies["QueryUN"] != null && Request.Cookies["QueryUN"].Value != "")
                 {
-                    mExt += " AND UT='" + Request.Cookies["QueryUN"].Value.Replace("'", "''") + "' ";
+                    mExt += " AND UID IN(SELECT UID FROM UT WHERE UserName='" + Request.Cookies["QueryUN"].Value.Replace("'", "''") + "') ";
                 }   
                 if (IsShare)
                 {

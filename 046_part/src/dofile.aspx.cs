@@ -23,11 +23,11 @@ public class Form_dofile : System.Web.UI.Page, IRequiresSessionState
 		if (!string.IsNullOrEmpty(strFiles))
 		{
 			fileOption.delMultiFile(strFiles.Split(new char[] { '|' }),
-				fileOption.getServerPath("") + "\\ud\\u" + iUserID.ToString() + "\\ClientRes\\");
+				fileOption.getServerPath("") + "\\ud\\u" + iUserID.ToString() + "\\clientres\\");
 		}
 
 		//取得文件列表
-		strFileList = fileOption.getFileList(fileOption.getServerPath("ud//u" + iUserID.ToString() + "//ClientRes"), "a");
+		strFileList = fileOption.getFileList(fileOption.getServerPath("ud//u" + iUserID.ToString() + "//clientres"), "a");
 		Response.Write(strFileList);
 		Response.End();
 	}
