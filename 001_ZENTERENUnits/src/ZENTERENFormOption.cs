@@ -412,7 +412,7 @@ namespace ZENTERENUnits
                 //判断单次上传是否错误，当有错误的时候，密码除外保持其他信息
                 if (HttpContext.Current.Request.Cookies["CheckCode"] == null)
                 {
-                    tools.responseCookies("FormPSWRepeatTest", "0");
+                    tools.responseCookies("OncePSWRepeatTest", "0");
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=o");
                     HttpContext.Current.Response.End(); ;
                 }
