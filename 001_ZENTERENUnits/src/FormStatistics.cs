@@ -5,7 +5,8 @@ using System.Text;
 using ZENTERENUnits;
 using System.Xml;
 using System.IO;
-using System.Data.SqlClient;
+using System.Data.OleDb;
+using System.Globalization;
 namespace ZENTERENUnits
 {
     public class FormStatistics : FileOption
@@ -247,16 +248,17 @@ namespace ZENTERENUnits
             return sRe;
         }
         /// <summary>
-        /// 获取统计xml
+        /// 获取统计xml: the counts of all answers, kept in stat{FID}.cs and counted again when the
+        /// survey's DataVersion has changed.
         /// </summary>
         /// <returns></returns>
         public XmlDocument getStat()
         {
-            XmlDocument xml1 = new XmlDocument();
-            xml1.XmlResolver = null;
-            string a = getZENTERENServerPath("a.htm", 1);
-            a += "\\itemstat.txt";
-            xml1.Load(a);
+            if (xmlDoc.DocumentElement.GetAttribute("DataVersion") != DataVersion.ToString())
+            {
+                doStat(xmlDoc, "");
+                createFile(sUserPath + "\\stat" + FID.ToString() + ".cs", xmlDoc.OuterXml);
+            }
             return xmlDoc;
         }
         public XmlDocument clearStat(XmlDocument xml)
@@ -307,24 +309,236 @@ namespace ZENTERENUnits
             return xml;
         }
         /// <summary>
-        /// 获取item统计
+        /// 获取item统计 for the saved filter with that MD5 in the published survey's FilterList;
+        /// filter n is kept in stat{FID}_{n}.cs with its MD5 in FilterList. Unknown MD5: empty document.
         /// </summary>
         /// <param name="sFilter_MD5">例如sFilter_MD5="asdfasdfasdfasdf"</param>
         /// <returns></returns>
         public XmlDocument getStat_Filter_MD5(string sFilter_MD5)
         {
             XmlDocument xmlDocA = new XmlDocument();
-            return xmlDocA;
+            xmlDocA.XmlResolver = null;
+            xmlDocA.Load(sUserPath + "\\f" + FID.ToString() + ".cs");
+            XmlNodeList xlist = xmlDocA.SelectSingleNode("F/Expand/PageFunction/FilterList").ChildNodes;
+            for (int i = 0; i < xlist.Count; i++)
+            {
+                if (((XmlElement)xlist[i]).GetAttribute("MD5") == sFilter_MD5)
+                {
+                    string sPath = sUserPath + "\\stat" + FID.ToString() + "_" + i.ToString() + ".cs";
+                    string sCondition = xlist[i].FirstChild.Value;
+                    if (File.Exists(sPath))
+                    {
+                        xmlDocA.Load(sPath);
+                        if (xmlDocA.DocumentElement.GetAttribute("DataVersion") == DataVersion.ToString() && xmlDocA.SelectSingleNode("F/FilterList").InnerText == sFilter_MD5)
+                        {
+                            return xmlDocA;
+                        }
+                    }
+                    xmlDocA = getStat_Filter(sCondition);
+                    xmlDocA.SelectSingleNode("F/FilterList").InnerText = sFilter_MD5;
+                    createFile(sPath, xmlDocA.OuterXml);
+                    return xmlDocA;
+                }
+            }
+            return new XmlDocument();
         }
         /// <summary>
-        /// 获取item统计
+        /// 获取item统计 over the answers matching the condition (the form AnswerData.analyzeCondition
+        /// reads); an empty condition counts all answers.
         /// </summary>
-        /// <param name="sCondition">例如sCondition="SIID=2 AND PCI_23=1"</param>
+        /// <param name="sCondition">例如sCondition="0*3|4|1|0"</param>
         /// <returns></returns>
         public XmlDocument getStat_Filter(string sCondition)
         {
-            XmlDocument xmlDocA = new XmlDocument();
+            if (sCondition == "")
+            {
+                return (XmlDocument)getStat().CloneNode(true);
+            }
+            XmlDocument xmlDocA = (XmlDocument)xmlDoc.CloneNode(true);
+            doStat(xmlDocA, AnswerData.analyzeCondition(sCondition, true)[0]);
             return xmlDocA;
+        }
+        /// <summary>
+        /// Clears the counters of xml and counts the rows of Z{FID} (sCondition: the FROM tail
+        /// " AS Z ... WHERE ..." from analyzeCondition, "" for all rows) into it.
+        /// </summary>
+        private void doStat(XmlDocument xml, string sCondition)
+        {
+            clearStat(xml);
+            DataTable dt = SqlHelper.Query("SELECT Z.* FROM Z" + FID.ToString() + (sCondition == "" ? " AS Z" : sCondition)).Tables[0];
+            XmlNodeList xlist = xml.SelectNodes("F/I");
+            XmlElement xe;
+            XmlNodeList xlistOG;
+            XmlNodeList xnSIG;
+            XmlNodeList xnSOG;
+            Dictionary<string, int> dic;
+            string sIID;
+            string sSIID;
+            int i, j, k;
+            for (i = 0; i < xlist.Count; i++)
+            {
+                xe = (XmlElement)xlist[i];
+                sIID = xe.GetAttribute("IID");
+                xlistOG = xe.SelectNodes("OG/O");
+                xnSIG = xe.SelectNodes("SIG/SI");
+                xnSOG = xe.SelectNodes("SOG/O");
+                switch (xe.GetAttribute("IT"))
+                {
+                    case "4":
+                    case "5":
+                    case "6":
+                    case "8":
+                    case "9":
+                    case "10":
+                    case "11":
+                    case "26":
+                    case "27":
+                        countOption(dt, "F" + sIID, xlistOG, "N");
+                        break;
+                    case "12":
+                        // N{k}: how often the option was put in position k.
+                        dic = countOption(dt, "F" + sIID, xlistOG, "N");
+                        for (j = 0; j < xlistOG.Count; j++)
+                        {
+                            for (k = 1; k <= xlistOG.Count; k++)
+                            {
+                                ((XmlElement)xlistOG[j]).SetAttribute("N" + k.ToString(), getNum(dic, ((XmlElement)xlistOG[j]).GetAttribute("OID") + ":" + k.ToString()).ToString());
+                            }
+                        }
+                        break;
+                    case "7":
+                    case "15":
+                    case "19":
+                    case "20":
+                    case "22":
+                        for (j = 0; j < xnSIG.Count; j++)
+                        {
+                            sSIID = ((XmlElement)xnSIG[j]).GetAttribute("SIID");
+                            countOption(dt, "F" + sSIID, xlistOG, "N" + sSIID);
+                        }
+                        break;
+                    case "18":
+                    case "24":
+                        for (j = 0; j < xnSIG.Count; j++)
+                        {
+                            for (k = 0; k < xnSOG.Count; k++)
+                            {
+                                sSIID = ((XmlElement)xnSIG[j]).GetAttribute("SIID") + "_" + ((XmlElement)xnSOG[k]).GetAttribute("OID");
+                                countOption(dt, "F" + sSIID, xlistOG, "N" + sSIID);
+                            }
+                        }
+                        break;
+                    case "2":
+                    case "25":
+                        countNumber(dt, "F" + sIID, xe);
+                        break;
+                    case "21":
+                        for (j = 0; j < xnSIG.Count; j++)
+                        {
+                            countNumber(dt, "F" + ((XmlElement)xnSIG[j]).GetAttribute("SIID"), (XmlElement)xnSIG[j]);
+                        }
+                        break;
+                }
+                xe.SetAttribute("DataVersion", DataVersion.ToString());
+            }
+            xml.DocumentElement.SetAttribute("DataNum", dt.Rows.Count.ToString());
+            xml.DocumentElement.SetAttribute("DataVersion", DataVersion.ToString());
+        }
+        /// <summary>
+        /// Counts column sColumn (an option ID, a comma list of them, or for type 12 a list of
+        /// option:position) into attribute sName of each option, the blank option taking the rows
+        /// with no value; a sub-item's count is also added to N. Returns the counts by key.
+        /// </summary>
+        private Dictionary<string, int> countOption(DataTable dt, string sColumn, XmlNodeList xlistOG, string sName)
+        {
+            Dictionary<string, int> dic = new Dictionary<string, int>();
+            string sValue;
+            int iNum;
+            XmlElement xe;
+            foreach (DataRow dr in dt.Rows)
+            {
+                sValue = dr[sColumn].ToString();
+                if (sValue == "")
+                {
+                    addNum(dic, "");
+                }
+                foreach (string sPart in sValue.Split(','))
+                {
+                    if (sPart != "")
+                    {
+                        addNum(dic, sPart.Split(':')[0]);
+                        if (sPart.IndexOf(':') > 0)
+                        {
+                            addNum(dic, sPart);
+                        }
+                    }
+                }
+            }
+            for (int i = 0; i < xlistOG.Count; i++)
+            {
+                xe = (XmlElement)xlistOG[i];
+                iNum = getNum(dic, xe.GetAttribute("OID"));
+                xe.SetAttribute(sName, iNum.ToString());
+                if (sName != "N")
+                {
+                    xe.SetAttribute("N", Convert.ToString(Convert.ToInt32(xe.GetAttribute("N")) + iNum));
+                }
+            }
+            return dic;
+        }
+        private void addNum(Dictionary<string, int> dic, string sKey)
+        {
+            dic[sKey] = getNum(dic, sKey) + 1;
+        }
+        private int getNum(Dictionary<string, int> dic, string sKey)
+        {
+            int iNum;
+            dic.TryGetValue(sKey, out iNum);
+            return iNum;
+        }
+        /// <summary>
+        /// Sum, Avg, Max, Min, Var and STDEV (sample variance and deviation, as Jet's VAR and STDEV)
+        /// of the filled values of column sColumn; left empty with no values (Var, STDEV below two).
+        /// </summary>
+        private void countNumber(DataTable dt, string sColumn, XmlElement xe)
+        {
+            List<double> list = new List<double>();
+            foreach (DataRow dr in dt.Rows)
+            {
+                if (dr[sColumn].ToString() != "")
+                {
+                    list.Add(Convert.ToDouble(dr[sColumn], CultureInfo.InvariantCulture));
+                }
+            }
+            if (list.Count == 0)
+            {
+                return;
+            }
+            double dSum = 0;
+            double dMax = list[0];
+            double dMin = list[0];
+            double dVar = 0;
+            foreach (double d in list)
+            {
+                dSum += d;
+                dMax = Math.Max(dMax, d);
+                dMin = Math.Min(dMin, d);
+            }
+            double dAvg = dSum / list.Count;
+            foreach (double d in list)
+            {
+                dVar += (d - dAvg) * (d - dAvg);
+            }
+            xe.SetAttribute("Sum", Convert.ToString(dSum, CultureInfo.InvariantCulture));
+            xe.SetAttribute("Avg", Convert.ToString(dAvg, CultureInfo.InvariantCulture));
+            xe.SetAttribute("Max", Convert.ToString(dMax, CultureInfo.InvariantCulture));
+            xe.SetAttribute("Min", Convert.ToString(dMin, CultureInfo.InvariantCulture));
+            if (list.Count > 1)
+            {
+                dVar = dVar / (list.Count - 1);
+                xe.SetAttribute("Var", Convert.ToString(dVar, CultureInfo.InvariantCulture));
+                xe.SetAttribute("STDEV", Convert.ToString(Math.Sqrt(dVar), CultureInfo.InvariantCulture));
+            }
         }
         /// <summary>
         /// 过滤后的指定item统计
@@ -463,9 +677,9 @@ namespace ZENTERENUnits
             {
                 string sSQL = "DELETE FROM Z" + FID1.ToString() + " WHERE ID=" + ID.ToString();
                 int iA = SqlHelper.ExecuteSql(sSQL);
-                // The count and version are changed even if no row matched the ID, so DataNum may
-                // drift below the real row count.
-                sSQL = "UPDATE Form SET DataNum=DataNum-1,DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
+                // The count drops by the rows actually deleted; the version is bumped so cached
+                // statistics are counted again.
+                sSQL = "UPDATE Form SET DataNum=DataNum-" + iA.ToString() + ",DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
                 SqlHelper.ExecuteSql(sSQL);
                 return iA;
             }
@@ -522,13 +736,54 @@ namespace ZENTERENUnits
             return iPoint;
         }
         /// <summary>
-        /// 自动评级提示
+        /// 自动评级提示: the rating of answer iDataID from the published survey's Expand/Rating
+        /// (child 0 heading, child 1 closing text, then one part per child whose children are
+        /// score bands with Min and Max) and the answer's stored Point. Returns R with the heading,
+        /// the closing text, and per part an element with Name, Point and the text of the band
+        /// holding the Point (empty when none does, or the answer has no Point).
         /// </summary>
         /// <param name="iDataID"></param>
         /// <returns></returns>
         public string getRatingResult(int iDataID)
         {
-            return "<R>" + "Not Stat" + "</R>";
+            if (!isStatSuccess)
+            {
+                return "<R>" + "Not Stat" + "</R>";
+            }
+            if (!isHasForm)
+            {
+                return "<R>" + "Not Data" + "</R>";
+            }
+            XmlDocument xmlForm = new XmlDocument();
+            xmlForm.XmlResolver = null;
+            xmlForm.Load(sUserPath + "\\f" + FID.ToString() + ".cs");
+            XmlNodeList xlist = xmlForm.SelectSingleNode("F/Expand/Rating").ChildNodes;
+            DataTable dt = SqlHelper.Query("SELECT TOP 1 Point FROM Z" + FID.ToString() + " WHERE ID=@ID", new OleDbParameter[] { new OleDbParameter("@ID", iDataID) }).Tables[0];
+            string sPointValue = dt.Rows.Count > 0 ? dt.Rows[0][0].ToString() : "";
+            XmlDocument xmlR = new XmlDocument();
+            XmlElement xeR = xmlR.CreateElement("R");
+            xmlR.AppendChild(xeR);
+            xeR.AppendChild(xmlR.ImportNode(xlist[0], true));
+            xeR.AppendChild(xmlR.ImportNode(xlist[1], true));
+            XmlElement xe;
+            XmlElement xeL;
+            for (int i = 2; i < xlist.Count; i++)
+            {
+                xe = xmlR.CreateElement(xlist[i].Name);
+                xe.SetAttribute("Name", ((XmlElement)xlist[i]).GetAttribute("Name"));
+                xe.SetAttribute("Point", sPointValue);
+                foreach (XmlNode xn in xlist[i].ChildNodes)
+                {
+                    xeL = (XmlElement)xn;
+                    if (sPointValue != "" && Convert.ToInt32(sPointValue) >= Convert.ToInt32(xeL.GetAttribute("Min")) && Convert.ToInt32(sPointValue) <= Convert.ToInt32(xeL.GetAttribute("Max")))
+                    {
+                        xe.InnerText = xeL.InnerText;
+                        break;
+                    }
+                }
+                xeR.AppendChild(xe);
+            }
+            return xmlR.OuterXml;
         }
     }
 }

@@ -101,6 +101,11 @@ public class Form_CRating : System.Web.UI.Page
             ID = Convert.ToInt32(ZENTERENUnits.SqlHelper.GetSingle("SELECT TOP 1 ID FROM Z" + FID.ToString() + " ORDER BY ID DESC"));
         }
         string result = stat.getRatingResult(ID);
+        // Without a stat or form the reply ("Not Stat"/"Not Data") is written as it is.
+        if (!stat.isStatSuccess_ || !stat.isHasForm_)
+        {
+            ZENTERENUnits.tools.writeXMLStr(result);
+        }
         Result.InnerHtml =  createResult(result, formInfo[1]);
     }
     /// <summary>

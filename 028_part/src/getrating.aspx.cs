@@ -28,6 +28,10 @@ public partial class Form_getRating : System.Web.UI.Page {
         // A user id of 0 is passed on as -1.
         ZENTERENUnits.FormStatistics statistics = new ZENTERENUnits.FormStatistics(formId, userId == 0 ? -1 : userId, 0, true);
         string ratingXml = statistics.getRatingResult(itemId);
+        // Without a stat or form the reply ("Not Stat"/"Not Data") is written as it is.
+        if (!statistics.isStatSuccess_ || !statistics.isHasForm_) {
+            ZENTERENUnits.tools.writeXMLStr(ratingXml);
+        }
         ZENTERENUnits.tools.writeXMLStr(createResult(ratingXml).OuterXml);
     }
 

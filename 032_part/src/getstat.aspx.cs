@@ -56,7 +56,7 @@ public partial class Form_getstat : System.Web.UI.Page
         try
         {
             // Only q=1 loads the cookie query and filter. A missing, non-numeric or other value
-            // leaves hasq false, so the default file is used.
+            // leaves hasq false, so all answers are counted.
             int ir = Convert.ToInt32(Request["q"]);
             if (ir == 1)
             {
@@ -94,14 +94,7 @@ public partial class Form_getstat : System.Web.UI.Page
                 }
                 else
                 {
-                    System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                    ZENTERENUnits.FileOption fl = new ZENTERENUnits.FileOption();
-                    // With no query, the result is the itemstat.txt file in the folder returned
-                    // for "a.htm", and fid is not applied.
-                    string dat = fl.getZENTERENServerPath("a.htm", 1);
-                    dat = dat + "\\itemstat.txt";
-                    doc.Load(dat);
-                    re_str = doc.OuterXml;
+                    re_str = stat.getStat().OuterXml;
                 }
             }
             else
