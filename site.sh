@@ -10,6 +10,8 @@ run=/tmp/zenteren-run-$port
 case "$cmd" in
 start)
   mkdir -p "$run/tmp" "$site/db"
+  # Mono watches each compiled page's folder with its own inotify instance; Debian's default of 128 a user is tight.
+  [ "$(cat /proc/sys/fs/inotify/max_user_instances)" -ge 1024 ] || sysctl -qw fs.inotify.max_user_instances=1024 || true
   [ -f "$site/db/zenteren5.mdb" ] || sqlite3 "$site/db/zenteren5.mdb" < "$site/db/zenteren5.sql"
   MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:"$site"/ /socket=tcp:127.0.0.1:$((port + 1)) \
     > "$run/fastcgi.log" 2>&1 < /dev/null &
