@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.Configuration;
+using System.Xml;
+using NUnit.Framework;
+
+namespace ZENTERENTests
+{
+    /// <summary>
+    /// The database under the pages (issue 3) and the paged lists, departments, system information, IP-area rule and
+    /// new-answer e-mail (issue 5): jobs 11, 19, 20, 30, 32, 35-37, 39 and 21's IP rule.
+    /// </summary>
+    [TestFixture]
+    public class DataListTests
+    {
+        static XmlDocument Load(string xml)
+        {
+            XmlDocument d = new XmlDocument();
+            d.LoadXml(xml);
+            return d;
+        }
+
+        /// <summary>The texts of the nodes at path, joined with ','.</summary>
+        static string Texts(string xml, string path)
+        {
+            List<string> l = new List<string>();
+            foreach (XmlNode x in Load(xml).SelectNodes(path)) l.Add(x.InnerText);
+            return string.Join(",", l.ToArray());
+        }
+
+        static string Figures(string xml)
+        {
+            XmlElement r = Load(xml).DocumentElement;
+            return r.Name + " " + r.GetAttribute("Total") + "/" + r.GetAttribute("PageSize") + "/" + r.GetAttribute("PageNo") + "/" + r.GetAttribute("PageCount");
+        }
+
+        /// <summary>The ids page p of size ps holds, oldest first: its slice of the newest-first list, cut at the counted total.</summary>
+        static string Slice(string[] newestFirst, int page, int ps, int total = int.MaxValue)
+        {
+            List<string> l = new List<string>();
+            for (int i = (page - 1) * ps; i < Math.Min(page * ps, Math.Min(total, newestFirst.Length)); i++) l.Insert(0, newestFirst[i]);
+            return string.Join(",", l.ToArray());
+        }
+
+        [Test]
+        public void SavedSurveysReadBackAndPageNewestFirstInOwnList()
+        {
+            Survey.AddUser("dl_list", "pw1", 2);
+            Browser u = Browser.SignedIn("dl_list", "pw1");
+            int[] f = new int[5];
+            for (int i = 0; i < 5; i++) f[i] = Survey.Save(u, Survey.Xml("dl list " + i));
+
+            string source = u.Get("form/getformsource.aspx?fid=" + f[2]);
+            XmlElement F = Load(source).DocumentElement;
+            Assert.AreEqual(f[2] + "|dl list 2|0|Fruits", F.GetAttribute("FID") + "|" + F.GetAttribute("FN") + "|" + F.GetAttribute("EditStatus") + "|" +
+                ((XmlElement)F.SelectSingleNode("P/I[@IID='2']")).GetAttribute("IN"));
+            Assert.AreEqual("dl list 2", Site.Sql("SELECT FormName FROM Form WHERE FID=" + f[2] + ";"));
+            Assert.AreEqual("not data", Browser.Admin().Get("form/getformsource.aspx?fid=" + f[2]), "another user's survey");
+
+            string p1 = u.Get("form/getformlist.aspx?p=1&ps=2");
+            Assert.AreEqual("DataInfo 5/2/1/3", Figures(p1));
+            Assert.AreEqual(f[3] + "," + f[4], Texts(p1, "DataInfo/D/FID"));
+            Assert.AreEqual("dl list 3,dl list 4", Texts(p1, "DataInfo/D/FormName"));
+            Assert.AreEqual(f[0].ToString(), Texts(u.Get("form/getformlist.aspx?p=3&ps=2"), "DataInfo/D/FID"), "last, shorter page");
+            Assert.AreEqual("", Texts(u.Get("form/getformlist.aspx?p=4&ps=2"), "DataInfo/D/FID"), "past the end");
+            Assert.AreEqual("DataInfo 0/10/1/0", Figures(u.Get("form/getformlist.aspx?t=1")), "none published");
+        }
+
+        [Test]
+        public void RandomSampleTakesAtMostTheAnswersAndStopsAtTheGroupLimit()
+        {
+            Site.Sql("INSERT INTO UserGroup(GroupName,LimitContent,IsDefault,Status,UserNum) VALUES('dl_ran','<CreateForm Num=''5''/><RandomData Premit=''1'' Num=''1''/>',0,1,0);");
+            int uid = Survey.AddUser("dl_ran", "pw1", int.Parse(Site.Sql("SELECT GID FROM UserGroup WHERE GroupName='dl_ran';")));
+            Directory.CreateDirectory(Site.File("form/ud/u" + uid));
+            Browser u = Browser.SignedIn("dl_ran", "pw1");
+            int fid = Survey.Publish(u, Survey.Xml("dl ran"));
+            for (int i = 0; i < 3; i++) Survey.Answer(fid, 5, "7", "r" + i, 20 + i);
+
+            Assert.AreEqual("<R>OK</R>", u.Post("form/dorandata.aspx", "XMLData", "Add|" + fid + "|5|all of them"));
+            string[] row = Site.Sql("SELECT UID||'|'||RanName||'|'||Num||'|'||IDValue FROM RanData WHERE FID=" + fid + ";").Split('|');
+            Assert.AreEqual(new[] { uid.ToString(), "all of them", "3" }, new[] { row[0], row[1], row[2] });
+            string[] ids = row[3].Split(',');
+            Array.Sort(ids);
+            Assert.AreEqual(new[] { "1", "2", "3" }, ids, "every answer once");
+            StringAssert.Contains("Num='3'  IDValue='" + row[3] + "' >all of them</I>", u.Get("form/getranData.aspx?fid=" + fid));
+
+            Assert.AreEqual("<R>Exceed Num</R>", u.Post("form/dorandata.aspx", "XMLData", "Add|" + fid + "|1|one more"));
+            Assert.AreEqual("1", Site.Sql("SELECT COUNT(*) FROM RanData WHERE FID=" + fid + ";"));
+        }
+
+        [Test]
+        public void OncePasswordsAreCreatedInBatchesAndCounted()
+        {
+            int uid = Survey.AddUser("dl_psw", "pw1", 2);
+            Browser u = Browser.SignedIn("dl_psw", "pw1");
+            string fid = Survey.Save(u, Survey.Xml("dl psw")).ToString();
+            Assert.AreEqual("CreateComplete", u.Post("form/createoncepsw.aspx", "FID", fid, "Action", "Create"));
+            Assert.AreEqual("100|0", u.Post("form/createoncepsw.aspx", "FID", fid, "Action", "GetNum"));
+            Assert.AreEqual("100|100|11|0", Site.Sql("SELECT COUNT(*)||'|'||COUNT(DISTINCT PSW)||'|'||MIN(LENGTH(PSW))||'|'||SUM(UseStatus) FROM OncePSW WHERE FID=" +
+                fid + " AND UID=" + uid + " AND PSW LIKE 'a%';"));
+        }
+
+        [Test]
+        public void PublicListHoldsOnlyPublishedActiveUndeletedSurveys()
+        {
+            Browser b = Browser.Admin();
+            int open = Survey.Publish(b, Survey.Xml("dl public open"));
+            int closed = Survey.Publish(b, Survey.Xml("dl public closed"));
+            b.Get("form/doformactive.aspx?FID=" + closed + "&XMLData=0");
+            int deleted = Survey.Publish(b, Survey.Xml("dl public deleted"));
+            b.Get("form/getFormList_Manage.aspx?a=logicdel&fid=" + deleted);
+            int draft = Survey.Save(b, Survey.Xml("dl public draft"));
+
+            string[] listed = Site.Sql("SELECT FID FROM Form WHERE EditStatus=2 AND ActiveStatus=1 AND LogicDel=0 ORDER BY FID DESC;").Split('\n');
+            Assert.AreEqual(open.ToString(), listed[0]);
+            string all = new Browser().Get("form/getformlistxml.aspx?ps=1000");
+            Assert.AreEqual(Slice(listed, 1, 1000), Texts(all, "DataInfo/D/FID"));
+            StringAssert.Contains("<FID>" + open + "</FID><UID>1</UID><FormName>dl public open</FormName>", all);
+            foreach (int fid in new[] { closed, deleted, draft })
+                StringAssert.DoesNotContain("<FID>" + fid + "</FID>", all);
+            int last = (listed.Length + 1) / 2;
+            Assert.AreEqual(Slice(listed, last, 2), Texts(new Browser().Get("form/getformlistxml.aspx?ps=2&p=" + last), "DataInfo/D/FID"));
+        }
+
+        [Test]
+        public void ManageListFiltersPagesAndLogicallyDeletesAndRestores()
+        {
+            int uid = Survey.AddUser("dl_manage", "pw1", 2);
+            Browser u = Browser.SignedIn("dl_manage", "pw1");
+            int[] f = new int[3];
+            for (int i = 0; i < 3; i++) f[i] = Survey.Save(u, Survey.Xml("dl manage " + i));
+            Browser b = Browser.Admin();
+            string query = "form/getFormList_Manage.aspx?ps=2&QueryFormUseFilter=1&QueryFormName=&QueryFormStatus=&QueryFormDelStatus=&QueryFormUser=dl_manage";
+
+            string p1 = b.Get(query + "&p=1");
+            Assert.AreEqual("DataInfo 3/2/1/2", Figures(p1));
+            Assert.AreEqual(f[1] + "," + f[2], Texts(p1, "DataInfo/D/FID"));
+            Assert.AreEqual("dl_manage,dl_manage", Texts(p1, "DataInfo/D/UserName"));
+            Assert.AreEqual(f[0].ToString(), Texts(b.Get(query + "&p=2"), "DataInfo/D/FID"));
+
+            b.Get("form/getFormList_Manage.aspx?a=logicdel&fid='" + f[0] + "','" + f[2] + "'");
+            Assert.AreEqual("1\n0\n1", Site.Sql("SELECT LogicDel FROM Form WHERE UID=" + uid + " ORDER BY FID;"));
+            Assert.AreEqual(f[0] + "," + f[2], Texts(b.Get(query.Replace("DelStatus=", "DelStatus=1")), "DataInfo/D/FID"));
+            Assert.AreEqual(f[1].ToString(), Texts(b.Get(query.Replace("Name=", "Name=manage%201")), "DataInfo/D/FID"));
+            b.Get("form/getFormList_Manage.aspx?a=restore&fid=" + f[2]);
+            Assert.AreEqual("1\n0\n0", Site.Sql("SELECT LogicDel FROM Form WHERE UID=" + uid + " ORDER BY FID;"));
+        }
+
+        [Test]
+        public void MemberListsPageMemberInformationShowsOneAndAdminPagesRefuseOthers()
+        {
+            Site.Sql("INSERT INTO Dep(DepName,ParentID,OrderID) VALUES('dl member dep',0,9);");
+            string did = Site.Sql("SELECT DID FROM Dep WHERE DepName='dl member dep';");
+            for (int i = 1; i <= 5; i++)
+                Site.Sql("INSERT INTO GUTable(GUUserName,Name,Dep,Status,RegDate) VALUES('dl_m" + i + "@dl.test','Member " + i + "'," + (i % 2 == 1 ? did : "0") + ",1,'1/2/2026');");
+            string[] mids = Site.Sql("SELECT MID FROM GUTable WHERE GUUserName LIKE 'dl_m%' ORDER BY MID DESC;").Split('\n');
+            Browser b = Browser.Admin();
+
+            string list = "form/getmemberlist.aspx?Status=-1&ps=2&GU=dl_m";
+            string p1 = b.Get(list + "&p=1");
+            Assert.AreEqual("DataInfo 5/2/1/3", Figures(p1));
+            Assert.AreEqual(Slice(mids, 1, 2), Texts(p1, "DataInfo/D/MID"));
+            Assert.AreEqual("dl_m4@dl.test,dl_m5@dl.test", Texts(p1, "DataInfo/D/GUUserName"));
+            Assert.AreEqual(",dl member dep", Texts(p1, "DataInfo/D/DepName"));
+            Assert.AreEqual(mids[4], Texts(b.Get(list + "&p=3"), "DataInfo/D/MID"));
+            Assert.AreEqual(mids[4] + "," + mids[2] + "," + mids[0], Texts(b.Get(list + "&ps=5&DID=" + did), "DataInfo/D/MID"), "department filter");
+
+            // The e-mail list counts active members but its rows query takes every member (given SQL).
+            string[] all = Site.Sql("SELECT MID FROM GUTable ORDER BY MID DESC;").Split('\n');
+            int active = int.Parse(Site.Sql("SELECT COUNT(*) FROM GUTable WHERE Status=1;")), last = (active + 1) / 2;
+            Assert.AreEqual("dl_m4@dl.test,dl_m5@dl.test", Texts(b.Get("form/getMemberList_Email.aspx?ps=2&p=1"), "DataInfo/D/GUUserName"));
+            Assert.AreEqual(Slice(all, last, 2, active), Texts(b.Get("form/getMemberList_Email.aspx?ps=2&p=" + last), "DataInfo/D/MID"));
+
+            string info = b.Get("form/getmemberinformation.aspx?MID=" + mids[2]);
+            StringAssert.StartsWith("<R><mid>" + mids[2] + "</mid><guusername>dl_m3@dl.test</guusername><name>Member 3</name><dep>" + did + "</dep>", info);
+            Assert.AreEqual("<R></R>", b.Get("form/getmemberinformation.aspx?MID=0"));
+            Survey.AddUser("dl_plain", "pw1", 2);
+            Browser plain = Browser.SignedIn("dl_plain", "pw1");
+            foreach (string page in new[] { list, "form/getMemberList_Email.aspx", "form/getmemberinformation.aspx?MID=" + mids[2], "form/getdeplist.aspx", "form/getMySystemInfo.aspx" })
+                Assert.AreEqual("<R>Not Admin</R>", plain.Get(page), page);
+        }
+
+        [Test]
+        public void DepartmentTreeAndScriptHoldADepartmentWithItsChild()
+        {
+            Site.Sql("INSERT INTO Dep(DepName,ParentID,OrderID) VALUES('dl sales',0,5);");
+            string top = Site.Sql("SELECT DID FROM Dep WHERE DepName='dl sales';");
+            Site.Sql("INSERT INTO Dep(DepName,ParentID,OrderID) VALUES('dl east'," + top + ",1);");
+            string child = Site.Sql("SELECT DID FROM Dep WHERE DepName='dl east';");
+            Browser b = Browser.Admin();
+
+            XmlDocument tree = Load(b.Get("form/getdeplist.aspx"));
+            Assert.AreEqual("0", tree.DocumentElement.GetAttribute("DID"));
+            XmlElement east = (XmlElement)tree.SelectSingleNode("Dep/Dep[@DepName='dl sales']/Dep");
+            Assert.AreEqual(child + "|dl east|" + top, east.GetAttribute("DID") + "|" + east.GetAttribute("DepName") + "|" + east.GetAttribute("ParentID"));
+
+            string js = b.Get("form/getdepjs.aspx");
+            StringAssert.StartsWith("var depRootID=0;var depRootName='", js);
+            StringAssert.Contains("[" + top + ",'dl sales',0,5]", js);
+            StringAssert.Contains("[" + child + ",'dl east'," + top + ",1]", js);
+        }
+
+        [Test]
+        public void SystemInformationHasTheFieldsSetupReads()
+        {
+            XmlNodeList items = Load(Browser.Admin().Get("form/getMySystemInfo.aspx")).SelectNodes("R/I");
+            Assert.AreEqual(23, items.Count);
+            Assert.AreEqual("5.0", items[2].InnerText.Split('|')[1]);
+            string[] cpu = items[8].InnerText.Split('|');
+            Assert.AreEqual(3, cpu.Length);
+            Assert.AreNotEqual("", cpu[0]);
+            Assert.AreEqual(Environment.ProcessorCount.ToString(), cpu[2]);
+            StringAssert.Contains("Unix", items[9].InnerText);
+            Assert.AreEqual(Site.Dir.Replace('/', '\\').TrimEnd('\\') + "\\", items[10].InnerText);
+            StringAssert.IsMatch("^[0-9]+\\.[0-9] MB$", items[11].InnerText);
+            StringAssert.IsMatch("^4\\.", items[22].InnerText);
+        }
+
+        [Test]
+        public void IpAreaRuleLetsTheAllowedAreaInAndSendsOthersAway()
+        {
+            Browser b = Browser.Admin();
+            string[] sw = Survey.Switches.Split('|');
+            sw[13] = "1";
+            string xml = Survey.Xml("dl ip", string.Join("|", sw), "");
+            int allowed = Survey.Publish(b, xml.Replace("<IPArea></IPArea>", "<IPArea>WPrivate network|Loopback</IPArea>"));
+            int refused = Survey.Publish(b, xml.Replace("<IPArea></IPArea>", "<IPArea>WPrivate network</IPArea>"));
+
+            Browser visitor = new Browser();
+            StringAssert.Contains("survey body", visitor.Get("form/ud/u1/f" + allowed + ".aspx"));
+            Assert.AreEqual(200, visitor.Status);
+            visitor.Get("form/ud/u1/f" + refused + ".aspx");
+            Assert.AreEqual("/form/error.aspx?code=106", visitor.Location);
+        }
+
+        /// <summary>Sets EmailPost the way saveConfig.aspx does (a save also drops this domain's cached web.config), then sends.</summary>
+        public static string SendNewAnswerEmail(int fid, int uid, string emailPost)
+        {
+            Configuration config = WebConfigurationManager.OpenWebConfiguration(HttpRuntime.AppDomainAppVirtualPath);
+            config.AppSettings.Settings["EmailPost"].Value = emailPost;
+            config.Save();
+            new test_showdata().sendNewAnswerContentEmail(fid, uid, 0, "", "");
+            return "sent";
+        }
+
+        [Test]
+        public void NewAnswerEmailReachesTheSmtpServerWithTheSurveyName()
+        {
+            int uid = Survey.AddUser("dl.owner@dl.test", "pw1", 2);
+            int fid = Survey.Save(Browser.SignedIn("dl.owner@dl.test", "pw1"), Survey.Xml("dl mailed survey"));
+            Site.Sql("UPDATE Form SET DataNum=7 WHERE FID=" + fid + ";");
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            StringBuilder got = new StringBuilder();
+            Thread server = new Thread(() => Smtp(listener, got));
+            server.IsBackground = true;
+            server.Start();
+            Assert.AreEqual("sent", InProcess.Call("form/showdata.aspx", "", typeof(DataListTests), "SendNewAnswerEmail", fid, uid,
+                "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "|notice@dl.test|pw"));
+            Assert.IsTrue(server.Join(10000), "SMTP session ended");
+            listener.Stop();
+            string mail = got.ToString();
+            StringAssert.Contains("MAIL FROM:<notice@dl.test>", mail);
+            StringAssert.Contains("RCPT TO:<dl.owner@dl.test>", mail);
+            StringAssert.Contains("Subject: New answer\r\n", mail);
+            string body = mail.Substring(mail.IndexOf("base64\r\n\r\n") + 10);
+            body = Encoding.UTF8.GetString(Convert.FromBase64String(body.Substring(0, body.IndexOf("\r\n.\r\n")).Replace("\r\n", "")));
+            StringAssert.StartsWith("Hello dl.owner@dl.test, your survey dl mailed survey has a new answer and now holds 7 answers.", body);
+        }
+
+        /// <summary>A one-message SMTP server: answers each command and records the session.</summary>
+        static void Smtp(TcpListener listener, StringBuilder got)
+        {
+            using (TcpClient c = listener.AcceptTcpClient())
+            using (StreamReader r = new StreamReader(c.GetStream(), Encoding.ASCII))
+            using (StreamWriter w = new StreamWriter(c.GetStream(), Encoding.ASCII))
+            {
+                w.AutoFlush = true;
+                w.Write("220 dl.test\r\n");
+                bool data = false;
+                for (string line = r.ReadLine(); line != null; line = r.ReadLine())
+                {
+                    got.Append(line + "\r\n");
+                    if (data)
+                    {
+                        if (line == ".") { data = false; w.Write("250 OK\r\n"); }
+                        continue;
+                    }
+                    string cmd = line.ToUpperInvariant();
+                    if (cmd.StartsWith("DATA")) { data = true; w.Write("354 go on\r\n"); }
+                    else if (cmd.StartsWith("QUIT")) { w.Write("221 bye\r\n"); break; }
+                    else w.Write("250 OK\r\n");
+                }
+            }
+        }
+    }
+}
