@@ -208,6 +208,24 @@ namespace ZENTERENTests
         }
 
         [Test]
+        public void SaveConfigWritesTheSettingsAndTheSiteKeepsItsDatabase()
+        {
+            Survey.AddUser("dl_config", "pw1", 2);
+            Assert.AreEqual("<R>Not Admin</R>", Browser.SignedIn("dl_config", "pw1").Post("form/saveConfig.aspx", "Logo", "x.gif"));
+            string r = Browser.Admin().Post("form/saveConfig.aspx", "EmailPost", "127.0.0.1:2525|sender@example.org|pw", "SMS", "",
+                "Logo", "images/saved.gif", "SysSwitch", "1", "UseAd", "0", "Domain", "", "WebPageTitle", "Online Survey",
+                "Key", "any key", "UserReg", "0", "GUReg", "0", "UserLevel", "0");
+            Assert.AreEqual("保存完成", r);
+            string web = File.ReadAllText(Site.File("web.config"));
+            StringAssert.Contains("value=\"images/saved.gif\"", web);
+            StringAssert.Contains("value=\"any key\"", web);
+            // The save restarts the application; signing in again reads the database, and a Key setting registers nothing.
+            string main = Browser.Admin().Get("form/main.aspx");
+            StringAssert.Contains("src=\"images/saved.gif\"", main);
+            StringAssert.Contains("display:block", main);
+        }
+
+        [Test]
         public void SystemInformationHasTheFieldsSetupReads()
         {
             XmlNodeList items = Load(Browser.Admin().Get("form/getMySystemInfo.aspx")).SelectNodes("R/I");
