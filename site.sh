@@ -46,7 +46,12 @@ CONF
   ;;
 stop)
   [ -f "$run/nginx.pid" ] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
-  [ -f "$run/fastcgi.pid" ] && kill -- -"$(cat "$run/fastcgi.pid")" 2>/dev/null || true
+  if [ -f "$run/fastcgi.pid" ]; then
+    pid=$(cat "$run/fastcgi.pid")
+    kill -- -"$pid" 2>/dev/null || true
+    # the port is free again only once the server has gone
+    while kill -0 -- -"$pid" 2>/dev/null; do sleep 0.2; done
+  fi
   rm -f "$run/nginx.pid" "$run/fastcgi.pid"
   ;;
 esac

@@ -65,7 +65,7 @@ namespace ZENTERENTests
         }
 
         /// <summary>The count N of each option of item iid, as OID=N joined with ','.</summary>
-        static string Options(XmlElement root, int iid)
+        internal static string Options(XmlElement root, int iid)
         {
             string s = "";
             foreach (XmlElement o in root.SelectNodes("I[@IID='" + iid + "']/OG/O"))

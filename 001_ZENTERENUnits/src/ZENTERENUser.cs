@@ -89,6 +89,8 @@ namespace ZENTERENUnits
                     new OleDbParameter("@ExpireDate", ExpireDate.HasValue ? (object)ExpireDate.Value.ToString() : DBNull.Value),
                     new OleDbParameter("@Name", Name),
                     new OleDbParameter("@Email", Email) });
+            // The user's folder, where createform and upload write its surveys and files.
+            System.IO.Directory.CreateDirectory(HttpContext.Current.Server.MapPath("~/form/ud/u" + findUser(UserName)["UID"] + "/clientres"));
             return 0;
         }
 
