@@ -142,12 +142,7 @@ namespace ZENTERENTests
         public void UploadedFileIsListedShownAndDeleted()
         {
             Browser b = Browser.Admin();
-            string boundary = "----sjboundary";
-            string body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"SubmitBt\"\r\n\r\nUpload\r\n" +
-                "--" + boundary + "\r\nContent-Disposition: form-data; name=\"File1\"; filename=\"sj note.txt\"\r\nContent-Type: text/plain\r\n\r\nhello file\r\n" +
-                "--" + boundary + "\r\nContent-Disposition: form-data; name=\"File2\"; filename=\"sj.bat\"\r\nContent-Type: text/plain\r\n\r\necho\r\n" +
-                "--" + boundary + "--\r\n";
-            string r = b.Send("form/upload.aspx", Encoding.UTF8.GetBytes(body), "multipart/form-data; boundary=" + boundary);
+            string r = b.PostMultipart("form/upload.aspx", "SubmitBt", "Upload", "File1/sj note.txt", "hello file", "File2/sj.bat", "echo");
             StringAssert.Contains("sj note.txt上传完成[0kb]<br />sj.bat文件类型被禁用，未被上传<br />", r);
             StringAssert.Contains("<div id=\"Message\">ok</div>", r);
             string file = Site.File("form/ud/u1/clientres/sj note.txt");
