@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Web;
-using System.Web.Configuration;
 using System.Xml;
 using NUnit.Framework;
 
@@ -212,10 +209,7 @@ namespace ZENTERENTests
         {
             Survey.AddUser("dl_config", "pw1", 2);
             Assert.AreEqual("<R>Not Admin</R>", Browser.SignedIn("dl_config", "pw1").Post("form/saveConfig.aspx", "Logo", "x.gif"));
-            string r = Browser.Admin().Post("form/saveConfig.aspx", "EmailPost", "127.0.0.1:2525|sender@example.org|pw", "SMS", "",
-                "Logo", "images/saved.gif", "SysSwitch", "1", "UseAd", "0", "Domain", "", "WebPageTitle", "Online Survey",
-                "Key", "any key", "UserReg", "0", "GUReg", "0", "UserLevel", "0");
-            Assert.AreEqual("保存完成", r);
+            Assert.AreEqual("保存完成", SaveConfig("127.0.0.1:2525|sender@example.org|pw"));
             string web = File.ReadAllText(Site.File("web.config"));
             StringAssert.Contains("value=\"images/saved.gif\"", web);
             StringAssert.Contains("value=\"any key\"", web);
@@ -258,31 +252,32 @@ namespace ZENTERENTests
             Assert.AreEqual("/form/error.aspx?code=106", visitor.Location);
         }
 
-        /// <summary>Sets EmailPost the way saveConfig.aspx does (a save also drops this domain's cached web.config), then sends.</summary>
-        public static string SendNewAnswerEmail(int fid, int uid, string emailPost)
+        /// <summary>Saves the settings through saveConfig.aspx as the admin's settings page posts them.</summary>
+        static string SaveConfig(string emailPost)
         {
-            Configuration config = WebConfigurationManager.OpenWebConfiguration(HttpRuntime.AppDomainAppVirtualPath);
-            config.AppSettings.Settings["EmailPost"].Value = emailPost;
-            config.Save();
-            new test_showdata().sendNewAnswerContentEmail(fid, uid, 0, "", "");
-            return "sent";
+            return Browser.Admin().Post("form/saveConfig.aspx", "EmailPost", emailPost, "SMS", "",
+                "Logo", "images/saved.gif", "SysSwitch", "1", "UseAd", "0", "Domain", "", "WebPageTitle", "Online Survey",
+                "Key", "any key", "UserReg", "0", "GUReg", "0", "UserLevel", "0");
         }
 
         [Test]
-        public void NewAnswerEmailReachesTheSmtpServerWithTheSurveyName()
+        public void AnswerToASurveyWithTheNoticeOnMailsItsOwnerAndOthersMailNothing()
         {
-            int uid = Survey.AddUser("dl.owner@dl.test", "pw1", 2);
-            int fid = Survey.Save(Browser.SignedIn("dl.owner@dl.test", "pw1"), Survey.Xml("dl mailed survey"));
-            Site.Sql("UPDATE Form SET DataNum=7 WHERE FID=" + fid + ";");
-
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             StringBuilder got = new StringBuilder();
             Thread server = new Thread(() => Smtp(listener, got));
             server.IsBackground = true;
             server.Start();
-            Assert.AreEqual("sent", InProcess.Call("form/showdata.aspx", "", typeof(DataListTests), "SendNewAnswerEmail", fid, uid,
-                "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "|notice@dl.test|pw"));
+            Assert.AreEqual("保存完成", SaveConfig("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "|notice@dl.test|pw"));
+            InProcess.Call("user/default.aspx", "", typeof(PublishTests), "NewUser", "dl.owner@dl.test");
+            Browser owner = Browser.SignedIn("dl.owner@dl.test", "pw");
+            string[] sw = Survey.Switches.Split('|');
+            sw[8] = "1";
+            int noticed = PublishTests.PublishForm(owner, Survey.Xml("dl mailed survey", string.Join("|", sw), ""));
+            int quiet = PublishTests.PublishForm(owner, Survey.Xml("dl quiet survey"));
+
+            Assert.AreEqual("提交成功", PublishTests.Submit(new Browser(), noticed, 0, "I3", "Dee"));
             Assert.IsTrue(server.Join(10000), "SMTP session ended");
             listener.Stop();
             string mail = got.ToString();
@@ -291,7 +286,9 @@ namespace ZENTERENTests
             StringAssert.Contains("Subject: New answer\r\n", mail);
             string body = mail.Substring(mail.IndexOf("base64\r\n\r\n") + 10);
             body = Encoding.UTF8.GetString(Convert.FromBase64String(body.Substring(0, body.IndexOf("\r\n.\r\n")).Replace("\r\n", "")));
-            StringAssert.StartsWith("Hello dl.owner@dl.test, your survey dl mailed survey has a new answer and now holds 7 answers.", body);
+            StringAssert.StartsWith("Hello dl.owner@dl.test, your survey dl mailed survey has a new answer and now holds 1 answers.", body);
+            // The SMTP server is gone: a mail attempt for the survey without the notice would fail its submit.
+            Assert.AreEqual("提交成功", PublishTests.Submit(new Browser(), quiet, 0, "I3", "Dee"));
         }
 
         /// <summary>A one-message SMTP server: answers each command and records the session.</summary>

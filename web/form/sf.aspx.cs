@@ -18,8 +18,9 @@ public partial class Form_sf : System.Web.UI.Page
             Response.Redirect("error.aspx?code=100");
             Response.End();
         }
-        string sqlcommand = "SELECT TOP 1 EditStatus,ActiveStatus,SwitchStatus,UID,DataNum FROM Form WHERE FID=" + FormID.ToString() + " AND LogicDel=0";
-        ArrayList pl = SqlHelper.QueryData(sqlcommand);
+        string sqlcommand = "SELECT TOP 1 EditStatus,ActiveStatus,SwitchStatus,UID,DataNum FROM Form WHERE FID=@FID AND LogicDel=0";
+        DataTable dtForm = SqlHelper.Query(sqlcommand, new OleDbParameter[] { new OleDbParameter("@FID", FormID) }).Tables[0];
+        ArrayList pl = new ArrayList(dtForm.Rows.Count > 0 ? dtForm.Rows[0].ItemArray : new object[0]);
         if (pl.Count <= 0)
         {
             Response.Redirect("error.aspx?code=136");
@@ -51,7 +52,10 @@ public partial class Form_sf : System.Web.UI.Page
             }
         }
         SqlHelper.ExecuteSql("INSERT INTO Z" + FormID + "(" + sFields + ") VALUES(" + sValues + ")", (OleDbParameter[])prams.ToArray(typeof(OleDbParameter)));
-        SqlHelper.ExecuteSql("UPDATE Form SET DataNum=DataNum+1,DataVersion=DataVersion+1 WHERE FID=" + FormID.ToString());
+        SqlHelper.ExecuteSql("UPDATE Form SET DataNum=DataNum+1,DataVersion=DataVersion+1 WHERE FID=@FID", new OleDbParameter[] { new OleDbParameter("@FID", FormID) });
+        // Switch 8 (Prop_AnswerEmailNotice) mails the owner the new answer count.
+        if (pl[2].ToString().Split('|')[8] == "1")
+            new test_showdata().sendNewAnswerContentEmail(FormID, Convert.ToInt32(pl[3]), 0, "", "");
         #endregion
         tools.writeMessage("提交成功");
     }
