@@ -78,8 +78,13 @@ namespace ZENTERENUnits
         /// </summary>
         public static ArrayList QueryData(string SQLString)
         {
+            return QueryData(SQLString, new OleDbParameter[0]);
+        }
+
+        public static ArrayList QueryData(string SQLString, OleDbParameter[] cmdParms)
+        {
             ArrayList al = new ArrayList();
-            DataTable dt = Query(SQLString).Tables[0];
+            DataTable dt = Query(SQLString, cmdParms).Tables[0];
             if (dt.Rows.Count > 0)
                 al.AddRange(dt.Rows[0].ItemArray);
             return al;

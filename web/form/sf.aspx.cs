@@ -19,8 +19,7 @@ public partial class Form_sf : System.Web.UI.Page
             Response.End();
         }
         string sqlcommand = "SELECT TOP 1 EditStatus,ActiveStatus,SwitchStatus,UID,DataNum FROM Form WHERE FID=@FID AND LogicDel=0";
-        DataTable dtForm = SqlHelper.Query(sqlcommand, new OleDbParameter[] { new OleDbParameter("@FID", FormID) }).Tables[0];
-        ArrayList pl = new ArrayList(dtForm.Rows.Count > 0 ? dtForm.Rows[0].ItemArray : new object[0]);
+        ArrayList pl = SqlHelper.QueryData(sqlcommand, new OleDbParameter[] { new OleDbParameter("@FID", FormID) });
         if (pl.Count <= 0)
         {
             Response.Redirect("error.aspx?code=136");
