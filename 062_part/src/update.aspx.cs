@@ -13,6 +13,10 @@ public partial class Form_Update : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
+        ZENTERENUser tempAuthUser = new ZENTERENUser();
+        tempAuthUser.checkUserLogin(true);
+        tools.checkAdmin();
+
         // Only forms with EditStatus 2 are altered.
         DataTable zt = SqlHelper.Query("SELECT FID FROM Form WHERE EditStatus=2").Tables[0];
         string tsql="";
