@@ -142,6 +142,9 @@ namespace ZENTERENTests
             Assert.AreEqual("dl_manage,dl_manage", Texts(p1, "DataInfo/D/UserName"));
             Assert.AreEqual(f[0].ToString(), Texts(b.Get(query + "&p=2"), "DataInfo/D/FID"));
 
+            Assert.AreEqual("<R>Not Admin</R>", u.Get("form/getFormList_Manage.aspx?a=logicdel&fid=" + f[0]));
+            Assert.AreEqual("<R>Not Admin</R>", u.Get(query + "&p=1"));
+            Assert.AreEqual("0\n0\n0", Site.Sql("SELECT LogicDel FROM Form WHERE UID=" + uid + " ORDER BY FID;"));
             b.Get("form/getFormList_Manage.aspx?a=logicdel&fid='" + f[0] + "','" + f[2] + "'");
             Assert.AreEqual("1\n0\n1", Site.Sql("SELECT LogicDel FROM Form WHERE UID=" + uid + " ORDER BY FID;"));
             Assert.AreEqual(f[0] + "," + f[2], Texts(b.Get(query.Replace("DelStatus=", "DelStatus=1")), "DataInfo/D/FID"));

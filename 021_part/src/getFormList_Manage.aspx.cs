@@ -19,9 +19,10 @@ public partial class Form_getFormList_Manage : System.Web.UI.Page
     {
         //*********************************权限检查
         var zenterenUser = new ZENTERENUser();
-        // The login check runs before any request parameter is read, so both the delete/restore
-        // branch and the listing depend on it.
+        // The login and administrator checks run before any request parameter is read, so both the
+        // delete/restore branch and the listing depend on them.
         zenterenUser.checkUserLogin(true);
+        tools.checkAdmin();
         //*********************************
 
         //初始化参数
@@ -76,12 +77,12 @@ public partial class Form_getFormList_Manage : System.Web.UI.Page
         if (doUseFilter=="1")
         {
             filter = " WHERE 0=0 ";
-            filter += FormName == "" ? "" : " AND FormName LIKE '%" + ToSqlText(FormName) + "%'";
-            filter += FormUser == "" ? "" : " AND UserName LIKE '%" + ToSqlText(FormUser) + "%'";
+            filter += String.IsNullOrEmpty(FormName) ? "" : " AND FormName LIKE '%" + ToSqlText(FormName) + "%'";
+            filter += String.IsNullOrEmpty(FormUser) ? "" : " AND UserName LIKE '%" + ToSqlText(FormUser) + "%'";
             // A non-numeric value becomes "= NULL", which matches no row rather than failing the
-            // query.
-            filter += FormStatus == "" ? "" : " AND EditStatus = " + ToSqlInt(FormStatus);
-            filter += LogicDelStatus == "" ? "" : " AND LogicDel=" + ToSqlInt(LogicDelStatus);
+            // query; a value not sent adds no condition.
+            filter += String.IsNullOrEmpty(FormStatus) ? "" : " AND EditStatus = " + ToSqlInt(FormStatus);
+            filter += String.IsNullOrEmpty(LogicDelStatus) ? "" : " AND LogicDel=" + ToSqlInt(LogicDelStatus);
         }
 
         var DP = new DataPage(intPageSize, "SELECT COUNT(0) FROM Form F INNER JOIN UT ON F.UID=UT.UID " + filter);
