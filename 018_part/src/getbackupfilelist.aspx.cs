@@ -23,6 +23,11 @@ public partial class Form_getBackupFileList : System.Web.UI.Page
         
         string tempf = Request["f"];
 
+        // Deleting asks for the token of the last list, handed back after the first '?' of f.
+        string tempToken = tempf != null && tempf.IndexOf('?') >= 0 ? tempf.Substring(tempf.IndexOf('?') + 1) : "";
+        if ((tempAction == "d" || tempAction == "delall") && (tempToken == "" || tempToken != ZENTERENApp.sAdmin))
+            tools.writeMessage("没有权限");
+
         if (tempAction == "d")
         {
             // Only the text before the first '?' is kept as the '|'-separated name list, mirroring
