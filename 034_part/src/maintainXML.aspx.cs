@@ -10,11 +10,13 @@ public partial class Form_maintainXML : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         var i_ZENTERENUser = new ZENTERENUnits.ZENTERENUser();
-        i_ZENTERENUser.checkUserLogin(true);
+        int UID = i_ZENTERENUser.checkUserLogin(true);
         int Identities;
         string SubmitText = "";
         int yourFID = Convert.ToInt32(Request.QueryString["FID"]);
         int OPostBacked = Convert.ToInt32(Request.Form["fid"]);
+        if (!tools.checkFormAtUser(yourFID, UID))
+            tools.writeMessage("没有权限");
 
         if (OPostBacked > 0)
         {
