@@ -101,7 +101,7 @@ public partial class Form_getreslist : System.Web.UI.Page
                 }
                 else
                 {
-                    mSQL = "SELECT COUNT(0) FROM Form WHERE " + mShareWhere + "UID=" + UID.ToString();
+                    mSQL = "SELECT COUNT(0) FROM Form WHERE " + mShareWhere + "UID=" + UID.ToString() + mExt;
                     mPSQL = "SELECT TOP <$TopNum$> * FROM (" +
                     "SELECT TOP <$GetNum$> FID,FormName,UID FROM Form WHERE " + mShareWhere + " UID=" + UID.ToString() +
                     mExt +
@@ -110,6 +110,7 @@ public partial class Form_getreslist : System.Web.UI.Page
                 }
                 break;
             case 20://所有表单
+                tools.checkAdmin();
                 mSQL = "SELECT COUNT(0) FROM Form " ;
 
                 mPSQL = "SELECT TOP <$TopNum$> * FROM (" +
