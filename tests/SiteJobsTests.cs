@@ -132,10 +132,13 @@ namespace ZENTERENTests
             Uri site = new Uri(Browser.Url);
             u.Cookies.Add(site, new System.Net.Cookie("QueryFN", "q two"));
             u.Cookies.Add(site, new System.Net.Cookie("QueryUN", "sj_query"));
+            StringAssert.StartsWith("<DataInfo Total=\"1\" PageSize=\"10\" PageNo=\"1\" PageCount=\"1\"><D><FID>", u.Get("form/getreslist.aspx?t=1&p=1&ps=10"), "the count takes the filters");
             StringAssert.Contains("<FormName>q two</FormName>", u.Get("form/getreslist.aspx?t=1&p=1&ps=10"));
             StringAssert.DoesNotContain("q one", u.Get("form/getreslist.aspx?t=1&p=1&ps=10"));
             u.Cookies.Add(site, new System.Net.Cookie("QueryUN", "admin"));
             StringAssert.DoesNotContain("<D>", u.Get("form/getreslist.aspx?t=1&p=1&ps=10"));
+            Assert.AreEqual("<R>Not Admin</R>", u.Get("form/getreslist.aspx?t=20&p=1&ps=10"), "all users' surveys are for the administrator");
+            StringAssert.Contains("<FormName>q one</FormName>", Browser.Admin().Get("form/getreslist.aspx?t=20&p=1&ps=1000"));
         }
 
         [Test]
@@ -172,12 +175,15 @@ namespace ZENTERENTests
 
             string list = b.Get("form/getbackupfilelist.aspx");
             StringAssert.IsMatch("^" + Regex.Escape(name) + "@\\d+@[^@]+@\\.zip\\?[-0-9a-f]{36}$", list);
+            Assert.AreEqual("没有权限", b.Get("form/getbackupfilelist.aspx?a=d&f=" + Uri.EscapeDataString(name + "?" + Guid.NewGuid())));
+            Assert.AreEqual("没有权限", b.Get("form/getbackupfilelist.aspx?a=delall"));
+            Assert.IsTrue(File.Exists(Site.File("oqsssystembackfile/" + name)), "no deletion without the list's token");
             Assert.AreEqual("删除了1个文件", b.Get("form/getbackupfilelist.aspx?a=d&f=" + Uri.EscapeDataString(name + "?" + list.Split('?')[1])));
             Assert.IsFalse(File.Exists(Site.File("oqsssystembackfile/" + name)));
 
             b.Get("form/backupdb.aspx?db=true&dir=false");
             Assert.AreEqual(1, Directory.GetFiles(Site.File("oqsssystembackfile")).Length);
-            Assert.AreEqual("清除完成", b.Get("form/getbackupfilelist.aspx?a=delall"));
+            Assert.AreEqual("清除完成", b.Get("form/getbackupfilelist.aspx?a=delall&f=" + Uri.EscapeDataString("?" + b.Get("form/getbackupfilelist.aspx").Split('?')[1])));
             Assert.AreEqual(0, Directory.GetFiles(Site.File("oqsssystembackfile")).Length);
         }
 
@@ -187,6 +193,12 @@ namespace ZENTERENTests
             Browser b = Browser.Admin();
             int fid = Survey.Publish(b, Survey.Xml("sj update"));
             Site.Sql("DROP TABLE Z" + fid + ";CREATE TABLE Z" + fid + "(ID INTEGER PRIMARY KEY AUTOINCREMENT,IP TEXT,F1 TEXT);");
+            Browser anon = new Browser();
+            anon.Get("form/update.aspx");
+            Assert.AreEqual(302, anon.Status);
+            Survey.AddUser("sj_update", "pw1", 2);
+            Assert.AreEqual("<R>Not Admin</R>", Browser.SignedIn("sj_update", "pw1").Get("form/update.aspx"));
+            StringAssert.DoesNotContain("Finger", Site.Sql("PRAGMA table_info(Z" + fid + ");"), "only the administrator upgrades");
             Assert.AreEqual("完成,更新了1个表。", b.Get("form/update.aspx"));
             StringAssert.Contains("|Finger|varchar(40)|", Site.Sql("PRAGMA table_info(Z" + fid + ");"));
             Assert.AreEqual("完成,更新了0个表。", b.Get("form/update.aspx"), "tables made by createSQL already have Finger");
