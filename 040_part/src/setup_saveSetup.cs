@@ -67,14 +67,14 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                     sReturn = testConn(sConn);
                     if (sReturn[0] == "OK")
                     {
-                        rootWebConfig1.ConnectionStrings.ConnectionStrings["Connection"].ConnectionString = sConn;
-                        rootWebConfig1.Save();
-
-                        // 成功！ 写入配置文件
-                        sReturn[1] = "第二步：创建了新数据库，并且数据库连接设置完成";
-                        rootWebConfig.Settings["Setup"].Value = "2";
                         try
                         {
+                            rootWebConfig1.ConnectionStrings.ConnectionStrings["Connection"].ConnectionString = sConn;
+                            rootWebConfig1.Save();
+
+                            // 成功！ 写入配置文件
+                            sReturn[1] = "第二步：创建了新数据库，并且数据库连接设置完成";
+                            rootWebConfig.Settings["Setup"].Value = "2";
                             rootWebConfig1.Save();
                         }
                         catch (Exception e1)
@@ -86,7 +86,7 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                 }
                 else// 使用旧数据库
                 {
-                    sConn = "Data Source=" + sData_Source
+                    sConn = "Provider=SQLOLEDB;Data Source=" + sData_Source
                      + ";Initial Catalog=" + sInitial_Catalog
                      + ";Persist Security Info=True;User ID=" + sUser_ID
                     + ";password=" + sPassword
@@ -111,6 +111,7 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                 OleDbConnection myconnection1 = new OleDbConnection(ConfigurationManager.ConnectionStrings["Connection"].ToString());
                 myconnection1.Open();
                 myconnection1.Close();
+                sReturn[0] = "OK";
                 rootWebConfig.Settings["Setup"].Value = "3";
                 rootWebConfig1.Save();
                 #endregion
