@@ -21,6 +21,11 @@ public partial class Form_DoFormXML : System.Web.UI.Page
         {
             strFormXML = getFormSource(UID, FID);
         }
+        // No form of this user with this id: the reply says so instead of loading an empty XML.
+        if (strFormXML == "")
+        {
+            ZENTERENUnits.tools.writeMessage("not data");
+        }
 
         XMLToText(strFormXML);
     }
