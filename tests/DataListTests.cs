@@ -172,11 +172,14 @@ namespace ZENTERENTests
             Assert.AreEqual(mids[4], Texts(b.Get(list + "&p=3"), "DataInfo/D/MID"));
             Assert.AreEqual(mids[4] + "," + mids[2] + "," + mids[0], Texts(b.Get(list + "&ps=5&DID=" + did), "DataInfo/D/MID"), "department filter");
 
-            // The e-mail list counts active members but its rows query takes every member (given SQL).
-            string[] all = Site.Sql("SELECT MID FROM GUTable ORDER BY MID DESC;").Split('\n');
-            int active = int.Parse(Site.Sql("SELECT COUNT(*) FROM GUTable WHERE Status=1;")), last = (active + 1) / 2;
+            // The e-mail list counts and lists the active members only; member information escapes its values.
+            Site.Sql("INSERT INTO GUTable(GUUserName,Name,Status,RegDate) VALUES('dl_off@dl.test','Lee & Co',0,'1/2/2026');");
+            string[] all = Site.Sql("SELECT MID FROM GUTable WHERE Status=1 ORDER BY MID DESC;").Split('\n');
+            int last = (all.Length + 1) / 2;
             Assert.AreEqual("dl_m4@dl.test,dl_m5@dl.test", Texts(b.Get("form/getMemberList_Email.aspx?ps=2&p=1"), "DataInfo/D/GUUserName"));
-            Assert.AreEqual(Slice(all, last, 2, active), Texts(b.Get("form/getMemberList_Email.aspx?ps=2&p=" + last), "DataInfo/D/MID"));
+            Assert.AreEqual(Slice(all, last, 2), Texts(b.Get("form/getMemberList_Email.aspx?ps=2&p=" + last), "DataInfo/D/MID"));
+            string off = Site.Sql("SELECT MID FROM GUTable WHERE GUUserName='dl_off@dl.test';");
+            Assert.AreEqual("Lee & Co", Load(b.Get("form/getmemberinformation.aspx?MID=" + off)).SelectSingleNode("R/name").InnerText);
 
             string info = b.Get("form/getmemberinformation.aspx?MID=" + mids[2]);
             StringAssert.StartsWith("<R><mid>" + mids[2] + "</mid><guusername>dl_m3@dl.test</guusername><name>Member 3</name><dep>" + did + "</dep>", info);

@@ -35,7 +35,7 @@ public partial class Form_getMemberInfo : System.Web.UI.Page
             for (int i = 0; i < dt.Columns.Count; i++)
             {
                 // Tags use lowercased column names, and DBNull values become empty elements.
-                str.Append("<" + dt.Columns[i].ColumnName.ToLower() + ">" + dt.Rows[0][i].ToString() + "</" + dt.Columns[i].ColumnName.ToLower() + ">");
+                str.Append("<" + dt.Columns[i].ColumnName.ToLower() + ">" + System.Security.SecurityElement.Escape(dt.Rows[0][i].ToString()) + "</" + dt.Columns[i].ColumnName.ToLower() + ">");
             }
         }
         str.Append("</R>");

@@ -54,6 +54,6 @@ public partial class Form_getMemberList_Email : System.Web.UI.Page,IRequiresSess
 
 
         //输出结果:<DataRoot>搜索其中的<data>转换为二维数组或ArrayList类型
-        tools.writeXMLStr(dp.getDataXML("SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> GUUserName,MID FROM GUTable ORDER BY MID DESC) T ORDER BY MID", geted_page));
+        tools.writeXMLStr(dp.getDataXML("SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> GUUserName,MID FROM GUTable WHERE Status=1 ORDER BY MID DESC) T ORDER BY MID", geted_page));
     }
 }
