@@ -42,7 +42,7 @@ namespace ZENTERENTests
                 case "rating": return new FormStatistics(fid, 1, 0, true).getRatingResult(int.Parse(arg));
                 // The pages' own createResult on a rating result.
                 case "getrating": return ((XmlDocument)Page(new Form_getRating(), arg)).OuterXml;
-                case "crating": return (string)Page(new Form_CRating(), arg, "Stat");
+                case "crating": return (string)Page(new Form_CRating(), arg, "Stat & Co");
                 default: return new IntersectAna(fid, 1, 1, int.Parse(arg)).getIntersectAna(1, int.Parse(arg));
             }
         }
@@ -160,6 +160,10 @@ namespace ZENTERENTests
             StringAssert.Contains("Your result", html);
             StringAssert.Contains("<legend style='font-weight:bold'>Grade</legend><div style='margin:5px' class='PointView'>得分:75</div>", html);
             StringAssert.Contains("class='BottomView'>Grade Pass at 75</div>", html);
+            // The survey and part names are shown as text.
+            StringAssert.Contains("class='TitleView'>Stat &amp; Co<br />", html);
+            html = Text("form/crating.aspx", "crating", pass.Replace("Name=\"Grade\"", "Name=\"Score &lt;60\""));
+            StringAssert.Contains("<legend style='font-weight:bold'>Score &lt;60</legend>", html);
         }
 
         [Test]

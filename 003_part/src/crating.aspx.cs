@@ -82,7 +82,7 @@ public class Form_CRating : System.Web.UI.Page
                 object obj = ZENTERENUnits.SqlHelper.GetSingle("SELECT TOP 1 ID FROM Z" + FID.ToString() + " WHERE GUID=" + GUID.ToString());
                 if (obj != null)
                 {
-                    dataID = Convert.ToInt32(dataID);
+                    dataID = Convert.ToInt32(obj);
                 }
                 else
                 {
@@ -118,7 +118,7 @@ public class Form_CRating : System.Web.UI.Page
         xmld.LoadXml(s);
         XmlNodeList xmln = xmld.FirstChild.ChildNodes;
         sb.Append("<div style='width:700px;margin:auto auto;padding:10px'>");
-        sb.Append("<div style='' class='TitleView'>" + sFN + "<br />评分结果</div>");
+        sb.Append("<div style='' class='TitleView'>" + HttpUtility.HtmlEncode(sFN) + "<br />评分结果</div>");
         sb.Append("<div style='' class='HeadView'>" + xmln[0].FirstChild.InnerText + "</div>");
         XmlElement xmle;
         string otxt = xmln[1].FirstChild.InnerText;
@@ -126,7 +126,7 @@ public class Form_CRating : System.Web.UI.Page
         {
             xmle = (XmlElement)(xmln[i]);
             sb.Append("<fieldset style='margin:5px;padding:5px' class='BodyView'>" +
-                "<legend style='font-weight:bold'>" + xmle.GetAttribute("Name") + "</legend>" +
+                "<legend style='font-weight:bold'>" + HttpUtility.HtmlEncode(xmle.GetAttribute("Name")) + "</legend>" +
                 "<div style='margin:5px' class='PointView'>得分:" + xmle.GetAttribute("Point") + "</div>" +
                 "<div style='margin:5px' class='ResultView'>" + xmle.InnerText + "</div></fieldset>");
             otxt = otxt.Replace("[$Result" + Convert.ToString(i - 1) + "$]", xmle.InnerText);
@@ -154,6 +154,6 @@ public class Form_CRating : System.Web.UI.Page
             ss[5] = dt.Rows[0]["LogicDel"].ToString();
             ss[6] = dt.Rows[0]["DataNum"].ToString();
         }
-        return ss;
+        return dt.Rows.Count == 1 ? ss : null;
     }
 }
