@@ -127,7 +127,7 @@ public class Form_getSingleData_CStat : System.Web.UI.Page
                 {
                     DataPage dp = new DataPage(10, "SELECT COUNT(0) FROM Form WHERE UID=" + UserID.ToString() + " AND EditStatus=2");
                     string FormsList = dp.getDataXML("SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> FID,FormName,EditStatus,CreateDate,ActiveStatus FROM Form " +
-                        " WHERE " +
+                        " WHERE UID=" + UserID.ToString() + " AND " +
                         " EditStatus=2 " +
                         " ORDER BY FID DESC) T ORDER BY FID", 1);
                      XmlDocument xmlDoc = new XmlDocument();
@@ -182,7 +182,7 @@ public class Form_getSingleData_CStat : System.Web.UI.Page
             FormInfo[5] = FormInfoDT.Rows[0]["LogicDel"].ToString();
             FormInfo[6] = FormInfoDT.Rows[0]["DataNum"].ToString();
         }
-        return FormInfo;
+        return FormInfoDT.Rows.Count == 1 ? FormInfo : null;
     }
 
 }

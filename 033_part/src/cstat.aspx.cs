@@ -121,7 +121,7 @@ public partial class Form_getstat_CStat : System.Web.UI.Page
     
     /// <summary>
     /// Returns seven values in the SELECT column order, which Page_Load reads by index. When no row
-    /// matches, every slot stays null.
+    /// matches, it returns null.
     /// </summary>
     protected string[] getFormInfo(int FID)
     {
@@ -138,6 +138,6 @@ public partial class Form_getstat_CStat : System.Web.UI.Page
             formbaseinfo[5] = dt.Rows[0]["LogicDel"].ToString();
             formbaseinfo[6] = dt.Rows[0]["DataNum"].ToString();
         }
-        return formbaseinfo;
+        return dt.Rows.Count == 1 ? formbaseinfo : null;
     }
 }
