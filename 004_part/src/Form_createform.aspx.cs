@@ -68,7 +68,7 @@ public partial class Form_createform : System.Web.UI.Page
                 }
                 catch (Exception SQLErr)
                 {
-                    Response.Write("create table error<hr>" + SQLErr.ToString());
+                    tools.writeMessage("create table error<hr>" + SQLErr.ToString());
                 }
             }
             Response.Write("ok|" + sAccessPath);

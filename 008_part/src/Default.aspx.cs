@@ -67,7 +67,7 @@ public partial class User_Default : System.Web.UI.Page, IRequiresSessionState
         string sServer = System.Net.Dns.GetHostByName("").HostName;
         // The host's full DNS name must end with the configured domain, compared
         // case-insensitively, or domain sign-on is refused.
-        if (sServer.Substring(sServer.Length - sDomain.Length).ToLower() != sDomain.ToLower())
+        if (sServer.Length < sDomain.Length || sServer.Substring(sServer.Length - sDomain.Length).ToLower() != sDomain.ToLower())
         {
             return "ZENTEREN Not Inside";
         }
@@ -78,6 +78,8 @@ public partial class User_Default : System.Web.UI.Page, IRequiresSessionState
             DirectorySearcher ds = new DirectorySearcher(de);
             ds.Filter = "SAMAccountName=" + sUser;
             SearchResult res = ds.FindOne();
+            ds.Dispose();
+            de.Dispose();
             if (res == null)
             {
                 RetString = "Not User";

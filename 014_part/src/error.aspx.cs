@@ -15,8 +15,8 @@ public class Form_error : System.Web.UI.Page {
         try {
             code = Convert.ToInt32(Request["code"]);
         } catch {
-            // Non-numeric or overflowing input lands here. Slot 198 has no text assigned.
-            code = 198;
+            // Non-numeric or overflowing input lands here and gets the unknown-error text.
+            code = 199;
         }
         // The range check keeps the index inside the 200-slot array. A missing parameter converts
         // to 0 and so maps to 199, the unknown-error text.

@@ -73,7 +73,7 @@ using System.Text;
             while (objReader.Read()) {
                 sb.Append("<F" +
                     "  SID='" + objReader[0] + "'" +
-                    " SN='" + objReader[1] + "'" +
+                    " SN='" + System.Security.SecurityElement.Escape(objReader[1].ToString()) + "'" +
                     "  Status='" + objReader[2] + "'" +
                     "  Active='" + objReader[3] + "'" +
                     "  CreateDate='" + objReader[4] + "'></F>");
