@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Xml;
 using NUnit.Framework;
 using ZENTERENUnits;
@@ -28,7 +29,7 @@ namespace ZENTERENTests
             Survey.Answer(fid, 5, "7,9", "Ann", 30);
             Survey.Answer(fid, 6, "8", "Bob & <Co>", 40);
             Survey.Answer(fid, 5, "9", "Cy", 50);
-            Site.Sql("UPDATE Z" + fid + " SET GUID=" + mid + " WHERE ID=2;");
+            Site.Sql("UPDATE Z" + fid + " SET GUID=" + mid + ",Finger='fp2' WHERE ID=2;");
         }
 
         public static string List(int fid, int size, int page, bool member, string cond)
@@ -36,9 +37,24 @@ namespace ZENTERENTests
             return new AnswerData(fid, 1).getAnswerDataList(size, page, true, member, cond);
         }
 
-        public static string Single(int fid, string cond, int index, int id, bool count)
+        public static string Single(int fid, string cond, int index, int id, bool count, string finger)
         {
-            return new AnswerData(fid, 1).getSingleData(cond, index, id, "", count);
+            return new AnswerData(fid, 1).getSingleData(cond, index, id, finger, count);
+        }
+
+        /// <summary>The IDs that getSQL's paging query reads with part [part] of analyzeCondition(cond, getData).</summary>
+        public static string Paged(int fid, bool member, bool getData, int part, string cond)
+        {
+            string sql = new AnswerData(fid, 1).getSQL(member, new string[0], AnswerData.analyzeCondition(cond, getData)[part]);
+            List<string> ids = new List<string>();
+            foreach (DataRow r in SqlHelper.Query(sql.Replace("<$TopNum$>", "10").Replace("<$GetNum$>", "10")).Tables[0].Rows) ids.Add(r["ID"].ToString());
+            return string.Join(",", ids.ToArray());
+        }
+
+        public static string Fields(int fid, string items)
+        {
+            XmlDocument d = Load("<F><P>" + items + "</P></F>");
+            return new AnswerData(fid, 1).getField(d.DocumentElement.ChildNodes);
         }
 
         public static string Export(int fid, bool code, int max)
@@ -71,9 +87,14 @@ namespace ZENTERENTests
             return InProcess.Call("form/getanswerdata.aspx", "fid=" + fid, typeof(AnswerDataTests), "List", fid, size, page, member, cond);
         }
 
-        string CallSingle(string cond, int index, int id, bool count)
+        string CallSingle(string cond, int index, int id, bool count, string finger = "")
         {
-            return InProcess.Call("form/getsingledata.aspx", "FID=" + fid, typeof(AnswerDataTests), "Single", fid, cond, index, id, count);
+            return InProcess.Call("form/getsingledata.aspx", "FID=" + fid, typeof(AnswerDataTests), "Single", fid, cond, index, id, count, finger);
+        }
+
+        string CallPaged(bool member, bool getData, int part, string cond)
+        {
+            return InProcess.Call("form/getanswerdata.aspx", "fid=" + fid, typeof(AnswerDataTests), "Paged", fid, member, getData, part, cond);
         }
 
         [Test]
@@ -99,6 +120,16 @@ namespace ZENTERENTests
             root = Load(CallList(10, 1, true, "0*GUUserName|0|ad_member|0")).DocumentElement;
             Assert.AreEqual("1", root.GetAttribute("RecordCount"));
             Assert.AreEqual("Bob & <Co>", Texts(root, "DataList/D/F3"));
+
+            // The paging queries run with either part of a condition, on a plain or a member form.
+            const string Member = "0*GUUserName|0|ad_member|0";
+            Assert.AreEqual("1,3", CallPaged(false, false, 0, Males));
+            Assert.AreEqual("2", CallPaged(true, false, 0, Member));
+            Assert.AreEqual("2", CallPaged(true, true, 1, Member));
+
+            // The field list of the items, an IT 27 item's field followed by its input fields.
+            Assert.AreEqual("F1,F5,F5_Input_6,F5_Input_7,F3,", InProcess.Call("form/getanswerdata.aspx", "", typeof(AnswerDataTests), "Fields", fid,
+                "<I IID=\"1\" IT=\"4\"/><I IID=\"5\" IT=\"27\"><OG><O OID=\"6\"/><O OID=\"7\"/></OG></I><I IID=\"3\" IT=\"1\"/>"));
         }
 
         [Test]
@@ -115,6 +146,8 @@ namespace ZENTERENTests
             Assert.IsFalse(root.HasAttribute("RecordCount"));
             Assert.AreEqual("1|7,9|Ann", Texts(root, "DataList/D/ID") + "|" + Texts(root, "DataList/D/F2") + "|" + Texts(root, "DataList/D/F3"));
             Assert.AreEqual("", Texts(Load(CallSingle("", 1, 99, false)), "Root/DataList/D/ID"));
+
+            Assert.AreEqual("2", Texts(Load(CallSingle("", 0, 0, false, "fp2")), "Root/DataList/D/ID"), "by fingerprint");
 
             root = Load(CallSingle(Males, 2, 0, true)).DocumentElement;
             Assert.AreEqual("2", root.GetAttribute("RecordCount"));
@@ -157,6 +190,33 @@ namespace ZENTERENTests
             Assert.AreEqual(4, rows.Count);
             StringAssert.StartsWith("2|" + mid + "|127.0.0.1|12/13/2026 10:00:00|0|0|F||P||Bob & <Co>|40|", rows[2]);
             StringAssert.StartsWith("3|0|127.0.0.1|12/13/2026 10:00:00|0|0|M|||PL|Cy|50|", rows[3]);
+        }
+
+        [Test]
+        public void ExportKeepsRankingAndGridCellsUnderTheirHeads()
+        {
+            // An unanswered ranking item (IT 12, two options) takes its 2x2 cells before the member cells.
+            Browser b = Browser.Admin();
+            int rank = Survey.Publish(b, Survey.Xml("Rank").Replace("OID=\"9\" PageNum", "OID=\"12\" PageNum").Replace("</P>",
+                "<I IID=\"10\" IT=\"12\" IN=\"Rank\" PageNo=\"1\" DF=\"\" OS=\"11,12\" SI=\"\" SO=\"\" BT=\"\"><IH></IH><IC></IC><IS></IS>" +
+                "<OG><O OID=\"11\">X</O><O OID=\"12\">Y</O></OG><SIG></SIG><SOG></SOG></I></P>"));
+            Survey.Answer(rank, 5, "7", "Di", 20);
+            List<string> rows = Rows(InProcess.Call("form/exportdata.aspx", "fid=" + rank, typeof(AnswerDataTests), "Export", rank, false, 10000));
+            Assert.AreEqual("X|Y", rows[1]);
+            Assert.AreEqual("1|0|127.0.0.1|12/13/2026 10:00:00|0|0|Male|Apple|||Di|20|||||||", rows[3]);
+
+            // A grid item (IT 20, published with the licence) has its sub items on the second header row, its options on the third.
+            int grid = Survey.Publish(b, Survey.Xml("Grid"));
+            string path = Site.File("form/ud/u1/f" + grid + ".cs");
+            XmlDocument f = new XmlDocument();
+            f.Load(path);
+            f.DocumentElement.SetAttribute("OID", "14");
+            f.SelectSingleNode("F/P").InnerXml += "<I IID=\"10\" IT=\"20\" IN=\"Grid\" PageNo=\"1\" DF=\"\" OS=\"11,12\" SI=\"13,14\" SO=\"\" BT=\"\">" +
+                "<OG><O OID=\"11\">Good</O><O OID=\"12\">Bad</O></OG><SIG><S SIID=\"13\">Tea</S><S SIID=\"14\">Milk</S></SIG><SOG></SOG></I>";
+            f.Save(path);
+            rows = Rows(InProcess.Call("form/exportdata.aspx", "fid=" + grid, typeof(AnswerDataTests), "Export", grid, false, 10000));
+            Assert.AreEqual("Tea|Milk", rows[1]);
+            Assert.AreEqual("Apple|Pear|Plum|Good|Bad|输入项|Good|Bad|输入项", rows[2]);
         }
 
         [Test]

@@ -278,7 +278,7 @@ namespace ZENTERENUnits
                 if (flag)
                 {
                     strArray4[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.MID WHERE " + str3 + " ";
-                    strArray4[1] = strArray4[1];
+                    strArray4[1] = strArray4[0];
                 }
                 else
                 {
@@ -289,7 +289,7 @@ namespace ZENTERENUnits
             }
             if (flag)
             {
-                strArray4[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.GUID MID " + str3 + " ";
+                strArray4[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.MID WHERE " + str3 + " ";
                 strArray4[1] = strArray4[0];
                 return strArray4;
             }
@@ -388,7 +388,7 @@ namespace ZENTERENUnits
             {
                 return new DataTable();
             }
-            // The member form query also carries a filter, since the plain one has no place for it.
+            // The member form query also carries a filter, since the filter brings its own member join.
             string sSQL = (isGetMemberInfo || (sWhere != "")) ? this.getSQL(true, isGetMemberInfo ? sMemberField.Split(new char[] { ',' }) : new string[0], sWhere) : this.getSQL(false, null, "");
             return SqlHelper.Query(sSQL.Replace("<$TopNum$>", iTopNum.ToString()).Replace("<$GetNum$>", iGetNum.ToString())).Tables[0];
         }
@@ -503,7 +503,7 @@ namespace ZENTERENUnits
 
                         case "26":
                         case "27":
-                            builder.Append("F" + str);
+                            builder.Append("F" + str + ",");
                             list2 = list[num2].FirstChild.ChildNodes;
                             for (int num3 = 0; num3 < list2.Count; num3++)
                             {
@@ -548,7 +548,7 @@ namespace ZENTERENUnits
                     }
                 }
             }
-            return "";
+            return builder.ToString();
         }
 
         public XmlDocument xmlDoc_
@@ -811,7 +811,6 @@ namespace ZENTERENUnits
                     case 8:
                     case 9:
                     case 10:
-                    case 20:
                     case 21:
                     case 22:
                     case 26:
@@ -824,6 +823,7 @@ namespace ZENTERENUnits
                     case 16:
                     case 18:
                     case 19:
+                    case 20:
                     case 24:
                         return 3;
                 }
@@ -859,7 +859,7 @@ namespace ZENTERENUnits
             {
                 // The <$TopNum$> and <$GetNum$> markers are left in the text for the caller to
                 // replace.
-                str = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + sCondition + " AS Z ORDER BY ID DESC) T ORDER BY ID";
+                str = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
             }
             else
             {
@@ -890,7 +890,7 @@ namespace ZENTERENUnits
             string str = "";
             if (!isMemberForm)
             {
-                str = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + sCondition + " AS Z ORDER BY ID ) T ORDER BY ID DESC";
+                str = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID ) T ORDER BY ID DESC";
             }
             else
             {
@@ -920,7 +920,7 @@ namespace ZENTERENUnits
             {
                 // For a form that is not a member form, only iIndex is used. ID and sFinger have
                 // no effect.
-                str = "SELECT TOP 1 * FROM (SELECT TOP " + iIndex.ToString() + " Z.* FROM Z" + this.FID.ToString() + sCondition + " AS Z ORDER BY ID DESC) T ORDER BY ID";
+                str = "SELECT TOP 1 * FROM (SELECT TOP " + iIndex.ToString() + " Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
             }
             else
             {
@@ -943,7 +943,7 @@ namespace ZENTERENUnits
                     {
                         // A null sFinger is treated as empty, and quotes are doubled before the
                         // value is embedded.
-                        sCondition = "  AS Z LEFT OUTER JOIN GUTable AS G ON Z.Finger='" + (sFinger ?? "").Replace("'", "''") + "'";
+                        sCondition = "  AS Z LEFT OUTER JOIN GUTable AS G ON Z.GUID=G.MID WHERE Z.Finger='" + (sFinger ?? "").Replace("'", "''") + "'";
                     }
                 }
                 else
@@ -1009,6 +1009,9 @@ namespace ZENTERENUnits
                 }
                 catch (Exception)
                 {
+                    // A field missing from the row is written as missing, not as the previous
+                    // field's value.
+                    strA = null;
                 }
                 int num3 = num2;
                 switch (num3)
@@ -1116,7 +1119,10 @@ namespace ZENTERENUnits
                             string str10 = string.Join(",", strArray5);
                             if (strA == "")
                             {
-                                builder.Append(string.Join("", strArray5));
+                                for (int k = 0; k < strArray4.Length; k++)
+                                {
+                                    builder.Append(string.Join("", strArray5));
+                                }
                                 continue;
                             }
                             for (int k = 0; k < strArray4.Length; k++)
