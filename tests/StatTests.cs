@@ -169,13 +169,27 @@ namespace ZENTERENTests
         [Test]
         public void CrossAnalysisCountsAnswersByRowAndColumnOption()
         {
+            // An option text with markup characters.
+            string path = Site.File("form/ud/u1/f" + fid + ".cs"), saved = File.ReadAllText(path);
+            XmlDocument f = new XmlDocument();
+            f.Load(path);
+            f.SelectSingleNode("F/P/I[@IID='1']/OG/O[@OID='6']").InnerText = "Female & 'other' <x>";
+            f.Save(path);
+
             XmlElement i = Call("form/getintersect.aspx", "intersect", "2");
             Assert.AreEqual("1_2|Gender|Fruits", i.GetAttribute("ID") + "|" + i.GetAttribute("INRow") + "|" + i.GetAttribute("INCol"));
             string s = "";
             foreach (XmlElement c in i.SelectNodes("Row/Col"))
                 s += ((XmlElement)c.ParentNode).GetAttribute("OID") + ":" + c.GetAttribute("OID") + "=" + c.GetAttribute("Num") + " ";
             Assert.AreEqual("5:7=1 5:8=0 5:9=2 6:7=0 6:8=1 6:9=0 ", s);
-            Assert.IsTrue(File.Exists(Site.File("form/ud/u1/intersect_" + fid + ".cs")));
+            Assert.AreEqual("Female & 'other' <x>", ((XmlElement)i.SelectSingleNode("Row[@OID='6']")).GetAttribute("Name"));
+
+            // A second cross analysis is kept beside the first in the cache file.
+            Assert.AreEqual("1_4", Call("form/getintersect.aspx", "intersect", "4").GetAttribute("ID"));
+            XmlDocument cache = new XmlDocument();
+            cache.Load(Site.File("form/ud/u1/intersect_" + fid + ".cs"));
+            Assert.AreEqual(2, cache.SelectNodes("F/I[@ID='1_2' or @ID='1_4']").Count);
+            File.WriteAllText(path, saved);
         }
 
         [Test]

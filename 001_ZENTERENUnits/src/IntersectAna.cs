@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
+using System.Security;
 using System.IO;
 namespace ZENTERENUnits
 {
@@ -100,7 +101,7 @@ namespace ZENTERENUnits
             int iIND = 0;
             int iISubD = 0;
 
-            sbIntersect.Append("<I ID='" + RowIID1 + "_" + ColumnIID1 + "' IIDRow='" + RowIID1 + "' IIDCol='" + ColumnIID1 + "'  ITRow='" + RowIT + "'   ITCol='" + ColumnIT + "' INRow='" + xeRowIID.GetAttribute("IN") + "' INCol='" + xeColumnIID.GetAttribute("IN") + "'>");
+            sbIntersect.Append("<I ID='" + RowIID1 + "_" + ColumnIID1 + "' IIDRow='" + RowIID1 + "' IIDCol='" + ColumnIID1 + "'  ITRow='" + RowIT + "'   ITCol='" + ColumnIT + "' INRow='" + SecurityElement.Escape(xeRowIID.GetAttribute("IN")) + "' INCol='" + SecurityElement.Escape(xeColumnIID.GetAttribute("IN")) + "'>");
 
             string strNum = "";
             XmlNodeList xnlRowI = RowIID.FirstChild.ChildNodes;
@@ -134,7 +135,7 @@ namespace ZENTERENUnits
                         }
 
                        
-                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "' Name='" + xeI.InnerText + "'>");
+                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "' Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
                        
 
                         dtTempI = SqlHelper.Query("SELECT F" + ColumnIID1 + ",COUNT(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE  " + strWhereSql + " GROUP BY F" + ColumnIID1).Tables[0];
@@ -148,7 +149,7 @@ namespace ZENTERENUnits
                                     strNum = dtTempI.Rows[iIND][1].ToString();
                                 }
                             }
-                            sbIntersect.Append("<Col OID='" + ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID") + "' Num='" + strNum + "'>" + xnlSubC[iColumnNodeCount].InnerText + "</Col>");
+                            sbIntersect.Append("<Col OID='" + ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID") + "' Num='" + strNum + "'>" + SecurityElement.Escape(xnlSubC[iColumnNodeCount].InnerText) + "</Col>");
                         }
                         sbIntersect.Append("</Row>");
 
@@ -165,7 +166,7 @@ namespace ZENTERENUnits
                     #region
                     for (iRowNodeCount = 0; iRowNodeCount < xnlRowI.Count; iRowNodeCount++)
                     {
-                        sbIntersect.Append("<Row OID='" + ((XmlElement)xnlRowI[iRowNodeCount]).GetAttribute("OID") + "'    Name='" + xnlRowI[iRowNodeCount].InnerText + "'>");
+                        sbIntersect.Append("<Row OID='" + ((XmlElement)xnlRowI[iRowNodeCount]).GetAttribute("OID") + "'    Name='" + SecurityElement.Escape(xnlRowI[iRowNodeCount].InnerText) + "'>");
                         for (iColumnNodeCount = 0; iColumnNodeCount < xnlSubC.Count; iColumnNodeCount++)
                         {
                             xeI = (XmlElement)xnlSubC[iColumnNodeCount];
@@ -179,7 +180,7 @@ namespace ZENTERENUnits
                             }
                             strNum = SqlHelper.GetSingle("SELECT COUNT(1) FROM Z" + this.FID + " WHERE " + strWhereSql + "  AND ','+F" + ColumnIID1 + "+',' LIKE '%," + xeI.GetAttribute("OID") + ",%'").ToString();
 
-                            sbIntersect.Append("<Col OID='" + xeI.GetAttribute("OID") + "' Num='" + strNum + "'>" + xeI.InnerText + "</Col>");
+                            sbIntersect.Append("<Col OID='" + xeI.GetAttribute("OID") + "' Num='" + strNum + "'>" + SecurityElement.Escape(xeI.InnerText) + "</Col>");
 
                         }
                         sbIntersect.Append("</Row>");
@@ -204,18 +205,24 @@ namespace ZENTERENUnits
                             strWhereSql = "','+F" + RowIID1 + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
                         }
 
-                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + xeI.InnerText + "'>");
+                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
                         drTemp = SqlHelper.ExecuteReader("SELECT MAX(F" + ColumnIID1 + "),MIN(F" + ColumnIID1 + "),AVG(F" + ColumnIID1 + "),SUM(F" + ColumnIID1 + "),VAR(F" + ColumnIID1 + "),STDEVP(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE " + strWhereSql);
-                        if (drTemp.Read())
+                        try
                         {
-                            sbIntersect.Append("<Col Num='" + drTemp[0].ToString() + "' ID='Max'>最大值</Col>");
-                            sbIntersect.Append("<Col Num='" + drTemp[1].ToString() + "' ID='Min'>最小值</Col>");
-                            sbIntersect.Append("<Col Num='" + drTemp[2].ToString() + "' ID='Avg'>均值</Col>");
-                            sbIntersect.Append("<Col Num='" + drTemp[3].ToString() + "' ID='Sum'>合计</Col>");
-                            sbIntersect.Append("<Col Num='" + drTemp[4].ToString() + "' ID='Var'>方差</Col>");
-                            sbIntersect.Append("<Col Num='" + drTemp[5].ToString() + "' ID='STDEVP'>标准差</Col>");
+                            if (drTemp.Read())
+                            {
+                                sbIntersect.Append("<Col Num='" + drTemp[0].ToString() + "' ID='Max'>最大值</Col>");
+                                sbIntersect.Append("<Col Num='" + drTemp[1].ToString() + "' ID='Min'>最小值</Col>");
+                                sbIntersect.Append("<Col Num='" + drTemp[2].ToString() + "' ID='Avg'>均值</Col>");
+                                sbIntersect.Append("<Col Num='" + drTemp[3].ToString() + "' ID='Sum'>合计</Col>");
+                                sbIntersect.Append("<Col Num='" + drTemp[4].ToString() + "' ID='Var'>方差</Col>");
+                                sbIntersect.Append("<Col Num='" + drTemp[5].ToString() + "' ID='STDEVP'>标准差</Col>");
+                            }
                         }
-                        drTemp.Close();
+                        finally
+                        {
+                            drTemp.Close();
+                        }
                         sbIntersect.Append("</Row>");
 
                     }
@@ -237,11 +244,11 @@ namespace ZENTERENUnits
                         {
                             strWhereSql = "','+F" + RowIID1 + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
                         }
-                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + xeI.InnerText + "'>");
+                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
                         for (iISubD = 0; iISubD < xnlSubC1.Count; iISubD++)
                         {
                             ColumnIID1 = ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID");
-                            sbIntersect.Append("<SubRow IID='" + ColumnIID1 + "' IN='" + xnlSubC1[iISubD].InnerText + "'>");
+                            sbIntersect.Append("<SubRow IID='" + ColumnIID1 + "' IN='" + SecurityElement.Escape(xnlSubC1[iISubD].InnerText) + "'>");
                             dtTempI = SqlHelper.Query("SELECT F" + ColumnIID1 + ",COUNT(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE  " + strWhereSql + " GROUP BY F" + ColumnIID1).Tables[0];
                             for (iColumnNodeCount = 0; iColumnNodeCount < xnlSubC.Count; iColumnNodeCount++)
                             {
@@ -253,7 +260,7 @@ namespace ZENTERENUnits
                                         strNum = dtTempI.Rows[iIND][1].ToString();
                                     }
                                 }
-                                sbIntersect.Append("<Col OID='" + ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID") + "' Num='" + strNum + "'>" + xnlSubC[iColumnNodeCount].InnerText + "</Col>");
+                                sbIntersect.Append("<Col OID='" + ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID") + "' Num='" + strNum + "'>" + SecurityElement.Escape(xnlSubC[iColumnNodeCount].InnerText) + "</Col>");
                             }
                             sbIntersect.Append("</SubRow>");
                         }
@@ -268,7 +275,7 @@ namespace ZENTERENUnits
                     {
 
                         xeI = (XmlElement)xnlRowI[iRowNodeCount];
-                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + xeI.InnerText + "'>");
+                        sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
                         for (iISubD = 0; iISubD < xnlSubC1.Count; iISubD++)
                         {
                             ColumnIID1 = ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID");
@@ -283,17 +290,23 @@ namespace ZENTERENUnits
 
                             drTemp = SqlHelper.ExecuteReader("SELECT MAX(F" + ColumnIID1 + "),MIN(F" + ColumnIID1 + "),AVG(F" + ColumnIID1 + "),SUM(F" + ColumnIID1 + "),VAR(F" + ColumnIID1 + "),STDEVP(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE " + strWhereSql);
 
-                            sbIntersect.Append("<SubRow SIID='" + ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID") + "' IN='" + xnlSubC1[iISubD].InnerText + "'>");
-                            if (drTemp.Read())
+                            sbIntersect.Append("<SubRow SIID='" + ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID") + "' IN='" + SecurityElement.Escape(xnlSubC1[iISubD].InnerText) + "'>");
+                            try
                             {
-                                sbIntersect.Append("<Col Num='" + drTemp[0].ToString() + "' ID='Max'>最大值</Col>");
-                                sbIntersect.Append("<Col Num='" + drTemp[1].ToString() + "' ID='Min'>最小值</Col>");
-                                sbIntersect.Append("<Col Num='" + drTemp[2].ToString() + "' ID='Avg'>均值</Col>");
-                                sbIntersect.Append("<Col Num='" + drTemp[3].ToString() + "' ID='Sum'>合计</Col>");
-                                sbIntersect.Append("<Col Num='" + drTemp[4].ToString() + "' ID='Var'>方差</Col>");
-                                sbIntersect.Append("<Col Num='" + drTemp[5].ToString() + "' ID='STDEVP'>标准差</Col>");
+                                if (drTemp.Read())
+                                {
+                                    sbIntersect.Append("<Col Num='" + drTemp[0].ToString() + "' ID='Max'>最大值</Col>");
+                                    sbIntersect.Append("<Col Num='" + drTemp[1].ToString() + "' ID='Min'>最小值</Col>");
+                                    sbIntersect.Append("<Col Num='" + drTemp[2].ToString() + "' ID='Avg'>均值</Col>");
+                                    sbIntersect.Append("<Col Num='" + drTemp[3].ToString() + "' ID='Sum'>合计</Col>");
+                                    sbIntersect.Append("<Col Num='" + drTemp[4].ToString() + "' ID='Var'>方差</Col>");
+                                    sbIntersect.Append("<Col Num='" + drTemp[5].ToString() + "' ID='STDEVP'>标准差</Col>");
+                                }
                             }
-                            drTemp.Close();
+                            finally
+                            {
+                                drTemp.Close();
+                            }
                             sbIntersect.Append("</SubRow>");
 
                         }
@@ -326,7 +339,8 @@ namespace ZENTERENUnits
             {
                 strIntersect = this.doIntersectAna(Row1, Column1);
                 string strPath = this.getUserServerPath("a.htm", 1, this.UID) + "//intersect_" + FID.ToString() + ".cs";
-                base.createFile(strPath, strIntersect);
+                this.xmlIntersect.LastChild.InnerXml += strIntersect;
+                base.createFile(strPath, this.xmlIntersect.OuterXml);
             }
 
             return strIntersect;
@@ -375,6 +389,8 @@ namespace ZENTERENUnits
                 if (xeTemp.GetAttribute("DataVersion") != this.DataVersion.ToString())
                 {
                     xmlData.LastChild.InnerXml = "";
+                    xeTemp.SetAttribute("DataNum", this.DataNum.ToString());
+                    xeTemp.SetAttribute("DataVersion", this.DataVersion.ToString());
 
                 }
             }
