@@ -185,6 +185,7 @@ namespace ZENTERENTests
             Assert.AreEqual(1, Directory.GetFiles(Site.File("oqsssystembackfile")).Length);
             Assert.AreEqual("清除完成", b.Get("form/getbackupfilelist.aspx?a=delall&f=" + Uri.EscapeDataString("?" + b.Get("form/getbackupfilelist.aspx").Split('?')[1])));
             Assert.AreEqual(0, Directory.GetFiles(Site.File("oqsssystembackfile")).Length);
+            Assert.AreEqual("清除完成", b.Get("form/getbackupfilelist.aspx?a=delall"), "nothing left to delete");
         }
 
         [Test]

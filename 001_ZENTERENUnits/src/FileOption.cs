@@ -31,7 +31,8 @@ namespace ZENTERENUnits {
             if (sInput == "") {
                 return false;
             }
-            if(sFileTypeList_.IndexOf(sInput+".") < 0){
+            // A white list passes only the listed types, a black list only the others.
+            if((sFileTypeList_.IndexOf(sInput+".") < 0) == (sListMode_ != "black")){
                 return false;
             }
             return true;
@@ -175,7 +176,7 @@ namespace ZENTERENUnits {
         }
         public void delDirFile(string sPath) {
             string sFileList = getFileList(sPath, "");
-            string[] realpath = sFileList.Split('|');
+            string[] realpath = sFileList.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string mFile in realpath)
             {
                 delFile(sPath + mFile);
