@@ -222,6 +222,7 @@ public class ZENTERENFormXML
 				   "Prop_RecordIP|Prop_RecordDate|Prop_EnSubmitStatus|Prop_SubmitStatusText|Prop_FormClass|" +
 				   "Prop_IPStageLimit|Prop_IPStage|Prop_PreviousBtText|Prop_NextBtText|Prop_SubmitBtText";
 		string[] sArySwitchs = sArySwitch.Split('|');
+		string[] sAryValues = sSwitchValue.Split('|');
 		string[] sArySetValues = sSetValue.Split('|');
 		string[] sArySetTargets = sSetTarget.Split('|');
 		int j = 0, i = 0;
@@ -231,11 +232,11 @@ public class ZENTERENFormXML
 			{
 				if (sArySwitchs[i] == sArySetTargets[j])
 				{
-					sArySwitchs[i] = sArySetValues[j];
+					sAryValues[i] = sArySetValues[j];
 				}
 			}
 		}
-		return String.Join("|", sArySwitchs);
+		return String.Join("|", sAryValues);
 	}
 	public string xmlToJs(XmlDocument xml)
 	{
@@ -258,7 +259,7 @@ public class ZENTERENFormXML
 			sIID = xnePI.GetAttribute("IID");
 			sIT = xnePI.GetAttribute("IT");
             iList.Append(sIID + ",");
-            sb.Append("F.I[" + sIID + "]=[" + sIT + ",'"+ xnePI.GetAttribute("IN") + "',0," +
+            sb.Append("F.I[" + sIID + "]=[" + sIT + ",'"+ xnePI.GetAttribute("IN").Replace("\\", "\\\\").Replace("'", "\\'") + "',0," +
 				xnePI.GetAttribute("PageNo") + ",'" + xnePI.GetAttribute("DF") + "'," +
                 "'" + xnePI.GetAttribute("OS") + "','" + xnePI.GetAttribute("SI") + "','" +
 				xnePI.GetAttribute("SO") + "','"+ xnePI.GetAttribute("BT") + "'];\r\n");
@@ -314,7 +315,7 @@ public class ZENTERENFormXML
         StringBuilder sbString = new StringBuilder();
 		for (int i = 0; i < xnl.Count; i++)
 		{
-            sbString.Append("F.O[" + ((XmlElement)xnl[i]).Attributes[0].Value + "]=['" + xnl[i].InnerText + "'" + sIID);
+            sbString.Append("F.O[" + ((XmlElement)xnl[i]).Attributes[0].Value + "]=['" + xnl[i].InnerText.Replace("\\", "\\\\").Replace("'", "\\'") + "'" + sIID);
 		}
         return sbString.ToString();
 	}
@@ -325,7 +326,7 @@ public class ZENTERENFormXML
         StringBuilder sbString = new StringBuilder();
 		for (int i = 0; i < xnl.Count; i++)
 		{
-            sbString.Append("F.I[" + ((XmlElement)xnl[i]).Attributes[0].Value + "]=[" + sItemType + ",'" + xnl[i].Value + "'," + sParentIID);
+            sbString.Append("F.I[" + ((XmlElement)xnl[i]).Attributes[0].Value + "]=[" + sItemType + ",'" + xnl[i].InnerText.Replace("\\", "\\\\").Replace("'", "\\'") + "'," + sParentIID);
 		}
         return sbString.ToString();
 	}
