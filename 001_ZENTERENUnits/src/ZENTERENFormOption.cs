@@ -287,7 +287,7 @@ namespace ZENTERENUnits
             if (s[15] == "1")
             {
                 DateTime vDebut = Convert.ToDateTime(s[16]);
-                if (DateTime.Compare(DateTime.Now, vDebut) > 0)
+                if (DateTime.Compare(DateTime.Now, vDebut) < 0)
                 {
                     HttpContext.Current.Response.Redirect(sPath + "error.aspx?code=104");
                     HttpContext.Current.Response.End();
@@ -297,7 +297,7 @@ namespace ZENTERENUnits
             if (s[17] == "1")
             {
                 DateTime vFin = Convert.ToDateTime(s[18]);
-                if (DateTime.Compare(DateTime.Now, vFin) < 0)
+                if (DateTime.Compare(DateTime.Now, vFin) > 0)
                 {
                     HttpContext.Current.Response.Redirect(sPath + "error.aspx?code=105");
                     HttpContext.Current.Response.End();
