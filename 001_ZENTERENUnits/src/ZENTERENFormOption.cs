@@ -756,8 +756,8 @@ namespace ZENTERENUnits
                     examvalue = x.GetAttribute("value");
                     ischeck = "F" + x.GetAttribute("iid");
                     myexamvalue = HttpContext.Current.Request.Form["I" + x.GetAttribute("iid")];
-                    // A missing answer is treated as "". Numeric relations 4 to 7 would then throw
-                    // in Convert.ToDecimal.
+                    // A missing answer is treated as "", which meets none of the numeric relations 4
+                    // to 7.
                     if (string.IsNullOrEmpty(myexamvalue))
                         myexamvalue = "";
 
@@ -835,7 +835,7 @@ namespace ZENTERENUnits
                                         alResule.Add("0");
                                     break;
                                 case "4":
-                                    if (Convert.ToDecimal(myexamvalue) > Convert.ToDecimal(examvalue))
+                                    if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) > Convert.ToDecimal(examvalue))
                                     {
                                         itemOut += " (" + ischeck + " > " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
@@ -844,7 +844,7 @@ namespace ZENTERENUnits
                                         alResule.Add("0");
                                     break; 
                                 case "5":
-                                    if (Convert.ToDecimal(myexamvalue) >= Convert.ToDecimal(examvalue))
+                                    if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) >= Convert.ToDecimal(examvalue))
                                     {
                                         itemOut += " (" + ischeck + " >= " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
@@ -853,7 +853,7 @@ namespace ZENTERENUnits
                                         alResule.Add("0");
                                     break; 
                                 case "6":
-                                    if (Convert.ToDecimal(myexamvalue) < Convert.ToDecimal(examvalue))
+                                    if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) < Convert.ToDecimal(examvalue))
                                     {
                                         itemOut += " (" + ischeck + " < " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
@@ -862,7 +862,7 @@ namespace ZENTERENUnits
                                         alResule.Add("0");
                                     break; 
                                 case "7":
-                                    if (Convert.ToDecimal(myexamvalue) <= Convert.ToDecimal(examvalue))
+                                    if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) <= Convert.ToDecimal(examvalue))
                                     {
                                         itemOut += " (" + ischeck + " <= " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
@@ -989,7 +989,7 @@ namespace ZENTERENUnits
                     }                    
                 }
                 ///层间作答关系判断bResult是否为假
-                if (x.GetAttribute("Relation") == "0")
+                if (((XmlElement)xmlNodeList[i]).GetAttribute("Relation") == "0")
                 {
                     for (k = 0; k < alResule.Count; k++)
                     {
@@ -1016,10 +1016,10 @@ namespace ZENTERENUnits
                 {
                     if (bResul)
                     {
-                        // The trailing joiner is removed, and a leading one follows "0=0". Example
-                        // with AND: "WHERE 0=0 AND (F3='a') AND (F4='b')". The layer is full when
-                        // the count reaches QuotaNum.
-                        itemOut = "SELECT COUNT(1) FROM Z" + FID + " WHERE 0=0 " + itemIn + itemOut.Substring(0, itemOut.Length - itemIn.Length);
+                        // The trailing joiner is removed and the conditions are bracketed after "0=0".
+                        // Example with OR: "WHERE 0=0 AND ( (F3='a')  OR  (F4='b') )". The layer is
+                        // full when the count reaches QuotaNum.
+                        itemOut = "SELECT COUNT(1) FROM Z" + FID + " WHERE 0=0 AND (" + itemOut.Substring(0, itemOut.Length - itemIn.Length) + ")";
                         ArrayList alData = SqlHelper.QueryData(itemOut);
                         if (Convert.ToInt32(alData[0]) >= myQuotaNum)
                         {
