@@ -1125,7 +1125,7 @@ namespace ZENTERENUnits
                     xmlElement1 = (XmlElement)xmlNodeChild1[j];
                     // Only the first matching answer element adds its rp, and rp values add up
                     // across items. Example: rp 2 and rp 3 on two items give 5.
-                    if (htAnswer[((XmlElement)xmlNodeList1[i]).GetAttribute("id")].ToString() == xmlElement1.InnerText)
+                    if (Convert.ToString(htAnswer[((XmlElement)xmlNodeList1[i]).GetAttribute("id")]) == xmlElement1.InnerText)
                     {
                         FPV = FPV + Convert.ToInt32(xmlElement1.GetAttribute("rp"));
                         break;
