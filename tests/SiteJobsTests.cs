@@ -183,9 +183,10 @@ namespace ZENTERENTests
 
             b.Get("form/backupdb.aspx?db=true&dir=false");
             Assert.AreEqual(1, Directory.GetFiles(Site.File("oqsssystembackfile")).Length);
-            Assert.AreEqual("清除完成", b.Get("form/getbackupfilelist.aspx?a=delall&f=" + Uri.EscapeDataString("?" + b.Get("form/getbackupfilelist.aspx").Split('?')[1])));
+            Func<string> delAll = () => b.Get("form/getbackupfilelist.aspx?a=delall&f=" + Uri.EscapeDataString("?" + b.Get("form/getbackupfilelist.aspx").Split('?')[1]));
+            Assert.AreEqual("清除完成", delAll());
             Assert.AreEqual(0, Directory.GetFiles(Site.File("oqsssystembackfile")).Length);
-            Assert.AreEqual("清除完成", b.Get("form/getbackupfilelist.aspx?a=delall"), "nothing left to delete");
+            Assert.AreEqual("清除完成", delAll(), "nothing left to delete");
         }
 
         [Test]
