@@ -1,10 +1,9 @@
-# Builds the library (001), the page classes (002-069), the site's own controls and stubs/ into web/bin,
+# Builds the library (ZENTERENUnits/), the page and control classes (web/*/*.cs) and stubs/ into web/bin,
 # and the NUnit tests under tests/ into build/.
 MCS = mcs
 REFS = -r:System.Web.dll -r:System.Data.dll -r:System.Xml.dll -r:System.Configuration.dll -r:System.Drawing.dll \
        -r:System.DirectoryServices.dll -r:Mono.Data.Sqlite.dll -r:ICSharpCode.SharpZipLib.dll
-SRC = $(wildcard 001_ZENTERENUnits/src/*.cs) $(filter-out 001_%, $(wildcard 0[0-6][0-9]_*/src/*.cs)) \
-      $(filter-out web/form/f.cs, $(wildcard web/*/*.cs)) $(shell find stubs -name '*.cs')
+SRC = $(wildcard ZENTERENUnits/*.cs) $(filter-out web/form/f.cs, $(wildcard web/*/*.cs)) $(shell find stubs -name '*.cs')
 DLL = web/bin/ZENTEREN.dll
 TESTDLL = build/ZENTEREN.Tests.dll
 TESTSRC = $(wildcard tests/*.cs)
