@@ -4,7 +4,7 @@ using NUnit.Framework;
 
 namespace ZENTERENTests
 {
-    /// <summary>Sign-in, check code, sign-out, password change, limits and the administrator check (jobs 3-9).</summary>
+    /// <summary>Sign-in, check code, sign-out, password change, limits and the administrator check.</summary>
     [TestFixture]
     public class AuthTests
     {

@@ -11,8 +11,8 @@ using NUnit.Framework;
 namespace ZENTERENTests
 {
     /// <summary>
-    /// The database under the pages (issue 3) and the paged lists, departments, system information, IP-area rule and
-    /// new-answer e-mail (issue 5): jobs 11, 19, 20, 30, 32, 35-37, 39 and 21's IP rule.
+    /// The database under the pages and the paged lists, departments, system information, IP-area rule and
+    /// new-answer e-mail.
     /// </summary>
     [TestFixture]
     public class DataListTests

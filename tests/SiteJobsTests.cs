@@ -9,7 +9,7 @@ using NUnit.Framework;
 
 namespace ZENTERENTests
 {
-    /// <summary>Answer deletion, random samples, analysis headers, resource library, uploads, backup, upgrade, other pages (jobs 29-41).</summary>
+    /// <summary>Answer deletion, random samples, analysis headers, resource library, uploads, backup, upgrade, other pages.</summary>
     [TestFixture]
     public class SiteJobsTests
     {
