@@ -117,23 +117,23 @@ namespace ZENTERENUnits
                 return;
             }
             FID = fid;
-            object objA;
+            object objUID;
             // A uid of 0 means the owner is looked up from the form's published row
             // (EditStatus=2).
             if (uid == 0)
             {
                 string sSQL = "SELECT TOP 1 UID FROM Form WHERE FID=" + FID.ToString() + " AND EditStatus=2";
-                objA = SqlHelper.GetSingle(sSQL);
+                objUID = SqlHelper.GetSingle(sSQL);
                 // Only a DBNull result is caught here; a null from no rows would reach ToInt32 and
                 // give 0 rather than mark the form as missing.
-                if (System.Convert.IsDBNull(objA))
+                if (System.Convert.IsDBNull(objUID))
                 {
                     isHasForm = false;
                     return;
                 }
                 else
                 {
-                    uid = System.Convert.ToInt32(objA);
+                    uid = System.Convert.ToInt32(objUID);
                 }
             }
             UID = uid;
@@ -196,19 +196,19 @@ namespace ZENTERENUnits
         }
         public XmlDocument loadStatXMLFile(string sPath)
         {
-            XmlDocument xmlDoc = new XmlDocument();
+            XmlDocument xmlStat = new XmlDocument();
             // External entities and DTDs are not resolved when the file is loaded.
-            xmlDoc.XmlResolver = null;
-            System.IO.FileInfo f1 = new System.IO.FileInfo(sPath);
-            if (!f1.Exists)//如果文件不存在
+            xmlStat.XmlResolver = null;
+            System.IO.FileInfo fiStat = new System.IO.FileInfo(sPath);
+            if (!fiStat.Exists)//如果文件不存在
             {
-                xmlDoc.LoadXml(createStatXMLFile(sPath));
+                xmlStat.LoadXml(createStatXMLFile(sPath));
             }
             else
             {
-                xmlDoc.Load(sPath);
+                xmlStat.Load(sPath);
             }
-            return xmlDoc;
+            return xmlStat;
         }
         /// <summary>
         /// 仅仅生成大框架
@@ -241,11 +241,11 @@ namespace ZENTERENUnits
             }
             // A fixed GUUserName item, an empty FilterList and the M block are always appended
             // after the generated items, so every new template has them.
-            string sRe = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + sb.ToString() + "<I IID=\"GUUserName\" IT=\"0\" IN=\"答卷用户名\"></I><FilterList></FilterList><M>" + plist[1].InnerXml + "</M></F>";
+            string sStatXML = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + sb.ToString() + "<I IID=\"GUUserName\" IT=\"0\" IN=\"答卷用户名\"></I><FilterList></FilterList><M>" + plist[1].InnerXml + "</M></F>";
             // The file is written before the string is returned, so the next load reads it from
             // disk instead of rebuilding it.
-            createFile(sFilePath, sRe);
-            return sRe;
+            createFile(sFilePath, sStatXML);
+            return sStatXML;
         }
         /// <summary>
         /// 获取统计xml: the counts of all answers, kept in stat{FID}.cs and counted again when the
@@ -265,33 +265,33 @@ namespace ZENTERENUnits
         {
             XmlNodeList xlist = xml.SelectNodes("F/I/OG/O");
             XmlElement xn;
-            int index = 0;
-            int index1 = 0;
+            int iAttr = 0;
+            int iNode = 0;
             StringBuilder sb = new StringBuilder();
-            for (index1 = 0; index1 < xlist.Count; index1++)
+            for (iNode = 0; iNode < xlist.Count; iNode++)
             {
-                xn = (XmlElement)xlist[index1];
-                for (index = 1; index < xn.Attributes.Count; index++)
+                xn = (XmlElement)xlist[iNode];
+                for (iAttr = 1; iAttr < xn.Attributes.Count; iAttr++)
                 {
                     // The first attribute of each option is kept, and every later attribute, the
                     // counters, is reset to "0".
-                    sb.Append(xn.Attributes[index].Value = "0");
+                    sb.Append(xn.Attributes[iAttr].Value = "0");
                 }
             }
             xlist = xml.SelectNodes("F/I/SIG/SI");
-            for (index1 = 0; index1 < xlist.Count; index1++)
+            for (iNode = 0; iNode < xlist.Count; iNode++)
             {
-                xn = (XmlElement)xlist[index1];
-                for (index = 1; index < xn.Attributes.Count; index++)
+                xn = (XmlElement)xlist[iNode];
+                for (iAttr = 1; iAttr < xn.Attributes.Count; iAttr++)
                 {
                     // Sub-item values are cleared to empty rather than zeroed.
-                    sb.Append(xn.Attributes[index].Value = "");
+                    sb.Append(xn.Attributes[iAttr].Value = "");
                 }
             }
             xlist = xml.SelectNodes("F/I");
-            for (index1 = 0; index1 < xlist.Count; index1++)
+            for (iNode = 0; iNode < xlist.Count; iNode++)
             {
-                xn = (XmlElement)xlist[index1];
+                xn = (XmlElement)xlist[iNode];
                 // Only types 2 and 25 carry numeric summaries; the comma padding stops "2"
                 // matching "12" or "25" matching "125".
                 if (",2,25,".IndexOf("," + xn.GetAttribute("IT") + ",") >= 0)
@@ -354,9 +354,9 @@ namespace ZENTERENUnits
             {
                 return (XmlDocument)getStat().CloneNode(true);
             }
-            XmlDocument xmlDocA = (XmlDocument)xmlDoc.CloneNode(true);
-            doStat(xmlDocA, AnswerData.analyzeCondition(sCondition, true)[0]);
-            return xmlDocA;
+            XmlDocument xmlStat = (XmlDocument)xmlDoc.CloneNode(true);
+            doStat(xmlStat, AnswerData.analyzeCondition(sCondition, true)[0]);
+            return xmlStat;
         }
         /// <summary>
         /// Clears the counters of xml and counts the rows of Z{FID} (sCondition: the FROM tail
@@ -676,12 +676,12 @@ namespace ZENTERENUnits
             if (tools.checkFormAtUser(FID1, UID1))
             {
                 string sSQL = "DELETE FROM Z" + FID1.ToString() + " WHERE ID=" + ID.ToString();
-                int iA = SqlHelper.ExecuteSql(sSQL);
+                int iDeleted = SqlHelper.ExecuteSql(sSQL);
                 // The count drops by the rows actually deleted; the version is bumped so cached
                 // statistics are counted again.
-                sSQL = "UPDATE Form SET DataNum=DataNum-" + iA.ToString() + ",DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
+                sSQL = "UPDATE Form SET DataNum=DataNum-" + iDeleted.ToString() + ",DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
                 SqlHelper.ExecuteSql(sSQL);
-                return iA;
+                return iDeleted;
             }
             else
             {
@@ -709,12 +709,12 @@ namespace ZENTERENUnits
                     return 0;
                 }
                 string sSQL = "DELETE FROM Z" + FID1.ToString() + " WHERE ID IN(" + string.Join(",", idList.ToArray()) + ")";
-                int iA = SqlHelper.ExecuteSql(sSQL);
+                int iDeleted = SqlHelper.ExecuteSql(sSQL);
                 // The count drops by the rows actually deleted, and the version is bumped so
                 // cached statistics can be rebuilt.
-                sSQL = "UPDATE Form SET DataNum=DataNum-" + iA.ToString() + ",DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
+                sSQL = "UPDATE Form SET DataNum=DataNum-" + iDeleted.ToString() + ",DataVersion=DataVersion+1 WHERE FID=" + FID1.ToString();
                 SqlHelper.ExecuteSql(sSQL);
-                return iA;
+                return iDeleted;
             }
             else
             {

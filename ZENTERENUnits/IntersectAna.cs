@@ -85,28 +85,28 @@ namespace ZENTERENUnits
             return FormInfo;
         }
         #region 表间分析操作
-        public string doIntersectAna(int Row1, int Column1)
+        public string doIntersectAna(int iRowIID, int iColumnIID)
         {
             StringBuilder sbIntersect = new StringBuilder();
-            XmlNode RowIID = this.fromIIDgetNode(Row1);
-            XmlNode ColumnIID = this.fromIIDgetNode(Column1);
-            XmlElement xeRowIID = (XmlElement)RowIID;
-            XmlElement xeColumnIID = (XmlElement)ColumnIID;
-            int RowIT = Convert.ToInt32(xeRowIID.GetAttribute("IT"));
-            int ColumnIT = Convert.ToInt32(xeColumnIID.GetAttribute("IT"));
-            string RowIID1 = xeRowIID.GetAttribute("IID");
-            string ColumnIID1 = xeColumnIID.GetAttribute("IID");
+            XmlNode xnRowItem = this.fromIIDgetNode(iRowIID);
+            XmlNode xnColumnItem = this.fromIIDgetNode(iColumnIID);
+            XmlElement xeRowItem = (XmlElement)xnRowItem;
+            XmlElement xeColumnItem = (XmlElement)xnColumnItem;
+            int RowIT = Convert.ToInt32(xeRowItem.GetAttribute("IT"));
+            int ColumnIT = Convert.ToInt32(xeColumnItem.GetAttribute("IT"));
+            string sRowIID = xeRowItem.GetAttribute("IID");
+            string sColumnIID = xeColumnItem.GetAttribute("IID");
             int iRowNodeCount = 0;
             int iColumnNodeCount = 0;
-            int iIND = 0;
-            int iISubD = 0;
+            int iDataRow = 0;
+            int iSubItem = 0;
 
-            sbIntersect.Append("<I ID='" + RowIID1 + "_" + ColumnIID1 + "' IIDRow='" + RowIID1 + "' IIDCol='" + ColumnIID1 + "'  ITRow='" + RowIT + "'   ITCol='" + ColumnIT + "' INRow='" + SecurityElement.Escape(xeRowIID.GetAttribute("IN")) + "' INCol='" + SecurityElement.Escape(xeColumnIID.GetAttribute("IN")) + "'>");
+            sbIntersect.Append("<I ID='" + sRowIID + "_" + sColumnIID + "' IIDRow='" + sRowIID + "' IIDCol='" + sColumnIID + "'  ITRow='" + RowIT + "'   ITCol='" + ColumnIT + "' INRow='" + SecurityElement.Escape(xeRowItem.GetAttribute("IN")) + "' INCol='" + SecurityElement.Escape(xeColumnItem.GetAttribute("IN")) + "'>");
 
             string strNum = "";
-            XmlNodeList xnlRowI = RowIID.FirstChild.ChildNodes;
+            XmlNodeList xnlRowI = xnRowItem.FirstChild.ChildNodes;
             XmlNodeList xnlSubC;
-            XmlNodeList xnlSubC1 = ColumnIID.ChildNodes[1].ChildNodes;
+            XmlNodeList xnlColumnSI = xnColumnItem.ChildNodes[1].ChildNodes;
 
             XmlElement xeI;
             String strWhereSql = "";
@@ -120,33 +120,33 @@ namespace ZENTERENUnits
                 case 6://金额
                 case 11://年龄
                 case 26://百分比
-                    xnlSubC = ColumnIID.FirstChild.ChildNodes;
+                    xnlSubC = xnColumnItem.FirstChild.ChildNodes;
                     #region
                     for (iRowNodeCount = 0; iRowNodeCount < xnlRowI.Count; iRowNodeCount++)
                     {
                         xeI = (XmlElement)xnlRowI[iRowNodeCount];
                         if (",4,5,6,11,26,".IndexOf("," + RowIT.ToString() + ",") >= 0)
                         {
-                            strWhereSql = "F" + RowIID1 + "=" + xeI.GetAttribute("OID");
+                            strWhereSql = "F" + sRowIID + "=" + xeI.GetAttribute("OID");
                         }
                         else
                         {
-                            strWhereSql = "','+F" + RowIID1 + "+',' LIKE '%," + xeI.GetAttribute("OID") + ",%'";
+                            strWhereSql = "','+F" + sRowIID + "+',' LIKE '%," + xeI.GetAttribute("OID") + ",%'";
                         }
 
                        
                         sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "' Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
                        
 
-                        dtTempI = SqlHelper.Query("SELECT F" + ColumnIID1 + ",COUNT(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE  " + strWhereSql + " GROUP BY F" + ColumnIID1).Tables[0];
+                        dtTempI = SqlHelper.Query("SELECT F" + sColumnIID + ",COUNT(F" + sColumnIID + ") FROM Z" + this.FID + " WHERE  " + strWhereSql + " GROUP BY F" + sColumnIID).Tables[0];
                         for (iColumnNodeCount = 0; iColumnNodeCount < xnlSubC.Count; iColumnNodeCount++)
                         {
                             strNum = "";
-                            for (iIND = 0; iIND < dtTempI.Rows.Count; iIND++)
+                            for (iDataRow = 0; iDataRow < dtTempI.Rows.Count; iDataRow++)
                             {
-                                if (dtTempI.Rows[iIND][0].ToString() == ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID"))
+                                if (dtTempI.Rows[iDataRow][0].ToString() == ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID"))
                                 {
-                                    strNum = dtTempI.Rows[iIND][1].ToString();
+                                    strNum = dtTempI.Rows[iDataRow][1].ToString();
                                 }
                             }
                             sbIntersect.Append("<Col OID='" + ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID") + "' Num='" + strNum + "'>" + SecurityElement.Escape(xnlSubC[iColumnNodeCount].InnerText) + "</Col>");
@@ -162,7 +162,7 @@ namespace ZENTERENUnits
                 case 9://是非
                 case 10://选择
                 case 27://矩阵单选
-                    xnlSubC = ColumnIID.FirstChild.ChildNodes;
+                    xnlSubC = xnColumnItem.FirstChild.ChildNodes;
                     #region
                     for (iRowNodeCount = 0; iRowNodeCount < xnlRowI.Count; iRowNodeCount++)
                     {
@@ -172,13 +172,13 @@ namespace ZENTERENUnits
                             xeI = (XmlElement)xnlSubC[iColumnNodeCount];
                             if (",4,5,6,11,26,".IndexOf("," + RowIT.ToString() + ",") >= 0)
                             {
-                                strWhereSql = "F" + RowIID1 + "=" + ((XmlElement)xnlRowI[iRowNodeCount]).GetAttribute("OID");
+                                strWhereSql = "F" + sRowIID + "=" + ((XmlElement)xnlRowI[iRowNodeCount]).GetAttribute("OID");
                             }
                             else
                             {
-                                strWhereSql = "','+F" + RowIID1 + "+',' LIKE '%," + ((XmlElement)xnlRowI[iRowNodeCount]).GetAttribute("OID") + ",%'";
+                                strWhereSql = "','+F" + sRowIID + "+',' LIKE '%," + ((XmlElement)xnlRowI[iRowNodeCount]).GetAttribute("OID") + ",%'";
                             }
-                            strNum = SqlHelper.GetSingle("SELECT COUNT(1) FROM Z" + this.FID + " WHERE " + strWhereSql + "  AND ','+F" + ColumnIID1 + "+',' LIKE '%," + xeI.GetAttribute("OID") + ",%'").ToString();
+                            strNum = SqlHelper.GetSingle("SELECT COUNT(1) FROM Z" + this.FID + " WHERE " + strWhereSql + "  AND ','+F" + sColumnIID + "+',' LIKE '%," + xeI.GetAttribute("OID") + ",%'").ToString();
 
                             sbIntersect.Append("<Col OID='" + xeI.GetAttribute("OID") + "' Num='" + strNum + "'>" + SecurityElement.Escape(xeI.InnerText) + "</Col>");
 
@@ -198,15 +198,15 @@ namespace ZENTERENUnits
                         xeI = (XmlElement)xnlRowI[iRowNodeCount];
                         if (",4,5,6,11,26,".IndexOf("," + RowIT.ToString() + ",") >= 0)
                         {
-                            strWhereSql = "F" + RowIID1 + "=" + xeI.GetAttribute("OID");
+                            strWhereSql = "F" + sRowIID + "=" + xeI.GetAttribute("OID");
                         }
                         else
                         {
-                            strWhereSql = "','+F" + RowIID1 + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
+                            strWhereSql = "','+F" + sRowIID + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
                         }
 
                         sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
-                        drTemp = SqlHelper.ExecuteReader("SELECT MAX(F" + ColumnIID1 + "),MIN(F" + ColumnIID1 + "),AVG(F" + ColumnIID1 + "),SUM(F" + ColumnIID1 + "),VAR(F" + ColumnIID1 + "),STDEVP(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE " + strWhereSql);
+                        drTemp = SqlHelper.ExecuteReader("SELECT MAX(F" + sColumnIID + "),MIN(F" + sColumnIID + "),AVG(F" + sColumnIID + "),SUM(F" + sColumnIID + "),VAR(F" + sColumnIID + "),STDEVP(F" + sColumnIID + ") FROM Z" + this.FID + " WHERE " + strWhereSql);
                         try
                         {
                             if (drTemp.Read())
@@ -232,32 +232,32 @@ namespace ZENTERENUnits
                 case 7://表格单选
                 case 19://矩阵填空
                 case 22://表格填空
-                    xnlSubC = ColumnIID.FirstChild.ChildNodes;
+                    xnlSubC = xnColumnItem.FirstChild.ChildNodes;
                     for (iRowNodeCount = 0; iRowNodeCount < xnlRowI.Count; iRowNodeCount++)
                     {
                         xeI = (XmlElement)xnlRowI[iRowNodeCount];
                         if (",4,5,6,11,26,".IndexOf("," + RowIT.ToString() + ",") >= 0)
                         {
-                            strWhereSql = "F" + RowIID1 + "=" + xeI.GetAttribute("OID");
+                            strWhereSql = "F" + sRowIID + "=" + xeI.GetAttribute("OID");
                         }
                         else
                         {
-                            strWhereSql = "','+F" + RowIID1 + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
+                            strWhereSql = "','+F" + sRowIID + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
                         }
                         sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
-                        for (iISubD = 0; iISubD < xnlSubC1.Count; iISubD++)
+                        for (iSubItem = 0; iSubItem < xnlColumnSI.Count; iSubItem++)
                         {
-                            ColumnIID1 = ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID");
-                            sbIntersect.Append("<SubRow IID='" + ColumnIID1 + "' IN='" + SecurityElement.Escape(xnlSubC1[iISubD].InnerText) + "'>");
-                            dtTempI = SqlHelper.Query("SELECT F" + ColumnIID1 + ",COUNT(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE  " + strWhereSql + " GROUP BY F" + ColumnIID1).Tables[0];
+                            sColumnIID = ((XmlElement)xnlColumnSI[iSubItem]).GetAttribute("SIID");
+                            sbIntersect.Append("<SubRow IID='" + sColumnIID + "' IN='" + SecurityElement.Escape(xnlColumnSI[iSubItem].InnerText) + "'>");
+                            dtTempI = SqlHelper.Query("SELECT F" + sColumnIID + ",COUNT(F" + sColumnIID + ") FROM Z" + this.FID + " WHERE  " + strWhereSql + " GROUP BY F" + sColumnIID).Tables[0];
                             for (iColumnNodeCount = 0; iColumnNodeCount < xnlSubC.Count; iColumnNodeCount++)
                             {
                                 strNum = "";
-                                for (iIND = 0; iIND < dtTempI.Rows.Count; iIND++)
+                                for (iDataRow = 0; iDataRow < dtTempI.Rows.Count; iDataRow++)
                                 {
-                                    if (dtTempI.Rows[iIND][0].ToString() == ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID"))
+                                    if (dtTempI.Rows[iDataRow][0].ToString() == ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID"))
                                     {
-                                        strNum = dtTempI.Rows[iIND][1].ToString();
+                                        strNum = dtTempI.Rows[iDataRow][1].ToString();
                                     }
                                 }
                                 sbIntersect.Append("<Col OID='" + ((XmlElement)xnlSubC[iColumnNodeCount]).GetAttribute("OID") + "' Num='" + strNum + "'>" + SecurityElement.Escape(xnlSubC[iColumnNodeCount].InnerText) + "</Col>");
@@ -276,21 +276,21 @@ namespace ZENTERENUnits
 
                         xeI = (XmlElement)xnlRowI[iRowNodeCount];
                         sbIntersect.Append("<Row OID='" + xeI.GetAttribute("OID") + "'  Name='" + SecurityElement.Escape(xeI.InnerText) + "'>");
-                        for (iISubD = 0; iISubD < xnlSubC1.Count; iISubD++)
+                        for (iSubItem = 0; iSubItem < xnlColumnSI.Count; iSubItem++)
                         {
-                            ColumnIID1 = ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID");
+                            sColumnIID = ((XmlElement)xnlColumnSI[iSubItem]).GetAttribute("SIID");
                             if (",4,5,6,11,26,".IndexOf("," + RowIT.ToString() + ",") >= 0)
                             {
-                                strWhereSql = "F" + RowIID1 + "=" + xeI.GetAttribute("OID");
+                                strWhereSql = "F" + sRowIID + "=" + xeI.GetAttribute("OID");
                             }
                             else
                             {
-                                strWhereSql = "','+F" + RowIID1 + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
+                                strWhereSql = "','+F" + sRowIID + "+',' LIKE  '%," + xeI.GetAttribute("OID") + ",%'";
                             }
 
-                            drTemp = SqlHelper.ExecuteReader("SELECT MAX(F" + ColumnIID1 + "),MIN(F" + ColumnIID1 + "),AVG(F" + ColumnIID1 + "),SUM(F" + ColumnIID1 + "),VAR(F" + ColumnIID1 + "),STDEVP(F" + ColumnIID1 + ") FROM Z" + this.FID + " WHERE " + strWhereSql);
+                            drTemp = SqlHelper.ExecuteReader("SELECT MAX(F" + sColumnIID + "),MIN(F" + sColumnIID + "),AVG(F" + sColumnIID + "),SUM(F" + sColumnIID + "),VAR(F" + sColumnIID + "),STDEVP(F" + sColumnIID + ") FROM Z" + this.FID + " WHERE " + strWhereSql);
 
-                            sbIntersect.Append("<SubRow SIID='" + ((XmlElement)xnlSubC1[iISubD]).GetAttribute("SIID") + "' IN='" + SecurityElement.Escape(xnlSubC1[iISubD].InnerText) + "'>");
+                            sbIntersect.Append("<SubRow SIID='" + ((XmlElement)xnlColumnSI[iSubItem]).GetAttribute("SIID") + "' IN='" + SecurityElement.Escape(xnlColumnSI[iSubItem].InnerText) + "'>");
                             try
                             {
                                 if (drTemp.Read())
@@ -320,7 +320,7 @@ namespace ZENTERENUnits
             sbIntersect.Append("</I>");
             return sbIntersect.ToString();
         }
-        public string getIntersectAna(int Row1, int Column1)
+        public string getIntersectAna(int iRowIID, int iColumnIID)
         {
 
             string strIntersect = "";
@@ -330,14 +330,14 @@ namespace ZENTERENUnits
             for (int iTemp = 0; iTemp < xnlTemp.Count; iTemp++)
             {
                 xeTemp = (XmlElement)xnlTemp[iTemp];
-                if (xeTemp.GetAttribute("ID") == (Row1.ToString() + "_" + Column1.ToString()))
+                if (xeTemp.GetAttribute("ID") == (iRowIID.ToString() + "_" + iColumnIID.ToString()))
                 {
                     strIntersect = xnlTemp[iTemp].OuterXml;
                 }
             }
             if (strIntersect == "")
             {
-                strIntersect = this.doIntersectAna(Row1, Column1);
+                strIntersect = this.doIntersectAna(iRowIID, iColumnIID);
                 string strPath = this.getUserServerPath("a.htm", 1, this.UID) + "//intersect_" + FID.ToString() + ".cs";
                 this.xmlIntersect.LastChild.InnerXml += strIntersect;
                 base.createFile(strPath, this.xmlIntersect.OuterXml);
