@@ -79,27 +79,27 @@ namespace ZENTERENUnits
         /// Removes filter iFilter from the form file and keeps the stat&lt;FID&gt;_&lt;n&gt; files
         /// lined up with the filter positions that remain.
         /// </summary>
-        public void updateFilter(int iFilter, int UID1, int FID1)
+        public void updateFilter(int iFilter, int uid, int fid)
         {
-            string userServerPath = this.getUserServerPath("a.htm", 1, UID1);
+            string userServerPath = this.getUserServerPath("a.htm", 1, uid);
             XmlDocument document = new XmlDocument();
             // With a null resolver, loading does not fetch external entities or DTDs that the file
             // refers to.
             document.XmlResolver = null;
-            document.Load(userServerPath + @"\f" + FID1.ToString() + ".cs");
-            XmlNode node = document.SelectSingleNode("F/Expand/PageFunction/FilterList");
+            document.Load(userServerPath + @"\f" + fid.ToString() + ".cs");
+            XmlNode xnFilterList = document.SelectSingleNode("F/Expand/PageFunction/FilterList");
             // The count is read before the removal, because the rename loop below has to reach the
             // old last index.
-            int count = node.ChildNodes.Count;
-            node.RemoveChild(node.ChildNodes[iFilter]);
-            this.createFile(userServerPath + @"\f" + FID1.ToString() + ".cs", document.OuterXml);
-            this.delFile(userServerPath + @"\stat" + FID1.ToString() + "_" + iFilter + ".cs");
+            int iFilterCount = xnFilterList.ChildNodes.Count;
+            xnFilterList.RemoveChild(xnFilterList.ChildNodes[iFilter]);
+            this.createFile(userServerPath + @"\f" + fid.ToString() + ".cs", document.OuterXml);
+            this.delFile(userServerPath + @"\stat" + fid.ToString() + "_" + iFilter + ".cs");
             // Files are renamed upward from the removed slot so that each target name is already
             // free. For example, with 4 filters and iFilter 1: _1 is deleted, _2 becomes _1, and
             // _3 becomes _2.
-            for (int i = iFilter + 1; i < count; i++)
+            for (int i = iFilter + 1; i < iFilterCount; i++)
             {
-                this.changeFileName(userServerPath + @"\stat" + FID1.ToString() + "_" + i.ToString() + ".cs", userServerPath + @"\stat" + FID1.ToString() + "_" + Convert.ToString((int) (i - 1)) + ".cs");
+                this.changeFileName(userServerPath + @"\stat" + fid.ToString() + "_" + i.ToString() + ".cs", userServerPath + @"\stat" + fid.ToString() + "_" + Convert.ToString(i - 1) + ".cs");
             }
         }
 
@@ -112,11 +112,11 @@ namespace ZENTERENUnits
         public static string[] analyzeCondition(string sCondition, bool isGetData)
         {
             StringBuilder builder = new StringBuilder();
-            string[] strArray = sCondition.Split(new char[] { '*' });
-            string str = "";
-            int index = 0;
-            int num2 = 0;
-            string str2 = "";
+            string[] aCondition = sCondition.Split(new char[] { '*' });
+            string sFieldName = "";
+            int iFieldIndex = 0;
+            int iType = 0;
+            string sField = "";
             // Operator lists are indexed by the type code taken from the filter, and the op code
             // in the filter is an index into that list. Type codes that have no list here are left
             // null.
@@ -124,81 +124,81 @@ namespace ZENTERENUnits
             expressionArray[0] = expressionArray[1] = "=,<>,Like,Not Like".Split(new char[] { ',' });
             expressionArray[21] = expressionArray[25] = expressionArray[2] = "=,<>,>,>=,<,<=".Split(new char[] { ',' });
             expressionArray[4] = expressionArray[5] = expressionArray[6] = expressionArray[7] = expressionArray[8] = expressionArray[9] = expressionArray[10] = expressionArray[11] = expressionArray[15] = expressionArray[19] = expressionArray[20] = expressionArray[22] = expressionArray[26] = expressionArray[27] = "=,<>".Split(new char[] { ',' });
-            bool flag = false;
+            bool isMemberCondition = false;
             // The first segment is overwritten with the joiner text, so it can be appended between
             // conditions further down.
-            strArray[0] = (strArray[0] == "0") ? " AND " : " OR ";
-            for (int i = 1; i < strArray.Length; i++)
+            aCondition[0] = (aCondition[0] == "0") ? " AND " : " OR ";
+            for (int i = 1; i < aCondition.Length; i++)
             {
-                string[] strArray2 = strArray[i].Split(new char[] { '|' });
+                string[] aPart = aCondition[i].Split(new char[] { '|' });
                 // The check is "> 0", so a colon at position 0 does not count as a "name:index"
                 // field and falls through to the else branch.
-                if (strArray2[0].IndexOf(":") > 0)
+                if (aPart[0].IndexOf(":") > 0)
                 {
-                    str = strArray2[0].Split(new char[] { ':' })[0];
+                    sFieldName = aPart[0].Split(new char[] { ':' })[0];
                     // The number after the colon decides the column, so "x:7" always targets F7.
-                    index = Convert.ToInt32(strArray2[0].Split(new char[] { ':' })[1]);
-                    str2 = "F" + index.ToString();
+                    iFieldIndex = Convert.ToInt32(aPart[0].Split(new char[] { ':' })[1]);
+                    sField = "F" + iFieldIndex.ToString();
                 }
                 else
                 {
-                    str = strArray2[0];
+                    sFieldName = aPart[0];
                     // A numeric name maps straight to F<n>. Any other name has to pass
                     // toSqlFieldName, and the FormatException it throws is not caught here.
                     try
                     {
-                        str2 = "F" + Convert.ToInt32(str).ToString();
+                        sField = "F" + Convert.ToInt32(sFieldName).ToString();
                     }
                     catch
                     {
-                        str2 = toSqlFieldName(str);
+                        sField = toSqlFieldName(sFieldName);
                     }
                 }
                 // A segment with fewer than two '|' parts fails here. The cases below that read
                 // the op also need a fourth part.
-                num2 = Convert.ToInt32(strArray2[1]);
+                iType = Convert.ToInt32(aPart[1]);
                 builder.Append("(");
-                switch (num2)
+                switch (iType)
                 {
                     case 0:
-                        // A type 0 condition refers to member columns, so it sets flag, and flag
-                        // switches the join below to INNER.
-                        flag = true;
-                        switch (strArray2[3])
+                        // A type 0 condition refers to member columns, so it sets isMemberCondition,
+                        // which switches the join below to INNER.
+                        isMemberCondition = true;
+                        switch (aPart[3])
                         {
                             case "0":
                             case "1":
                                 // Op codes 0 and 1 pick "=" or "<>". Single quotes are doubled, so
                                 // O'Neil becomes 'O''Neil'.
-                                builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + "'" + strArray2[2].Replace("'", "''") + "'");
+                                builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + "'" + aPart[2].Replace("'", "''") + "'");
                                 break;
 
                             case "2":
                                 // Op codes 2 and 3 do a contains match with '%' on both sides.
                                 // They do not use the operator list.
-                                builder.Append(str2 + " LIKE '%" + strArray2[2].Replace("'", "''") + "%'");
+                                builder.Append(sField + " LIKE '%" + aPart[2].Replace("'", "''") + "%'");
                                 break;
 
                             case "3":
-                                builder.Append(str2 + " NOT LIKE '%" + strArray2[2].Replace("'", "''") + "%'");
+                                builder.Append(sField + " NOT LIKE '%" + aPart[2].Replace("'", "''") + "%'");
                                 break;
                         }
                         break;
 
                     case 1:
-                        switch (strArray2[3])
+                        switch (aPart[3])
                         {
                             case "0":
                             case "1":
-                                builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + "'" + strArray2[2].Replace("'", "''") + "'");
+                                builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + "'" + aPart[2].Replace("'", "''") + "'");
                                 break;
 
                             case "2":
-                                builder.Append(str2 + " LIKE '%" + strArray2[2].Replace("'", "''") + "%'");
+                                builder.Append(sField + " LIKE '%" + aPart[2].Replace("'", "''") + "%'");
                                 break;
 
                             case "3":
-                                builder.Append(str2 + " NOT LIKE '%" + strArray2[2].Replace("'", "''") + "%'");
+                                builder.Append(sField + " NOT LIKE '%" + aPart[2].Replace("'", "''") + "%'");
                                 break;
                         }
                         break;
@@ -206,15 +206,15 @@ namespace ZENTERENUnits
                     case 2:
                     case 21:
                     case 25:
-                        if (strArray2[2] == "")
+                        if (aPart[2] == "")
                         {
-                            builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + " IS NULL");
+                            builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + " IS NULL");
                         }
                         else
                         {
                             // The value goes through toSqlNumber, so text that is not a number
                             // throws instead of reaching the SQL.
-                            builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + toSqlNumber(strArray2[2]));
+                            builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + toSqlNumber(aPart[2]));
                         }
                         break;
 
@@ -226,16 +226,16 @@ namespace ZENTERENUnits
                     case 19:
                     case 22:
                     case 26:
-                        if (strArray2[2] != "")
+                        if (aPart[2] != "")
                         {
                             // A comma list turns into one comparison per value, ORed inside the
                             // same parentheses. For example, "1,3" with op 0 on F5 gives "(F5=1 OR
                             // F5=3)".
-                            string[] strArray3 = strArray2[2].Split(new char[] { ',' });
-                            for (int j = 0; j < strArray3.Length; j++)
+                            string[] aValue = aPart[2].Split(new char[] { ',' });
+                            for (int j = 0; j < aValue.Length; j++)
                             {
-                                builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + toSqlNumber(strArray3[j]));
-                                if (j < (strArray3.Length - 1))
+                                builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + toSqlNumber(aValue[j]));
+                                if (j < (aValue.Length - 1))
                                 {
                                     builder.Append(" OR ");
                                 }
@@ -243,7 +243,7 @@ namespace ZENTERENUnits
                         }
                         else
                         {
-                            builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + " IS NULL");
+                            builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + " IS NULL");
                         }
                         break;
 
@@ -252,50 +252,50 @@ namespace ZENTERENUnits
                     case 10:
                     case 15:
                     case 20:
-                        if (strArray2[2] != "")
+                        if (aPart[2] != "")
                         {
-                            builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + "'" + strArray2[2].Replace("'", "''") + "'");
+                            builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + "'" + aPart[2].Replace("'", "''") + "'");
                         }
                         else
                         {
-                            builder.Append(str2 + expressionArray[num2][Convert.ToInt32(strArray2[3])] + " IS NULL");
+                            builder.Append(sField + expressionArray[iType][Convert.ToInt32(aPart[3])] + " IS NULL");
                         }
                         break;
                 }
                 builder.Append(")");
                 // The joiner goes only between conditions and never after the last one.
-                if (i < (strArray.Length - 1))
+                if (i < (aCondition.Length - 1))
                 {
-                    builder.Append(strArray[0]);
+                    builder.Append(aCondition[0]);
                 }
             }
-            string str3 = builder.ToString();
-            string[] strArray4 = new string[] { "", "" };
+            string sConditionSQL = builder.ToString();
+            string[] aResult = new string[] { "", "" };
             // When any type 0 condition is present, both results depend on the member join.
             // Without one, [0] adds a LEFT join and [1] is the bare WHERE.
             if (isGetData)
             {
-                if (flag)
+                if (isMemberCondition)
                 {
-                    strArray4[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.MID WHERE " + str3 + " ";
-                    strArray4[1] = strArray4[0];
+                    aResult[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.MID WHERE " + sConditionSQL + " ";
+                    aResult[1] = aResult[0];
                 }
                 else
                 {
-                    strArray4[0] = " AS Z LEFT OUTER JOIN GUTable AS G ON Z.GUID=G.MID  WHERE " + str3 + " ";
-                    strArray4[1] = "  WHERE " + str3 + " ";
+                    aResult[0] = " AS Z LEFT OUTER JOIN GUTable AS G ON Z.GUID=G.MID  WHERE " + sConditionSQL + " ";
+                    aResult[1] = "  WHERE " + sConditionSQL + " ";
                 }
-                return strArray4;
+                return aResult;
             }
-            if (flag)
+            if (isMemberCondition)
             {
-                strArray4[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.MID WHERE " + str3 + " ";
-                strArray4[1] = strArray4[0];
-                return strArray4;
+                aResult[0] = " AS Z INNER JOIN GUTable G ON Z.GUID=G.MID WHERE " + sConditionSQL + " ";
+                aResult[1] = aResult[0];
+                return aResult;
             }
-            strArray4[0] = "  WHERE " + str3 + " ";
-            strArray4[1] = strArray4[0];
-            return strArray4;
+            aResult[0] = "  WHERE " + sConditionSQL + " ";
+            aResult[1] = aResult[0];
+            return aResult;
         }
 
         /// <summary>
@@ -442,8 +442,7 @@ namespace ZENTERENUnits
             XmlDocument document = new XmlDocument();
             document.XmlResolver = null;
             document.Load(sFormCsPath);
-            XmlNode node = document.SelectSingleNode("F/Expand/PageFunction/FilterList");
-            return node.InnerXml;
+            return document.SelectSingleNode("F/Expand/PageFunction/FilterList").InnerXml;
         }
 
         /// <summary>
@@ -466,21 +465,21 @@ namespace ZENTERENUnits
         public string getField(XmlNodeList xnl)
         {
             StringBuilder builder = new StringBuilder();
-            string str = "";
-            string str2 = "";
-            for (int num = 0; num < xnl.Count; num++)
+            string sIID = "";
+            string sSIID = "";
+            for (int i = 0; i < xnl.Count; i++)
             {
-                if (xnl[num].Name != "P")
+                if (xnl[i].Name != "P")
                 {
                     continue;
                 }
-                XmlNodeList list = xnl[num].ChildNodes;
-                for (int num2 = 0; num2 < list.Count; num2++)
+                XmlNodeList xnlItem = xnl[i].ChildNodes;
+                for (int j = 0; j < xnlItem.Count; j++)
                 {
-                    XmlElement element = (XmlElement) list[num2];
-                    str = element.GetAttribute("IID");
-                    XmlNodeList list2;
-                    XmlNodeList list3;
+                    XmlElement element = (XmlElement) xnlItem[j];
+                    sIID = element.GetAttribute("IID");
+                    XmlNodeList xnlChild;
+                    XmlNodeList xnlOption;
                     switch (element.GetAttribute("IT"))
                     {
                         case "1":
@@ -493,21 +492,21 @@ namespace ZENTERENUnits
                         case "13":
                         case "23":
                         case "25":
-                            builder.Append("F" + str + ",");
+                            builder.Append("F" + sIID + ",");
                             break;
 
                         case "5":
                         case "9":
-                            builder.Append("F" + str + ",F" + str + "_Input,");
+                            builder.Append("F" + sIID + ",F" + sIID + "_Input,");
                             break;
 
                         case "26":
                         case "27":
-                            builder.Append("F" + str + ",");
-                            list2 = list[num2].FirstChild.ChildNodes;
-                            for (int num3 = 0; num3 < list2.Count; num3++)
+                            builder.Append("F" + sIID + ",");
+                            xnlChild = xnlItem[j].FirstChild.ChildNodes;
+                            for (int k = 0; k < xnlChild.Count; k++)
                             {
-                                builder.Append("F" + str + "_Input_" + ((XmlElement) list2[num3]).GetAttribute("OID") + ",");
+                                builder.Append("F" + sIID + "_Input_" + ((XmlElement) xnlChild[k]).GetAttribute("OID") + ",");
                             }
                             break;
 
@@ -515,33 +514,33 @@ namespace ZENTERENUnits
                         case "15":
                         case "21":
                         case "22":
-                            list2 = list[num2].FirstChild.NextSibling.ChildNodes;
-                            for (int num3 = 0; num3 < list2.Count; num3++)
+                            xnlChild = xnlItem[j].FirstChild.NextSibling.ChildNodes;
+                            for (int k = 0; k < xnlChild.Count; k++)
                             {
-                                builder.Append("F" + ((XmlElement) list2[num3]).GetAttribute("SIID") + ",");
+                                builder.Append("F" + ((XmlElement) xnlChild[k]).GetAttribute("SIID") + ",");
                             }
                             break;
 
                         case "19":
                         case "20":
-                            list2 = list[num2].FirstChild.NextSibling.ChildNodes;
-                            for (int num3 = 0; num3 < list2.Count; num3++)
+                            xnlChild = xnlItem[j].FirstChild.NextSibling.ChildNodes;
+                            for (int k = 0; k < xnlChild.Count; k++)
                             {
-                                string siid = ((XmlElement) list2[num3]).GetAttribute("SIID");
+                                string siid = ((XmlElement) xnlChild[k]).GetAttribute("SIID");
                                 builder.Append("F" + siid + ",F" + siid + "_Input,");
                             }
                             break;
 
                         case "18":
                         case "24":
-                            list2 = list[num2].FirstChild.NextSibling.ChildNodes;
-                            list3 = list[num2].FirstChild.NextSibling.NextSibling.ChildNodes;
-                            for (int num3 = 0; num3 < list2.Count; num3++)
+                            xnlChild = xnlItem[j].FirstChild.NextSibling.ChildNodes;
+                            xnlOption = xnlItem[j].FirstChild.NextSibling.NextSibling.ChildNodes;
+                            for (int k = 0; k < xnlChild.Count; k++)
                             {
-                                str2 = ((XmlElement) list2[num3]).GetAttribute("SIID");
-                                for (int num4 = 0; num4 < list3.Count; num4++)
+                                sSIID = ((XmlElement) xnlChild[k]).GetAttribute("SIID");
+                                for (int m = 0; m < xnlOption.Count; m++)
                                 {
-                                    builder.Append("F" + str2 + "_" + ((XmlElement) list3[num4]).GetAttribute("OID") + ",");
+                                    builder.Append("F" + sSIID + "_" + ((XmlElement) xnlOption[m]).GetAttribute("OID") + ",");
                                 }
                             }
                             break;
@@ -640,14 +639,14 @@ namespace ZENTERENUnits
         /// </summary>
         public string getItem23SheetTable(XmlNodeList xnl, DataTable dt)
         {
-            int num = 0;
-            int num2 = 0;
+            int j = 0;
+            int k = 0;
             StringBuilder builder = new StringBuilder();
-            string str = "<Cell ss:StyleID=\"s37\"><Data ss:Type=\"String\">";
-            string str2 = "</Data></Cell>";
+            string sStringCell = "<Cell ss:StyleID=\"s37\"><Data ss:Type=\"String\">";
+            string sCellEnd = "</Data></Cell>";
             XmlElement element = null;
             string strName = null;
-            XmlNodeList list3 = null;
+            XmlNodeList xnlColumn = null;
             for (int i = 0; i < xnl.Count; i++)
             {
                 element = (XmlElement) xnl[i];
@@ -655,27 +654,27 @@ namespace ZENTERENUnits
                 {
                     builder.Append("<Worksheet ss:Name=\"" + SecurityElement.Escape(element.GetAttribute("IN")) + "\"><Table><Row>");
                     strName = "F" + element.GetAttribute("IID");
-                    list3 = xnl[i].FirstChild.ChildNodes;
-                    builder.Append(str + "ID" + str2);
-                    for (num = 0; num < list3.Count; num++)
+                    xnlColumn = xnl[i].FirstChild.ChildNodes;
+                    builder.Append(sStringCell + "ID" + sCellEnd);
+                    for (j = 0; j < xnlColumn.Count; j++)
                     {
-                        builder.Append(str + list3[num].InnerXml + str2);
+                        builder.Append(sStringCell + xnlColumn[j].InnerXml + sCellEnd);
                     }
                     builder.Append("</Row>");
-                    num = 0;
-                    while (num < dt.Rows.Count)
+                    j = 0;
+                    while (j < dt.Rows.Count)
                     {
-                        object[] objArray1 = new object[] { str, dt.Rows[num]["ID"].ToString(), str2 };
+                        object[] aIDCell = new object[] { sStringCell, dt.Rows[j]["ID"].ToString(), sCellEnd };
                         // Each line of the stored value becomes its own row, and each comma in a
                         // line starts a new cell. For example, "a,b\nc" gives the rows [ID,a,b]
                         // and [ID,c].
-                        string[] strArray = new System.Text.RegularExpressions.Regex("\n").Split(dt.Rows[num][strName].ToString());
-                        string str4 = string.Concat(objArray1);
-                        for (num2 = 0; num2 < strArray.Length; num2++)
+                        string[] aLine = new System.Text.RegularExpressions.Regex("\n").Split(dt.Rows[j][strName].ToString());
+                        string sIDCell = string.Concat(aIDCell);
+                        for (k = 0; k < aLine.Length; k++)
                         {
-                            builder.Append("<Row>" + str4 + str + strArray[num2].Replace(",", str2 + str) + str2 + "</Row>");
+                            builder.Append("<Row>" + sIDCell + sStringCell + aLine[k].Replace(",", sCellEnd + sStringCell) + sCellEnd + "</Row>");
                         }
-                        num++;
+                        j++;
                     }
                     builder.Append("</Table></Worksheet>");
                 }
@@ -689,27 +688,27 @@ namespace ZENTERENUnits
         /// </summary>
         public string[,] getOption(XmlNodeList xnlOption, int ArrayLen, string sOptionCodeStr)
         {
-            string[,] strArray = new string[ArrayLen, 2];
+            string[,] aOption = new string[ArrayLen, 2];
             for (int i = 0; i < xnlOption.Count; i++)
             {
-                strArray[Convert.ToInt32(((XmlElement) xnlOption[i]).GetAttribute("OID")), 0] = xnlOption[i].FirstChild.Value;
+                aOption[Convert.ToInt32(((XmlElement) xnlOption[i]).GetAttribute("OID")), 0] = xnlOption[i].FirstChild.Value;
             }
             if (sOptionCodeStr != "")
             {
-                string[] strArray2 = sOptionCodeStr.Split(new char[] { ',' });
-                string[] strArray3 = null;
-                for (int j = 0; j < strArray2.Length; j++)
+                string[] aOptionCode = sOptionCodeStr.Split(new char[] { ',' });
+                string[] aPart = null;
+                for (int j = 0; j < aOptionCode.Length; j++)
                 {
                     // Entries have the form "oid|code". An entry with an empty oid is skipped, but
                     // an entry with no '|' throws.
-                    strArray3 = strArray2[j].Split(new char[] { '|' });
-                    if (strArray3[0] != "")
+                    aPart = aOptionCode[j].Split(new char[] { '|' });
+                    if (aPart[0] != "")
                     {
-                        strArray[Convert.ToInt32(strArray3[0]), 1] = strArray3[1];
+                        aOption[Convert.ToInt32(aPart[0]), 1] = aPart[1];
                     }
                 }
             }
-            return strArray;
+            return aOption;
         }
 
         /// <summary>
@@ -718,12 +717,12 @@ namespace ZENTERENUnits
         /// </summary>
         public int getTableColumnNum(XmlNodeList xnl)
         {
-            int num = 0;
-            int num2 = 0;
+            int iColumnNum = 0;
+            int iType = 0;
             for (int i = 0; i < xnl.Count; i++)
             {
-                num2 = Convert.ToInt32(((XmlElement) xnl[i]).GetAttribute("IT"));
-                switch (num2)
+                iType = Convert.ToInt32(((XmlElement) xnl[i]).GetAttribute("IT"));
+                switch (iType)
                 {
                     case 1:
                     case 2:
@@ -735,12 +734,12 @@ namespace ZENTERENUnits
                     case 0x11:
                     case 0x17:
                     case 0x19:
-                        num++;
+                        iColumnNum++;
                         continue;
 
                     case 5:
                     case 0x1a:
-                        num += 2;
+                        iColumnNum += 2;
                         continue;
 
                     case 7:
@@ -748,63 +747,63 @@ namespace ZENTERENUnits
                     case 0x16:
                         // Splitting an empty attribute still gives one element, so an item with no
                         // list counts as one column.
-                        num += ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         continue;
 
                     case 8:
                     case 10:
-                        num += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length;
                         continue;
 
                     case 9:
-                        num += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1;
                         continue;
 
                     case 12:
-                        num += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length;
                         continue;
 
                     case 20:
-                        num += (((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1) * ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumnNum += (((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1) * ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         continue;
 
                     case 0x1b:
-                        num += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length * 2;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length * 2;
                         continue;
 
                     case 15:
                     case 0x10:
-                        num += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         continue;
 
                     case 0x13:
                         // Each sub item has an option cell and an input cell.
-                        num += ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length * 2;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length * 2;
                         continue;
 
                     case 0x12:
                     case 0x18:
-                        num += ((XmlElement)xnl[i]).GetAttribute("SO").Split(new char[] { ',' }).Length * ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumnNum += ((XmlElement)xnl[i]).GetAttribute("SO").Split(new char[] { ',' }).Length * ((XmlElement)xnl[i]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         continue;
                 }
             }
-            return num;
+            return iColumnNum;
         }
 
         /// <summary>
         /// Returns the number of header rows. A type that needs a third level returns 3 at once.
         /// Otherwise any two-level type raises the result from 1 to 2.
         /// </summary>
-        public int getTableHeadRowNum(string[,] xmlField, string[] aFieldSort)
+        public int getTableHeadRowNum(string[,] aField, string[] aFieldSort)
         {
-            int num = 1;
-            int index = 0;
+            int iRowNum = 1;
+            int iType = 0;
             for (int i = 0; i < aFieldSort.Length; i++)
             {
-                // aFieldSort holds row indexes into the xmlField table, and column 1 of that table
+                // aFieldSort holds row indexes into the aField table, and column 1 of that table
                 // is the type.
-                index = Convert.ToInt32(xmlField[Convert.ToInt32(aFieldSort[i]), 1]);
-                switch (index)
+                iType = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[i]), 1]);
+                switch (iType)
                 {
                     case 5:
                     case 7:
@@ -815,7 +814,7 @@ namespace ZENTERENUnits
                     case 22:
                     case 26:
                     case 27:
-                        num = 2;
+                        iRowNum = 2;
                         break;
 
                     case 12:
@@ -828,7 +827,7 @@ namespace ZENTERENUnits
                         return 3;
                 }
             }
-            return num;
+            return iRowNum;
         }
 
         /// <summary>
@@ -854,12 +853,12 @@ namespace ZENTERENUnits
         /// </summary>
         public string getSQL(bool isMemberForm, string[] aMemberField, string sCondition)
         {
-            string str = "";
+            string sSQL = "";
             if (!isMemberForm)
             {
                 // The <$TopNum$> and <$GetNum$> markers are left in the text for the caller to
                 // replace.
-                str = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
+                sSQL = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
             }
             else
             {
@@ -876,9 +875,9 @@ namespace ZENTERENUnits
                     // select list still resolve.
                     sCondition = "  AS Z LEFT OUTER JOIN GUTable AS G ON Z.GUID=G.MID ";
                 }
-                str = "SELECT TOP  <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
+                sSQL = "SELECT TOP  <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
             }
-            return str;
+            return sSQL;
         }
 
         /// <summary>
@@ -887,10 +886,10 @@ namespace ZENTERENUnits
         /// </summary>
         public string getSQL(bool isMemberForm, string[] aMemberField, string sCondition, bool isNotUse)
         {
-            string str = "";
+            string sSQL = "";
             if (!isMemberForm)
             {
-                str = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID ) T ORDER BY ID DESC";
+                sSQL = "SELECT TOP <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID ) T ORDER BY ID DESC";
             }
             else
             {
@@ -903,9 +902,9 @@ namespace ZENTERENUnits
                 {
                     sCondition = "  AS Z LEFT OUTER JOIN GUTable AS G ON Z.GUID=G.MID ";
                 }
-                str = "SELECT TOP  <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID ) T ORDER BY ID DESC";
+                sSQL = "SELECT TOP  <$TopNum$> * FROM (SELECT TOP <$GetNum$> Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID ) T ORDER BY ID DESC";
             }
-            return str;
+            return sSQL;
         }
 
         /// <summary>
@@ -915,12 +914,12 @@ namespace ZENTERENUnits
         /// </summary>
         public string getSQL_SingleData(bool isMemberForm, string[] aMemberField, string sCondition, int iIndex, int ID, string sFinger)
         {
-            string str = "";
+            string sSQL = "";
             if (!isMemberForm)
             {
                 // For a form that is not a member form, only iIndex is used. ID and sFinger have
                 // no effect.
-                str = "SELECT TOP 1 * FROM (SELECT TOP " + iIndex.ToString() + " Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
+                sSQL = "SELECT TOP 1 * FROM (SELECT TOP " + iIndex.ToString() + " Z.* FROM Z" + this.FID.ToString() + " AS Z" + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
             }
             else
             {
@@ -955,18 +954,18 @@ namespace ZENTERENUnits
                 }
                 if (ID > 0)
                 {
-                    str = "SELECT TOP  1 *  FROM Z" + this.FID.ToString() + "   WHERE ID=" + ID.ToString();
+                    sSQL = "SELECT TOP  1 *  FROM Z" + this.FID.ToString() + "   WHERE ID=" + ID.ToString();
                 }
                 else if (iIndex > 0)
                 {
-                    str = "SELECT TOP  1 * FROM (SELECT TOP " + iIndex.ToString() + " Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
+                    sSQL = "SELECT TOP  1 * FROM (SELECT TOP " + iIndex.ToString() + " Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID DESC) T ORDER BY ID";
                 }
                 else
                 {
-                    str = "SELECT TOP 1 Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID DESC";
+                    sSQL = "SELECT TOP 1 Z.*" + builder.ToString() + " FROM Z" + this.FID.ToString() + "   " + sCondition + " ORDER BY ID DESC";
                 }
             }
-            return str;
+            return sSQL;
         }
 
         /// <summary>
@@ -977,13 +976,13 @@ namespace ZENTERENUnits
         public string getTableBody(string[] aFieldSort, string[,] aField, XmlNodeList xnlItem, DataRow dr, string[,] aOptionToValue, int iOptionColumn)
         {
             StringBuilder builder = new StringBuilder();
-            int index = 0;
-            int num2 = 0;
-            string strA = null;
-            string str3 = null;
-            string str4 = "<Cell ss:StyleID=\"s37\"><Data ss:Type=\"String\">";
-            string str5 = "<Cell ss:StyleID=\"s37\"><Data ss:Type=\"Number\">";
-            string str6 = "</Data></Cell>";
+            int iItemIndex = 0;
+            int iType = 0;
+            string sValue = null;
+            string sInput = null;
+            string sStringCell = "<Cell ss:StyleID=\"s37\"><Data ss:Type=\"String\">";
+            string sNumberCell = "<Cell ss:StyleID=\"s37\"><Data ss:Type=\"Number\">";
+            string sCellEnd = "</Data></Cell>";
             string pattern = "\n";
             // The DataRow column is named by the alias, so the select expression is renamed to
             // GGUID. This changes the caller's array, so later calls find nothing left to rename.
@@ -997,42 +996,41 @@ namespace ZENTERENUnits
             }
             for (int j = 0; j < aFieldSort.Length; j++)
             {
-                string str7 = aField[Convert.ToInt32(aFieldSort[j]), 0];
-                num2 = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[j]), 1]);
-                if (num2 != 0)
+                string sFieldName = aField[Convert.ToInt32(aFieldSort[j]), 0];
+                iType = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[j]), 1]);
+                if (iType != 0)
                 {
-                    index = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[j]), 3]);
+                    iItemIndex = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[j]), 3]);
                 }
                 try
                 {
-                    strA = dr[aField[Convert.ToInt32(aFieldSort[j]), 0]].ToString();
+                    sValue = dr[aField[Convert.ToInt32(aFieldSort[j]), 0]].ToString();
                 }
                 catch (Exception)
                 {
                     // A field missing from the row is written as missing, not as the previous
                     // field's value.
-                    strA = null;
+                    sValue = null;
                 }
-                int num3 = num2;
-                switch (num3)
+                switch (iType)
                 {
                     case 0:
                     case 1:
                     case 3:
                     case 13:
                         // "^Null" marks a value that is missing.
-                        builder.Append(str4 + ((strA == null) ? "^Null" : strA) + str6);
+                        builder.Append(sStringCell + ((sValue == null) ? "^Null" : sValue) + sCellEnd);
                         continue;
 
                     case 0x17:
-                        builder.Append(str4 + "见附表" + str6);
+                        builder.Append(sStringCell + "见附表" + sCellEnd);
                         continue;
 
                     case 2:
                     case 0x19:
                         // An empty value is written as an empty text cell, since an empty Number
                         // cell is not valid.
-                        builder.Append(((strA == "") ? str4 : str5) + ((strA == null) ? "^Null" : strA) + str6);
+                        builder.Append(((sValue == "") ? sStringCell : sNumberCell) + ((sValue == null) ? "^Null" : sValue) + sCellEnd);
                         continue;
 
                     case 4:
@@ -1042,21 +1040,21 @@ namespace ZENTERENUnits
                     case 0x1a:
                         // The stored value is an option index into aOptionToValue. iOptionColumn 0
                         // gives the label and 1 gives the code.
-                        builder.Append(str4 + ((strA == "") ? "^Null" : aOptionToValue[Convert.ToInt32(strA), iOptionColumn]) + str6);
-                        if ((num2 == 5) || (num2 == 0x1a))
+                        builder.Append(sStringCell + ((sValue == "") ? "^Null" : aOptionToValue[Convert.ToInt32(sValue), iOptionColumn]) + sCellEnd);
+                        if ((iType == 5) || (iType == 0x1a))
                         {
-                            str3 = dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input"].ToString();
-                            builder.Append(str4 + ((str3 == null) ? "^Null" : str3) + str6);
+                            sInput = dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input"].ToString();
+                            builder.Append(sStringCell + ((sInput == null) ? "^Null" : sInput) + sCellEnd);
                         }
                         continue;
 
                     case 7:
                     case 0x16:
                         {
-                            foreach (string str9 in ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }))
+                            foreach (string sSubIID in ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }))
                             {
-                                strA = dr["F" + str9].ToString();
-                                builder.Append(str4 + ((strA == "") ? "^Null" : aOptionToValue[Convert.ToInt32(strA), iOptionColumn]) + str6);
+                                sValue = dr["F" + sSubIID].ToString();
+                                builder.Append(sStringCell + ((sValue == "") ? "^Null" : aOptionToValue[Convert.ToInt32(sValue), iOptionColumn]) + sCellEnd);
                             }
                             continue;
                         }
@@ -1064,100 +1062,100 @@ namespace ZENTERENUnits
                     case 9:
                     case 10:
                         {
-                            string[] strArray2 = ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' });
-                            for (int k = 0; k < strArray2.Length; k++)
+                            string[] aOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' });
+                            for (int k = 0; k < aOptionID.Length; k++)
                             {
-                                strA = "," + strA + ",";
+                                sValue = "," + sValue + ",";
                                 // Wrapping the value in commas stops option "1" from matching
                                 // "11". For example, ",11," does not contain ",1,".
-                                if (strA.IndexOf("," + strArray2[k] + ",") >= 0)
+                                if (sValue.IndexOf("," + aOptionID[k] + ",") >= 0)
                                 {
-                                    builder.Append(str4 + aOptionToValue[Convert.ToInt32(strArray2[k]), iOptionColumn] + str6);
+                                    builder.Append(sStringCell + aOptionToValue[Convert.ToInt32(aOptionID[k]), iOptionColumn] + sCellEnd);
                                 }
                                 else
                                 {
-                                    builder.Append(str4 + str6);
+                                    builder.Append(sStringCell + sCellEnd);
                                 }
                             }
-                            if (num2 != 9)
+                            if (iType != 9)
                             {
                                 continue;
                             }
-                            str3 = dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input"].ToString();
-                            builder.Append(str4 + ((strA == null) ? "^Null" : str3) + str6);
+                            sInput = dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input"].ToString();
+                            builder.Append(sStringCell + ((sValue == null) ? "^Null" : sInput) + sCellEnd);
                             continue;
                         }
                     case 0x1b:
                         {
-                            string[] strArray3 = ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' });
-                            for (int k = 0; k < strArray3.Length; k++)
+                            string[] aOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' });
+                            for (int k = 0; k < aOptionID.Length; k++)
                             {
-                                strA = "," + strA + ",";
-                                if (strA.IndexOf("," + strArray3[k] + ",") >= 0)
+                                sValue = "," + sValue + ",";
+                                if (sValue.IndexOf("," + aOptionID[k] + ",") >= 0)
                                 {
-                                    builder.Append(str4 + aOptionToValue[Convert.ToInt32(strArray3[k]), iOptionColumn] + str6);
-                                    builder.Append(str4 + dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input_" + strArray3[k]] + str6);
+                                    builder.Append(sStringCell + aOptionToValue[Convert.ToInt32(aOptionID[k]), iOptionColumn] + sCellEnd);
+                                    builder.Append(sStringCell + dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_Input_" + aOptionID[k]] + sCellEnd);
                                 }
                                 else
                                 {
-                                    builder.Append(str4 + str6 + str4 + str6);
+                                    builder.Append(sStringCell + sCellEnd + sStringCell + sCellEnd);
                                 }
                             }
                             continue;
                         }
                     case 12:
                         {
-                            string[] strArray4 = ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' });
-                            string[] strArray5 = new string[strArray4.Length];
-                            string[] strArray6 = new string[strArray4.Length];
+                            string[] aOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' });
+                            string[] aEmptyCell = new string[aOptionID.Length];
+                            string[] aRankCell = new string[aOptionID.Length];
                             // Each option gets one empty cell per rank position, so the block is
                             // options × options cells wide.
-                            for (int k = 0; k < strArray4.Length; k++)
+                            for (int k = 0; k < aOptionID.Length; k++)
                             {
-                                strArray5[k] = str4 + str6;
+                                aEmptyCell[k] = sStringCell + sCellEnd;
                             }
-                            string str10 = string.Join(",", strArray5);
-                            if (strA == "")
+                            string sEmptyCells = string.Join(",", aEmptyCell);
+                            if (sValue == "")
                             {
-                                for (int k = 0; k < strArray4.Length; k++)
+                                for (int k = 0; k < aOptionID.Length; k++)
                                 {
-                                    builder.Append(string.Join("", strArray5));
+                                    builder.Append(string.Join("", aEmptyCell));
                                 }
                                 continue;
                             }
-                            for (int k = 0; k < strArray4.Length; k++)
+                            for (int k = 0; k < aOptionID.Length; k++)
                             {
-                                strArray6 = str10.Split(new char[] { ',' });
+                                aRankCell = sEmptyCells.Split(new char[] { ',' });
                                 try
                                 {
                                     // The stored text is read as ",option:rank,". The rank puts
                                     // "OK" at position rank-1 of that option's block. A missing or
                                     // out-of-range rank leaves the block empty.
-                                    strArray6[Convert.ToInt32(this.getItem12OptionValue(strA, "," + strArray4[k] + ":")) - 1] = str4 + "OK" + str6;
+                                    aRankCell[Convert.ToInt32(this.getItem12OptionValue(sValue, "," + aOptionID[k] + ":")) - 1] = sStringCell + "OK" + sCellEnd;
                                 }
                                 catch
                                 {
                                 }
-                                builder.Append(string.Join("", strArray6));
+                                builder.Append(string.Join("", aRankCell));
                             }
                             continue;
                         }
                     case 15:
                         {
-                            string[] strArray7 = ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' });
-                            string[] strArray8 = ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' });
-                            for (int k = 0; k < strArray7.Length; k++)
+                            string[] aSubIID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' });
+                            string[] aOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' });
+                            for (int k = 0; k < aSubIID.Length; k++)
                             {
-                                strA = "," + dr["F" + strArray7[k]].ToString() + ",";
-                                for (int m = 0; m < strArray8.Length; m++)
+                                sValue = "," + dr["F" + aSubIID[k]].ToString() + ",";
+                                for (int m = 0; m < aOptionID.Length; m++)
                                 {
-                                    if (strA.IndexOf("," + strArray8[m] + ",") >= 0)
+                                    if (sValue.IndexOf("," + aOptionID[m] + ",") >= 0)
                                     {
-                                        builder.Append(str4 + aOptionToValue[Convert.ToInt32(strArray8[m]), iOptionColumn] + str6);
+                                        builder.Append(sStringCell + aOptionToValue[Convert.ToInt32(aOptionID[m]), iOptionColumn] + sCellEnd);
                                     }
                                     else
                                     {
-                                        builder.Append(str4 + str6);
+                                        builder.Append(sStringCell + sCellEnd);
                                     }
                                 }
                             }
@@ -1165,15 +1163,15 @@ namespace ZENTERENUnits
                         }
                     case 0x10:
                         {
-                            string[] strArray9 = ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' });
-                            string[] strArray10 = ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' });
-                            if (strA == "")
+                            string[] aSubIID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' });
+                            string[] aOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' });
+                            if (sValue == "")
                             {
-                                for (int k = 0; k < strArray9.Length; k++)
+                                for (int k = 0; k < aSubIID.Length; k++)
                                 {
-                                    for (int m = 0; m < strArray10.Length; m++)
+                                    for (int m = 0; m < aOptionID.Length; m++)
                                     {
-                                        builder.Append(str4 + str6);
+                                        builder.Append(sStringCell + sCellEnd);
                                     }
                                 }
                             }
@@ -1181,69 +1179,69 @@ namespace ZENTERENUnits
                             {
                                 // Line breaks become commas and the last character is dropped.
                                 // Each remaining piece becomes its own cell.
-                                strA = Regex.Replace(strA, pattern, ",");
-                                strA = strA.Substring(0, strA.Length - 1);
-                                builder.Append(str4 + strA.Replace(",", str6 + str4) + str6);
+                                sValue = Regex.Replace(sValue, pattern, ",");
+                                sValue = sValue.Substring(0, sValue.Length - 1);
+                                builder.Append(sStringCell + sValue.Replace(",", sCellEnd + sStringCell) + sCellEnd);
                             }
                             continue;
                         }
                     case 0x11:
-                        builder.Append(str4 + dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_FileName"].ToString() + str6);
+                        builder.Append(sStringCell + dr[aField[Convert.ToInt32(aFieldSort[j]), 0] + "_FileName"].ToString() + sCellEnd);
                         continue;
 
                     case 0x12:
                     case 0x18:
                         {
-                            string[] strArray11 = ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' });
-                            string[] strArray12 = ((XmlElement)xnlItem[index]).GetAttribute("SO").Split(new char[] { ',' });
-                            for (int k = 0; k < strArray11.Length; k++)
+                            string[] aSubIID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' });
+                            string[] aSubOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SO").Split(new char[] { ',' });
+                            for (int k = 0; k < aSubIID.Length; k++)
                             {
-                                for (int m = 0; m < strArray12.Length; m++)
+                                for (int m = 0; m < aSubOptionID.Length; m++)
                                 {
-                                    strA = dr["F" + strArray11[k] + "_" + strArray12[m]].ToString();
-                                    builder.Append(str4 + ((strA == "") ? "^Null" : aOptionToValue[Convert.ToInt32(strA), iOptionColumn]) + str6);
+                                    sValue = dr["F" + aSubIID[k] + "_" + aSubOptionID[m]].ToString();
+                                    builder.Append(sStringCell + ((sValue == "") ? "^Null" : aOptionToValue[Convert.ToInt32(sValue), iOptionColumn]) + sCellEnd);
                                 }
                             }
                             continue;
                         }
                     case 0x13:
                         {
-                            foreach (string str12 in ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }))
+                            foreach (string sSubIID in ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }))
                             {
-                                strA = dr["F" + str12].ToString();
-                                builder.Append(str4 + ((strA == "") ? "^Null" : aOptionToValue[Convert.ToInt32(strA), iOptionColumn]) + str6);
-                                builder.Append(str4 + dr["F" + str12 + "_Input"].ToString() + str6);
+                                sValue = dr["F" + sSubIID].ToString();
+                                builder.Append(sStringCell + ((sValue == "") ? "^Null" : aOptionToValue[Convert.ToInt32(sValue), iOptionColumn]) + sCellEnd);
+                                builder.Append(sStringCell + dr["F" + sSubIID + "_Input"].ToString() + sCellEnd);
                             }
                             continue;
                         }
                     case 20:
                         {
-                            string[] strArray13 = ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' });
-                            string[] strArray14 = ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' });
-                            for (int k = 0; k < strArray13.Length; k++)
+                            string[] aSubIID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' });
+                            string[] aOptionID = ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' });
+                            for (int k = 0; k < aSubIID.Length; k++)
                             {
-                                strA = "," + dr["F" + strArray13[k]].ToString() + ",";
-                                for (int m = 0; m < strArray14.Length; m++)
+                                sValue = "," + dr["F" + aSubIID[k]].ToString() + ",";
+                                for (int m = 0; m < aOptionID.Length; m++)
                                 {
-                                    if (strA.IndexOf("," + strArray14[m] + ",") >= 0)
+                                    if (sValue.IndexOf("," + aOptionID[m] + ",") >= 0)
                                     {
-                                        builder.Append(str4 + aOptionToValue[Convert.ToInt32(strArray14[m]), iOptionColumn] + str6);
+                                        builder.Append(sStringCell + aOptionToValue[Convert.ToInt32(aOptionID[m]), iOptionColumn] + sCellEnd);
                                     }
                                     else
                                     {
-                                        builder.Append(str4 + str6);
+                                        builder.Append(sStringCell + sCellEnd);
                                     }
                                 }
-                                builder.Append(str4 + dr["F" + strArray13[k] + "_Input"].ToString() + str6);
+                                builder.Append(sStringCell + dr["F" + aSubIID[k] + "_Input"].ToString() + sCellEnd);
                             }
                             continue;
                         }
                     case 0x15:
                         {
-                            foreach (string str13 in ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }))
+                            foreach (string sSubIID in ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }))
                             {
-                                strA = dr["F" + str13].ToString();
-                                builder.Append(((strA == "") ? str4 : str5) + strA + str6);
+                                sValue = dr["F" + sSubIID].ToString();
+                                builder.Append(((sValue == "") ? sStringCell : sNumberCell) + sValue + sCellEnd);
                             }
                             continue;
                         }
@@ -1259,54 +1257,54 @@ namespace ZENTERENUnits
         public string[,] getExportDataField(XmlNodeList xnl)
         {
             int index = 0;
-            ArrayList list = new ArrayList();
-            ArrayList list2 = new ArrayList();
-            ArrayList list3 = new ArrayList();
-            ArrayList list4 = new ArrayList();
-            string[] strArray = "ID,GUID,IP,SUBMITTIME,Point,AnswerTime".Split(new char[] { ',' });
-            string[] strArray2 = "ID,答卷会员ID,IP,提交时间,得分,回答用时".Split(new char[] { ',' });
+            ArrayList alSelectName = new ArrayList();
+            ArrayList alTitle = new ArrayList();
+            ArrayList alType = new ArrayList();
+            ArrayList alItemIndex = new ArrayList();
+            string[] aFixedField = "ID,GUID,IP,SUBMITTIME,Point,AnswerTime".Split(new char[] { ',' });
+            string[] aFixedTitle = "ID,答卷会员ID,IP,提交时间,得分,回答用时".Split(new char[] { ',' });
             index = 0;
-            while (index < strArray.Length)
+            while (index < aFixedField.Length)
             {
                 // The six fixed answer fields have type 0. Their column 3 is their own position,
                 // not an item index.
-                list.Add(strArray[index]);
-                list2.Add(strArray2[index]);
-                list3.Add("0");
-                list4.Add(index.ToString());
+                alSelectName.Add(aFixedField[index]);
+                alTitle.Add(aFixedTitle[index]);
+                alType.Add("0");
+                alItemIndex.Add(index.ToString());
                 index++;
             }
             index = 0;
             while (index < xnl.Count)
             {
                 XmlElement element = (XmlElement)xnl[index];
-                list.Add("F" + element.GetAttribute("IID"));
-                list2.Add(element.GetAttribute("IN"));
-                list3.Add(element.GetAttribute("IT"));
-                list4.Add(index.ToString());
+                alSelectName.Add("F" + element.GetAttribute("IID"));
+                alTitle.Add(element.GetAttribute("IN"));
+                alType.Add(element.GetAttribute("IT"));
+                alItemIndex.Add(index.ToString());
                 index++;
             }
             // The member fields come last, with type 0 and an empty item index.
-            string[] strArray3 = "G.MID AS GGUID,GUUserName,Status".Split(new char[] { ',' });
-            string[] strArray4 = "会员ID,用户名,状态".Split(new char[] { ',' });
+            string[] aMemberField = "G.MID AS GGUID,GUUserName,Status".Split(new char[] { ',' });
+            string[] aMemberTitle = "会员ID,用户名,状态".Split(new char[] { ',' });
             index = 0;
-            while (index < strArray3.Length)
+            while (index < aMemberField.Length)
             {
-                list.Add(strArray3[index]);
-                list2.Add(strArray4[index]);
-                list3.Add("0");
-                list4.Add("");
+                alSelectName.Add(aMemberField[index]);
+                alTitle.Add(aMemberTitle[index]);
+                alType.Add("0");
+                alItemIndex.Add("");
                 index++;
             }
-            string[,] strArray5 = new string[list.Count, 4];
-            for (index = 0; index < list.Count; index++)
+            string[,] aField = new string[alSelectName.Count, 4];
+            for (index = 0; index < alSelectName.Count; index++)
             {
-                strArray5[index, 0] = list[index].ToString();
-                strArray5[index, 1] = list3[index].ToString();
-                strArray5[index, 2] = list2[index].ToString();
-                strArray5[index, 3] = list4[index].ToString();
+                aField[index, 0] = alSelectName[index].ToString();
+                aField[index, 1] = alType[index].ToString();
+                aField[index, 2] = alTitle[index].ToString();
+                aField[index, 3] = alItemIndex[index].ToString();
             }
-            return strArray5;
+            return aField;
         }
 
         /// <summary>
@@ -1316,20 +1314,19 @@ namespace ZENTERENUnits
         /// </summary>
         public int[] getRowsIndex(string[] aFieldSort, string[,] aField, XmlNodeList xnlItem)
         {
-            int[] numArray = new int[aFieldSort.Length];
-            int num = 0;
-            int num2 = 1;
-            int index = 0;
+            int[] aRowsIndex = new int[aFieldSort.Length];
+            int iType = 0;
+            int iColumn = 1;
+            int iItemIndex = 0;
             for (int i = 0; i < aFieldSort.Length; i++)
             {
-                num = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[i]), 1]);
-                if (num != 0)
+                iType = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[i]), 1]);
+                if (iType != 0)
                 {
-                    index = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[i]), 3]);
+                    iItemIndex = Convert.ToInt32(aField[Convert.ToInt32(aFieldSort[i]), 3]);
                 }
-                numArray[i] = num2;
-                int num4 = num;
-                switch (num4)
+                aRowsIndex[i] = iColumn;
+                switch (iType)
                 {
                     case 0:
                     case 1:
@@ -1342,59 +1339,59 @@ namespace ZENTERENUnits
                     case 0x11:
                     case 0x17:
                     case 0x19:
-                        num2++;
+                        iColumn++;
                         break;
 
                     case 5:
                     case 0x1a:
-                        num2 += 2;
+                        iColumn += 2;
                         break;
 
                     case 7:
                     case 0x15:
                     case 0x16:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         break;
 
                     case 8:
                     case 10:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length;
                         break;
 
                     case 9:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1;
                         break;
 
                     case 12:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length;
                         break;
 
                     case 20:
-                        num2 += (((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1) * ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumn += (((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length + 1) * ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         break;
 
                     case 0x1b:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length * 2;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length * 2;
                         break;
 
                     case 15:
                     case 0x10:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("OS").Split(new char[] { ',' }).Length * ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                         break;
 
                     case 0x13:
-                        num2 += ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }).Length * 2;
+                        iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }).Length * 2;
                         break;
 
                     case 0x12:
                     case 0x18:
                         {
-                            num2 += ((XmlElement)xnlItem[index]).GetAttribute("SO").Split(new char[] { ',' }).Length * ((XmlElement)xnlItem[index]).GetAttribute("SI").Split(new char[] { ',' }).Length;
+                            iColumn += ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SO").Split(new char[] { ',' }).Length * ((XmlElement)xnlItem[iItemIndex]).GetAttribute("SI").Split(new char[] { ',' }).Length;
                             break;
                         }
                 }
             }
-            return numArray;
+            return aRowsIndex;
         }
 
         /// <summary>
@@ -1405,29 +1402,29 @@ namespace ZENTERENUnits
         public string getTableHead(string[] aFieldSort, string[,] aField, XmlNodeList xnlItem, int iTableHeadRowsNum, int iTableColumnNum, int[] aRowsIndex)
         {
             StringBuilder builder = new StringBuilder();
-            int num = 0;
-            int num2 = 0;
-            StringBuilder[] builderArray = new StringBuilder[] { new StringBuilder(), new StringBuilder(), new StringBuilder() };
+            int iType = 0;
+            int iItemIndex = 0;
+            StringBuilder[] aRow = new StringBuilder[] { new StringBuilder(), new StringBuilder(), new StringBuilder() };
             for (int x = 0; x < aFieldSort.Length; x++)
             {
-                string str2 = aFieldSort[x];
-                num = Convert.ToInt32(aField[Convert.ToInt32(str2), 1]);
-                string str = aField[Convert.ToInt32(str2), 2];
-                if (num != 0)
+                string sFieldIndex = aFieldSort[x];
+                iType = Convert.ToInt32(aField[Convert.ToInt32(sFieldIndex), 1]);
+                string sTitle = aField[Convert.ToInt32(sFieldIndex), 2];
+                if (iType != 0)
                 {
-                    num2 = Convert.ToInt32(aField[Convert.ToInt32(str2), 3]);
+                    iItemIndex = Convert.ToInt32(aField[Convert.ToInt32(sFieldIndex), 3]);
                 }
-                string str3 = "<Cell ss:StyleID=\"s37\" ";
-                string str4 = "<Cell ss:StyleID=\"s37\" ";
-                string str5 = "<Cell ss:StyleID=\"s37\" ";
+                string sCellStart = "<Cell ss:StyleID=\"s37\" ";
+                string sIndexedCellStart = "<Cell ss:StyleID=\"s37\" ";
+                string sRow3IndexedCellStart = "<Cell ss:StyleID=\"s37\" ";
                 string str6 = "<Cell ss:StyleID=\"s37\" ";
-                string str7 = "<Data ss:Type=\"String\">";
-                string str8 = "</Data></Cell>";
+                string sDataStart = "<Data ss:Type=\"String\">";
+                string sCellEnd = "</Data></Cell>";
                 // Cells on the lower rows start with ss:Index, so they jump to the field's column
                 // past any cells merged down from above.
-                str4 = str3 + " ss:Index=\"" + Convert.ToString(aRowsIndex[x]) + "\"";
-                str5 = str3 + " ss:Index=\"" + Convert.ToString(aRowsIndex[x]) + "\"";
-                switch (num)
+                sIndexedCellStart = sCellStart + " ss:Index=\"" + Convert.ToString(aRowsIndex[x]) + "\"";
+                sRow3IndexedCellStart = sCellStart + " ss:Index=\"" + Convert.ToString(aRowsIndex[x]) + "\"";
+                switch (iType)
                 {
                     case 0:
                     case 1:
@@ -1442,7 +1439,7 @@ namespace ZENTERENUnits
                     case 0x19:
                         // MergeDown is iTableHeadRowsNum-1, so with 3 header rows a plain field
                         // covers rows 1 to 3.
-                        builderArray[0].Append(str3 + ((iTableHeadRowsNum == 1) ? "" : ("ss:MergeDown=\"" + Convert.ToString((int)(iTableHeadRowsNum - 1)) + "\"")) + ">" + str7 + str + str8);
+                        aRow[0].Append(sCellStart + ((iTableHeadRowsNum == 1) ? "" : ("ss:MergeDown=\"" + Convert.ToString(iTableHeadRowsNum - 1) + "\"")) + ">" + sDataStart + sTitle + sCellEnd);
                         break;
 
                     case 5:
@@ -1450,141 +1447,141 @@ namespace ZENTERENUnits
                         // The title spans two columns, for the option and its input. MergeDown 1
                         // is added only when there are 3 header rows, so the parts still end up on
                         // the last row.
-                        builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"1\">" + str7 + str + str8);
-                        builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + "选项" + str8 + str3 + ">" + str7 + "输入项" + str8);
+                        aRow[0].Append(sCellStart + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"1\">" + sDataStart + sTitle + sCellEnd);
+                        aRow[iTableHeadRowsNum - 1].Append(sIndexedCellStart + ">" + sDataStart + "选项" + sCellEnd + sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
                         break;
 
                     case 7:
                     case 0x15:
                     case 0x16:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
-                            builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((int)(list.Count - 1)) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerXml + str8);
-                            for (int i = 1; i < list.Count; i++)
+                            XmlNodeList xnlSubItem = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[1].ChildNodes;
+                            aRow[0].Append(sCellStart + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString(xnlSubItem.Count - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            aRow[iTableHeadRowsNum - 1].Append(sIndexedCellStart + ">" + sDataStart + xnlSubItem[0].InnerXml + sCellEnd);
+                            for (int i = 1; i < xnlSubItem.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerXml + str8);
+                                aRow[iTableHeadRowsNum - 1].Append(sCellStart + ">" + sDataStart + xnlSubItem[i].InnerXml + sCellEnd);
                             }
                             break;
                         }
                     case 8:
                     case 10:
                         {
-                            XmlNodeList childNodes = ((XmlElement)xnlItem[num2]).FirstChild.ChildNodes;
-                            builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((int)(childNodes.Count - 1)) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + childNodes[0].InnerXml + str8);
-                            for (int i = 1; i < childNodes.Count; i++)
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).FirstChild.ChildNodes;
+                            aRow[0].Append(sCellStart + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString(xnlOption.Count - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            aRow[iTableHeadRowsNum - 1].Append(sIndexedCellStart + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd);
+                            for (int i = 1; i < xnlOption.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + childNodes[i].InnerXml + str8);
+                                aRow[iTableHeadRowsNum - 1].Append(sCellStart + ">" + sDataStart + xnlOption[i].InnerXml + sCellEnd);
                             }
                             break;
                         }
                     case 0x1b:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).FirstChild.ChildNodes;
-                            builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * 2) - 1)) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerXml + str8 + str3 + ">" + str7 + "输入项" + str8);
-                            for (int i = 1; i < list.Count; i++)
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).FirstChild.ChildNodes;
+                            aRow[0].Append(sCellStart + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString((xnlOption.Count * 2) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            aRow[iTableHeadRowsNum - 1].Append(sIndexedCellStart + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd + sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
+                            for (int i = 1; i < xnlOption.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerXml + str8 + str3 + ">" + str7 + "输入项" + str8);
+                                aRow[iTableHeadRowsNum - 1].Append(sCellStart + ">" + sDataStart + xnlOption[i].InnerXml + sCellEnd + sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
                             }
                             break;
                         }
                     case 9:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).FirstChild.ChildNodes;
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).FirstChild.ChildNodes;
                             // MergeAcross is the option count without -1, because the extra input
                             // column follows the options.
-                            builderArray[0].Append(str3 + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString(list.Count) + "\">" + str7 + str + str8);
-                            builderArray[iTableHeadRowsNum - 1].Append(str4 + ">" + str7 + list[0].InnerXml + str8);
-                            for (int i = 1; i < list.Count; i++)
+                            aRow[0].Append(sCellStart + ((iTableHeadRowsNum == 2) ? "" : "ss:MergeDown=\"1\"") + " ss:MergeAcross=\"" + Convert.ToString(xnlOption.Count) + "\">" + sDataStart + sTitle + sCellEnd);
+                            aRow[iTableHeadRowsNum - 1].Append(sIndexedCellStart + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd);
+                            for (int i = 1; i < xnlOption.Count; i++)
                             {
-                                builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + list[i].InnerXml + str8);
+                                aRow[iTableHeadRowsNum - 1].Append(sCellStart + ">" + sDataStart + xnlOption[i].InnerXml + sCellEnd);
                             }
-                            builderArray[iTableHeadRowsNum - 1].Append(str3 + ">" + str7 + "输入项" + str8);
+                            aRow[iTableHeadRowsNum - 1].Append(sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
                             break;
                         }
                     case 12:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).FirstChild.ChildNodes;
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).FirstChild.ChildNodes;
                             // The title spans count² columns. For example, 3 options give
                             // MergeAcross 8, then 3 groups of "排列1..3".
-                            builderArray[0].Append(str3 + " ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * list.Count) - 1)) + "\">" + str7 + str + str8);
-                            int count = list.Count;
+                            aRow[0].Append(sCellStart + " ss:MergeAcross=\"" + Convert.ToString((xnlOption.Count * xnlOption.Count) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            int count = xnlOption.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + " ss:MergeAcross=\"" + Convert.ToString((int)(count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + "排列1" + str8);
+                                aRow[1].Append(((i == 0) ? sIndexedCellStart : sCellStart) + " ss:MergeAcross=\"" + Convert.ToString(count - 1) + "\">" + sDataStart + xnlOption[i].InnerXml + sCellEnd);
+                                aRow[2].Append(((i == 0) ? sRow3IndexedCellStart : sCellStart) + ">" + sDataStart + "排列1" + sCellEnd);
                                 for (int j = 2; j <= count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + "排列" + j.ToString() + str8);
+                                    aRow[2].Append(sCellStart + ">" + sDataStart + "排列" + j.ToString() + sCellEnd);
                                 }
                             }
                             break;
                         }
                     case 15:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
-                            XmlNodeList list3 = ((XmlElement)xnlItem[num2]).ChildNodes[0].ChildNodes;
-                            builderArray[0].Append(str3 + "  ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * list3.Count) - 1)) + "\">" + str7 + str + str8);
-                            int count = list.Count;
+                            XmlNodeList xnlSubItem = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[1].ChildNodes;
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[0].ChildNodes;
+                            aRow[0].Append(sCellStart + "  ss:MergeAcross=\"" + Convert.ToString((xnlSubItem.Count * xnlOption.Count) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            int count = xnlSubItem.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
-                                for (int j = 1; j < list3.Count; j++)
+                                aRow[1].Append(((i == 0) ? sIndexedCellStart : sCellStart) + "  ss:MergeAcross=\"" + Convert.ToString(xnlOption.Count - 1) + "\">" + sDataStart + xnlSubItem[i].InnerXml + sCellEnd);
+                                aRow[2].Append(((i == 0) ? sRow3IndexedCellStart : sCellStart) + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd);
+                                for (int j = 1; j < xnlOption.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
+                                    aRow[2].Append(sCellStart + ">" + sDataStart + xnlOption[j].InnerXml + sCellEnd);
                                 }
                             }
                             break;
                         }
                     case 19:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
-                            builderArray[0].Append(str3 + "  ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * 2) - 1)) + "\">" + str7 + str + str8);
-                            builderArray[1].Append(str4 + "  ss:MergeAcross=\"1\">" + str7 + list[0].InnerXml + str8);
-                            builderArray[2].Append(str5 + ">" + str7 + "选项" + str8 + str3 + ">" + str7 + "输入项" + str8);
-                            for (int i = 1; i < list.Count; i++)
+                            XmlNodeList xnlSubItem = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[1].ChildNodes;
+                            aRow[0].Append(sCellStart + "  ss:MergeAcross=\"" + Convert.ToString((xnlSubItem.Count * 2) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            aRow[1].Append(sIndexedCellStart + "  ss:MergeAcross=\"1\">" + sDataStart + xnlSubItem[0].InnerXml + sCellEnd);
+                            aRow[2].Append(sRow3IndexedCellStart + ">" + sDataStart + "选项" + sCellEnd + sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
+                            for (int i = 1; i < xnlSubItem.Count; i++)
                             {
-                                builderArray[1].Append(str3 + "  ss:MergeAcross=\"1\">" + str7 + list[i].InnerXml + str8);
-                                builderArray[2].Append(str3 + ">" + str7 + "选项" + str8 + str3 + ">" + str7 + "输入项" + str8);
+                                aRow[1].Append(sCellStart + "  ss:MergeAcross=\"1\">" + sDataStart + xnlSubItem[i].InnerXml + sCellEnd);
+                                aRow[2].Append(sCellStart + ">" + sDataStart + "选项" + sCellEnd + sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
                             }
                             break;
                         }
                     case 20:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
-                            XmlNodeList list3 = ((XmlElement)xnlItem[num2]).ChildNodes[0].ChildNodes;
+                            XmlNodeList xnlSubItem = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[1].ChildNodes;
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[0].ChildNodes;
                             // Each row label covers its options plus one input column. For
                             // example, 2 labels and 3 options give MergeAcross 7.
-                            builderArray[0].Append(str3 + " ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * (list3.Count + 1)) - 1)) + "\">" + str7 + str + str8);
-                            int count = list.Count;
+                            aRow[0].Append(sCellStart + " ss:MergeAcross=\"" + Convert.ToString((xnlSubItem.Count * (xnlOption.Count + 1)) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            int count = xnlSubItem.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + " ss:MergeAcross=\"" + Convert.ToString(list3.Count) + "\">" + str7 + list[i].InnerXml + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
-                                for (int j = 1; j < list3.Count; j++)
+                                aRow[1].Append(((i == 0) ? sIndexedCellStart : sCellStart) + " ss:MergeAcross=\"" + Convert.ToString(xnlOption.Count) + "\">" + sDataStart + xnlSubItem[i].InnerXml + sCellEnd);
+                                aRow[2].Append(((i == 0) ? sRow3IndexedCellStart : sCellStart) + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd);
+                                for (int j = 1; j < xnlOption.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
+                                    aRow[2].Append(sCellStart + ">" + sDataStart + xnlOption[j].InnerXml + sCellEnd);
                                 }
-                                builderArray[2].Append(str3 + ">" + str7 + "输入项" + str8);
+                                aRow[2].Append(sCellStart + ">" + sDataStart + "输入项" + sCellEnd);
                             }
                             break;
                         }
                     case 0x10:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
-                            XmlNodeList list3 = ((XmlElement)xnlItem[num2]).ChildNodes[0].ChildNodes;
-                            builderArray[0].Append(str3 + "  ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * list3.Count) - 1)) + "\">" + str7 + str + str8);
-                            int count = list.Count;
+                            XmlNodeList xnlSubItem = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[1].ChildNodes;
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[0].ChildNodes;
+                            aRow[0].Append(sCellStart + "  ss:MergeAcross=\"" + Convert.ToString((xnlSubItem.Count * xnlOption.Count) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            int count = xnlSubItem.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
-                                for (int j = 1; j < list3.Count; j++)
+                                aRow[1].Append(((i == 0) ? sIndexedCellStart : sCellStart) + "  ss:MergeAcross=\"" + Convert.ToString(xnlOption.Count - 1) + "\">" + sDataStart + xnlSubItem[i].InnerXml + sCellEnd);
+                                aRow[2].Append(((i == 0) ? sRow3IndexedCellStart : sCellStart) + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd);
+                                for (int j = 1; j < xnlOption.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
+                                    aRow[2].Append(sCellStart + ">" + sDataStart + xnlOption[j].InnerXml + sCellEnd);
                                 }
                             }
                             break;
@@ -1592,17 +1589,17 @@ namespace ZENTERENUnits
                     case 0x12:
                     case 0x18:
                         {
-                            XmlNodeList list = ((XmlElement)xnlItem[num2]).ChildNodes[1].ChildNodes;
-                            XmlNodeList list3 = ((XmlElement)xnlItem[num2]).ChildNodes[2].ChildNodes;
-                            builderArray[0].Append(str3 + "  ss:MergeAcross=\"" + Convert.ToString((int)((list.Count * list3.Count) - 1)) + "\">" + str7 + str + str8);
-                            int count = list.Count;
+                            XmlNodeList xnlSubItem = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[1].ChildNodes;
+                            XmlNodeList xnlOption = ((XmlElement)xnlItem[iItemIndex]).ChildNodes[2].ChildNodes;
+                            aRow[0].Append(sCellStart + "  ss:MergeAcross=\"" + Convert.ToString((xnlSubItem.Count * xnlOption.Count) - 1) + "\">" + sDataStart + sTitle + sCellEnd);
+                            int count = xnlSubItem.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                builderArray[1].Append(((i == 0) ? str4 : str3) + "  ss:MergeAcross=\"" + Convert.ToString((int)(list3.Count - 1)) + "\">" + str7 + list[i].InnerXml + str8);
-                                builderArray[2].Append(((i == 0) ? str5 : str3) + ">" + str7 + list3[0].InnerXml + str8);
-                                for (int j = 1; j < list3.Count; j++)
+                                aRow[1].Append(((i == 0) ? sIndexedCellStart : sCellStart) + "  ss:MergeAcross=\"" + Convert.ToString(xnlOption.Count - 1) + "\">" + sDataStart + xnlSubItem[i].InnerXml + sCellEnd);
+                                aRow[2].Append(((i == 0) ? sRow3IndexedCellStart : sCellStart) + ">" + sDataStart + xnlOption[0].InnerXml + sCellEnd);
+                                for (int j = 1; j < xnlOption.Count; j++)
                                 {
-                                    builderArray[2].Append(str3 + ">" + str7 + list3[j].InnerXml + str8);
+                                    aRow[2].Append(sCellStart + ">" + sDataStart + xnlOption[j].InnerXml + sCellEnd);
                                 }
                             }
                             break;
@@ -1611,16 +1608,16 @@ namespace ZENTERENUnits
             }
             // The second and third rows are written only when something was appended to them, so a
             // flat header stays as one row.
-            string str9 = "<Row>" + builderArray[0].ToString() + "</Row>";
-            if (builderArray[1].ToString() != "")
+            string sResult = "<Row>" + aRow[0].ToString() + "</Row>";
+            if (aRow[1].ToString() != "")
             {
-                str9 = str9 + "<Row>" + builderArray[1].ToString() + "</Row>";
+                sResult = sResult + "<Row>" + aRow[1].ToString() + "</Row>";
             }
-            if (builderArray[2].ToString() != "")
+            if (aRow[2].ToString() != "")
             {
-                str9 = str9 + "<Row>" + builderArray[2].ToString() + "</Row>";
+                sResult = sResult + "<Row>" + aRow[2].ToString() + "</Row>";
             }
-            return str9;
+            return sResult;
         }
     }
 }
