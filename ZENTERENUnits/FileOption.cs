@@ -43,9 +43,9 @@ namespace ZENTERENUnits {
         }
         public ArrayList uploadMultiFileToDisk(string sSavePath) {
             ArrayList asInfoList = new ArrayList();
-            int sTotalFileSize = 0;
-            int sTotalFileNum = 0;
-            int sTotalUploadFileNum = 0;
+            int iTotalFileSize = 0;
+            int iTotalFileNum = 0;
+            int iTotalUploadFileNum = 0;
             sSavePath = sSavePath.ToLower();
             //循环得到所有的文件
             for (int i = 0; i < HttpContext.Current.Request.Files.Count; i++) {
@@ -65,16 +65,16 @@ namespace ZENTERENUnits {
                             HttpContext.Current.Response.Write("上传中出现错误");
                             HttpContext.Current.Response.End();
                         }
-                        sTotalFileSize += HttpContext.Current.Request.Files[i].ContentLength;
+                        iTotalFileSize += HttpContext.Current.Request.Files[i].ContentLength;
                         asInfoList.Add(HttpContext.Current.Request.Files[i].FileName + "上传完成[" + Convert.ToString(HttpContext.Current.Request.Files[i].ContentLength / 1000) + "kb]");
-                        sTotalUploadFileNum++;
+                        iTotalUploadFileNum++;
                     } else {
                         asInfoList.Add(HttpContext.Current.Request.Files[i].FileName + "文件类型被禁用，未被上传");
                     }
-                    sTotalFileNum++;
+                    iTotalFileNum++;
                 }
             }
-            asInfoList.Add("上传了"+ sTotalFileNum.ToString() + "个文件，成功上传了" + sTotalUploadFileNum.ToString() + "个文件，共：" + Convert.ToString(sTotalFileSize/1000)+"kb。");
+            asInfoList.Add("上传了"+ iTotalFileNum.ToString() + "个文件，成功上传了" + iTotalUploadFileNum.ToString() + "个文件，共：" + Convert.ToString(iTotalFileSize/1000)+"kb。");
             return asInfoList;
         }
         public string fromPathgetFileName(string sPath) {
@@ -293,7 +293,7 @@ namespace ZENTERENUnits {
             StringBuilder sbResultSQL = new StringBuilder();
             sbResultSQL.Append("CREATE TABLE " + sTableName + " (ID COUNTER ,IP VARCHAR(15),[GUID] INT ,SUBMITTIME DATETIME,Point INT,TestPoint INT,AnswerTime INT DEFAULT 0,Finger VARCHAR(50) ");
             int i = 0;//通用循环变量
-            int sTotalUploadFileNum1 = 0;//通用循环变量
+            int j = 0;//通用循环变量
             #region//题目相关字段
             for (int k = 0; k < xnlItem.Count; k++)
             {
@@ -378,8 +378,7 @@ namespace ZENTERENUnits {
                         sbResultSQL.Append(",F" + sIID + " INT");
                         break; 
                     case "17":
-                        string sAtt = xeElement.GetAttribute("DF");
-                        if ((sAtt.Split('|')[6] == "SaveTo:DB"))
+                        if ((xeElement.GetAttribute("DF").Split('|')[6] == "SaveTo:DB"))
                         {
                             sbResultSQL.Append(",F" + sIID + " IMAGE");
                         }
@@ -393,9 +392,9 @@ namespace ZENTERENUnits {
                         string[] asIDXList = xeElement.GetAttribute("SO").Split(',');
                         for (i = 0; i < asIDYList.Length; i++)
                         {
-                            for (sTotalUploadFileNum1 = 0; sTotalUploadFileNum1 < asIDXList.Length; sTotalUploadFileNum1++)
+                            for (j = 0; j < asIDXList.Length; j++)
                             {
-                                sbResultSQL.Append(",F" + asIDYList[i] + "_" + asIDXList[sTotalUploadFileNum1] + " INT");
+                                sbResultSQL.Append(",F" + asIDYList[i] + "_" + asIDXList[j] + " INT");
                             }
                         }
                         break;

@@ -271,12 +271,11 @@ namespace ZENTERENUnits
                 HttpContext.Current.Response.End();
             }
             //回答总数量
-            string[] s3 = al[2].ToString().Split('|');
-            // s3[0]=="1" turns the total-answer limit on, and s3[1] is the limit. Example: a limit
+            // s[0]=="1" turns the total-answer limit on, and s[1] is the limit. Example: a limit
             // of 100 with 100 answers already stored redirects with code 108.
-            if (s3[0] == "1")
+            if (s[0] == "1")
             { 
-                if (Convert.ToInt32(s3[1]) <= Convert.ToInt32(al[4]))//未达正常上限
+                if (Convert.ToInt32(s[1]) <= Convert.ToInt32(al[4]))//未达正常上限
                 {
                     HttpContext.Current.Response.Redirect(sPath + "error.aspx?code=108");
                     HttpContext.Current.Response.End();
@@ -326,7 +325,7 @@ namespace ZENTERENUnits
                 HttpContext.Current.Response.End();
             }
             //限定访问者IP地址
-            if (s[12].ToString() == "1")
+            if (s[12] == "1")
             {
                 // A null IP is sent as DBNull, so the COUNT compares against NULL instead of
                 // failing on a null parameter value.
@@ -340,8 +339,8 @@ namespace ZENTERENUnits
             }
             //是否需要验证填答密码
             string psw;
-            string pswSubmit;
-            string cookieValue;
+            string sCookieCheckCode;
+            string sPostedCheckCode;
             // Questionnaire password flow. The CheckCode cookie must exist, the posted CheckCode
             // must equal it, the failure counter must be under 4, and only then is FormPSW
             // compared with s[5].
@@ -357,36 +356,36 @@ namespace ZENTERENUnits
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=f");
                     HttpContext.Current.Response.End();
                 }
-                pswSubmit = HttpContext.Current.Request.Cookies["CheckCode"].Value.ToString();
-                cookieValue = HttpContext.Current.Request.Form["CheckCode"];
+                sCookieCheckCode = HttpContext.Current.Request.Cookies["CheckCode"].Value.ToString();
+                sPostedCheckCode = HttpContext.Current.Request.Form["CheckCode"];
                 psw = HttpContext.Current.Request.Form["FormPSW"];
-                if (string.IsNullOrEmpty(psw) || string.IsNullOrEmpty(cookieValue))
+                if (string.IsNullOrEmpty(psw) || string.IsNullOrEmpty(sPostedCheckCode))
                 {
                      // A null password means the field was never posted, as opposed to posted
                      // empty. Only then is the failure counter reset.
                      if (psw == null)
                           tools.responseCookies("FormPSWRepeatTest", "0");
-                    HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=f&m=" + psw + ":" + cookieValue);
+                    HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=f&m=" + psw + ":" + sPostedCheckCode);
                     HttpContext.Current.Response.End();
                 }
 
                 //连续错误密码3次，以后确保封
-                string iFormPSWRepeatTest = HttpContext.Current.Request.Cookies["FormPSWRepeatTest"].Value.ToString();
-                if (string.IsNullOrEmpty(iFormPSWRepeatTest) || string.IsNullOrEmpty(pswSubmit))
+                string sFormPSWRepeatTest = HttpContext.Current.Request.Cookies["FormPSWRepeatTest"].Value.ToString();
+                if (string.IsNullOrEmpty(sFormPSWRepeatTest) || string.IsNullOrEmpty(sCookieCheckCode))
                 {
                     HttpContext.Current.Response.Redirect(sPath + "error.aspx?code=111");
                     HttpContext.Current.Response.End();
                 }
                 // The posted CheckCode must equal the cookie copy before the password itself is
                 // looked at.
-                if (cookieValue != pswSubmit)
+                if (sPostedCheckCode != sCookieCheckCode)
                 {
-                    HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=f&m=ce&i=" + pswSubmit + ":" + cookieValue);
+                    HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=f&m=ce&i=" + sCookieCheckCode + ":" + sPostedCheckCode);
                     HttpContext.Current.Response.End();
                 }
                 // Each wrong password adds 1 to the counter. After 4 failures (counter 4), the
                 // fifth attempt is refused with code 112.
-                if (Convert.ToInt32(iFormPSWRepeatTest) >= 4)
+                if (Convert.ToInt32(sFormPSWRepeatTest) >= 4)
                 {
                     HttpContext.Current.Response.Redirect(sPath + "error.aspx?code=112");
                     HttpContext.Current.Response.End();
@@ -396,7 +395,7 @@ namespace ZENTERENUnits
                 if (psw != s[5])
                 {
                     // The counter lives in a client cookie and goes up only on a wrong password.
-                    tools.responseCookies("FormPSWRepeatTest", Convert.ToString(Convert.ToInt32(iFormPSWRepeatTest) + 1));
+                    tools.responseCookies("FormPSWRepeatTest", Convert.ToString(Convert.ToInt32(sFormPSWRepeatTest) + 1));
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=f&m=fe&n=");
                     HttpContext.Current.Response.End();
                 }                
@@ -416,25 +415,25 @@ namespace ZENTERENUnits
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=o");
                     HttpContext.Current.Response.End(); ;
                 }
-                pswSubmit = HttpContext.Current.Request.Cookies["CheckCode"].Value.ToString();
-                cookieValue = HttpContext.Current.Request.Form["CheckCode"];
+                sCookieCheckCode = HttpContext.Current.Request.Cookies["CheckCode"].Value.ToString();
+                sPostedCheckCode = HttpContext.Current.Request.Form["CheckCode"];
                 psw = HttpContext.Current.Request.Form["OncePSW"];
-                if (string.IsNullOrEmpty(psw) || string.IsNullOrEmpty(cookieValue))
+                if (string.IsNullOrEmpty(psw) || string.IsNullOrEmpty(sPostedCheckCode))
                 {
                     if (psw == null)
                         tools.responseCookies("OncePSWRepeatTest", "0");
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=o&m=");
                     HttpContext.Current.Response.End();
                 }
-                if (cookieValue != pswSubmit)
+                if (sPostedCheckCode != sCookieCheckCode)
                 {
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=o&m=ce");
                     HttpContext.Current.Response.End();
                 }
 
                 //连续错误密码3次，以后确保封
-                string iOncePSWRepeatTest = HttpContext.Current.Request.Cookies["OncePSWRepeatTest"].Value.ToString();
-                if (string.IsNullOrEmpty(iOncePSWRepeatTest) || string.IsNullOrEmpty(pswSubmit))
+                string sOncePSWRepeatTest = HttpContext.Current.Request.Cookies["OncePSWRepeatTest"].Value.ToString();
+                if (string.IsNullOrEmpty(sOncePSWRepeatTest) || string.IsNullOrEmpty(sCookieCheckCode))
                 {
                     HttpContext.Current.Response.Redirect(sPath + "error.aspx?code=111");
                     HttpContext.Current.Response.End();
@@ -443,7 +442,7 @@ namespace ZENTERENUnits
                 //一次性密码，是否属于当前问卷，是否占用
                 if (!checkOncePSW(psw, fid))
                 {
-                    tools.responseCookies("OncePSWRepeatTest", Convert.ToString(Convert.ToInt32(iOncePSWRepeatTest) + 1));
+                    tools.responseCookies("OncePSWRepeatTest", Convert.ToString(Convert.ToInt32(sOncePSWRepeatTest) + 1));
                     HttpContext.Current.Response.Redirect(sPath + "FrontAction.aspx?t=o&m=oe");
                     HttpContext.Current.Response.End();
                 }                
@@ -492,7 +491,7 @@ namespace ZENTERENUnits
             // A first character of 'W' makes the list a whitelist. Any other character makes it a
             // blacklist.
             string WorB = sAssignAnswer.Substring(0, 1);//W为白名单,否则为黑名单（默认）
-            bool bReturen = false;//是否匹配到
+            bool isMatched = false;//是否匹配到
             // Entries follow the first character and are separated by '|'. Example: "Wsales|hr"
             // holds the entries "sales" and "hr".
             string[] sOUA = sAssignAnswer.Substring(1).Split('|');
@@ -509,22 +508,22 @@ namespace ZENTERENUnits
                         sFindUser = "," + sFindUser + ",";
                         if (sFindUser.ToLower().IndexOf("," + sGUUserName + ",") >= 0)
                         {
-                            bReturen = true;
+                            isMatched = true;
                             break;
                         }
                     }
                     else//无用户名，则任何用户名都可以
                     {
-                        bReturen = true;
+                        isMatched = true;
                         break;
                     }
                 }
             }
             // Whitelist: allowed only on a match. Blacklist: allowed only when nothing matched.
             if (WorB.Equals("W"))
-                return bReturen;
+                return isMatched;
             else
-                return !bReturen;
+                return !isMatched;
         }
         #endregion
 
@@ -677,14 +676,14 @@ namespace ZENTERENUnits
                 }       
             }
             // Removes the trailing "OR" left by the last appended condition.
-            DataTable StatusdData = SqlHelper.Query(sql.Substring(0, sql.Length - 2), prams).Tables[0];
-            if (StatusdData.Rows.Count >= 1)
+            DataTable dtRepeat = SqlHelper.Query(sql.Substring(0, sql.Length - 2), prams).Tables[0];
+            if (dtRepeat.Rows.Count >= 1)
             {
                 if (MID > 0)//修改状态(不用前台检查)
                 {
                     // In edit mode (MID > 0), code 138 is returned only when the first row found
                     // is the record being edited. Otherwise the result stays 0.
-                    if (StatusdData.Rows[0][0].ToString() == MID.ToString())
+                    if (dtRepeat.Rows[0][0].ToString() == MID.ToString())
                     {
                         returnCode = 138;//修改状态下存在一致的，返回给前台的状态码
                     }
@@ -723,7 +722,7 @@ namespace ZENTERENUnits
             int myQuotaNum = 0;
             int myIT = 0;
             //被检查的问卷题
-            string ischeck = "";
+            string sFieldName = "";
             string relation = "";
             string examvalue = "";
             int i, j, k;
@@ -754,7 +753,7 @@ namespace ZENTERENUnits
                     myIT = Convert.ToInt32(x.GetAttribute("IT"));
                     relation = x.GetAttribute("relation");
                     examvalue = x.GetAttribute("value");
-                    ischeck = "F" + x.GetAttribute("iid");
+                    sFieldName = "F" + x.GetAttribute("iid");
                     myexamvalue = HttpContext.Current.Request.Form["I" + x.GetAttribute("iid")];
                     // A missing answer is treated as "", which meets none of the numeric relations 4
                     // to 7.
@@ -775,7 +774,7 @@ namespace ZENTERENUnits
                                 case "0":
                                     if (myexamvalue == examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "='" + examvalue + "') " + itemIn;
+                                        itemOut += " (" + sFieldName + "='" + examvalue + "') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -784,7 +783,7 @@ namespace ZENTERENUnits
                                 case "1":
                                     if (myexamvalue != examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "<>'" + examvalue + "') " + itemIn;
+                                        itemOut += " (" + sFieldName + "<>'" + examvalue + "') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -793,7 +792,7 @@ namespace ZENTERENUnits
                                 case "2":
                                     if (myexamvalue.IndexOf(examvalue) >= 0)
                                     {
-                                        itemOut += " (" + ischeck + " LIKE '%" + examvalue + "%') " + itemIn;
+                                        itemOut += " (" + sFieldName + " LIKE '%" + examvalue + "%') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -802,7 +801,7 @@ namespace ZENTERENUnits
                                 case "3":
                                     if (myexamvalue.IndexOf(examvalue) < 0)
                                     {
-                                        itemOut += " (" + ischeck + " NOT LIKE '%" + examvalue + "%') " + itemIn;
+                                        itemOut += " (" + sFieldName + " NOT LIKE '%" + examvalue + "%') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -819,7 +818,7 @@ namespace ZENTERENUnits
                                 case "0":
                                     if (myexamvalue == examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "='" + examvalue + "') " + itemIn;
+                                        itemOut += " (" + sFieldName + "='" + examvalue + "') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -828,7 +827,7 @@ namespace ZENTERENUnits
                                 case "1":
                                     if (myexamvalue != examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "<>'" + examvalue + "') " + itemIn;
+                                        itemOut += " (" + sFieldName + "<>'" + examvalue + "') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -837,7 +836,7 @@ namespace ZENTERENUnits
                                 case "4":
                                     if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) > Convert.ToDecimal(examvalue))
                                     {
-                                        itemOut += " (" + ischeck + " > " + examvalue + ") " + itemIn;
+                                        itemOut += " (" + sFieldName + " > " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -846,7 +845,7 @@ namespace ZENTERENUnits
                                 case "5":
                                     if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) >= Convert.ToDecimal(examvalue))
                                     {
-                                        itemOut += " (" + ischeck + " >= " + examvalue + ") " + itemIn;
+                                        itemOut += " (" + sFieldName + " >= " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -855,7 +854,7 @@ namespace ZENTERENUnits
                                 case "6":
                                     if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) < Convert.ToDecimal(examvalue))
                                     {
-                                        itemOut += " (" + ischeck + " < " + examvalue + ") " + itemIn;
+                                        itemOut += " (" + sFieldName + " < " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -864,7 +863,7 @@ namespace ZENTERENUnits
                                 case "7":
                                     if (myexamvalue != "" && Convert.ToDecimal(myexamvalue) <= Convert.ToDecimal(examvalue))
                                     {
-                                        itemOut += " (" + ischeck + " <= " + examvalue + ") " + itemIn;
+                                        itemOut += " (" + sFieldName + " <= " + examvalue + ") " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -892,7 +891,7 @@ namespace ZENTERENUnits
                                     {
                                         // An empty value becomes 0 so the numeric comparison stays
                                         // valid SQL.
-                                        itemOut += " (" + ischeck + "=" + (examvalue == "" ? "0" : examvalue) + ") " + itemIn;
+                                        itemOut += " (" + sFieldName + "=" + (examvalue == "" ? "0" : examvalue) + ") " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -906,7 +905,7 @@ namespace ZENTERENUnits
                                     }
                                     if (myexamvalue != examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "<>" + (examvalue == "" ? "0" : examvalue) + ") " + itemIn;
+                                        itemOut += " (" + sFieldName + "<>" + (examvalue == "" ? "0" : examvalue) + ") " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -919,7 +918,7 @@ namespace ZENTERENUnits
                                     myexamvalue = "," + myexamvalue + ",";
                                     if (Convert.ToString("," + examvalue + ",").IndexOf(myexamvalue) >= 0)
                                     {
-                                        itemOut += " (" + ischeck + " IN (" + (examvalue == "" ? "0" : examvalue) + ")) " + itemIn;
+                                        itemOut += " (" + sFieldName + " IN (" + (examvalue == "" ? "0" : examvalue) + ")) " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -929,7 +928,7 @@ namespace ZENTERENUnits
                                     myexamvalue = "," + myexamvalue + ",";
                                     if (Convert.ToString("," + examvalue + ",").IndexOf(myexamvalue) < 0)
                                     {
-                                        itemOut += " (" + ischeck + " NOT IN (" + (examvalue == "" ? "0" : examvalue) + ")) " + itemIn;
+                                        itemOut += " (" + sFieldName + " NOT IN (" + (examvalue == "" ? "0" : examvalue) + ")) " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -946,7 +945,7 @@ namespace ZENTERENUnits
                                 case "0":
                                     if (myexamvalue == examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "='" + examvalue + "') " + itemIn;
+                                        itemOut += " (" + sFieldName + "='" + examvalue + "') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -955,7 +954,7 @@ namespace ZENTERENUnits
                                 case "1":
                                     if (myexamvalue != examvalue)
                                     {
-                                        itemOut += " (" + ischeck + "<>'" + examvalue + "') " + itemIn;
+                                        itemOut += " (" + sFieldName + "<>'" + examvalue + "') " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -968,7 +967,7 @@ namespace ZENTERENUnits
                                     // combination. Example: "1,2" gives "'1','2','1,2'".
                                     if (getMultiGroup(examvalue.Replace(",",",|")).IndexOf(myexamvalue) >= 0)
                                     {
-                                        itemOut += " (" + ischeck + " IN (" + getMultiGroup(examvalue.Replace(",", ",|")) + ")) " + itemIn;
+                                        itemOut += " (" + sFieldName + " IN (" + getMultiGroup(examvalue.Replace(",", ",|")) + ")) " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -978,7 +977,7 @@ namespace ZENTERENUnits
                                     myexamvalue = "'" + myexamvalue + "'";
                                     if (getMultiGroup(examvalue.Replace(",", ",|")).IndexOf(myexamvalue) < 0)
                                     {
-                                        itemOut += " (" + ischeck + " NOT IN (" + getMultiGroup(examvalue.Replace(",", ",|")) + ")) " + itemIn;
+                                        itemOut += " (" + sFieldName + " NOT IN (" + getMultiGroup(examvalue.Replace(",", ",|")) + ")) " + itemIn;
                                         alResule.Add("1");
                                     }
                                     else
@@ -1045,48 +1044,48 @@ namespace ZENTERENUnits
             if (sOptionStr == "")
                 return "''";
             //只适用于问卷中程序使用，调查显示
-            string[] quota = sOptionStr.Split('|');
-            string retQuota = "";
-            Dictionary<string, int> xmlDoc=new Dictionary<string, int>();
-            for (int i = 0; i < quota.Length; i++)
+            string[] aOption = sOptionStr.Split('|');
+            string sGroupList = "";
+            Dictionary<string, int> dicOptionIndex=new Dictionary<string, int>();
+            for (int i = 0; i < aOption.Length; i++)
             {
-                xmlDoc.Add(quota[i], i);
-                retQuota = retQuota + quota[i] + ";";
+                dicOptionIndex.Add(aOption[i], i);
+                sGroupList = sGroupList + aOption[i] + ";";
             }
             // Every ordered combination is appended after the single options. Example: "a|b|c"
             // gives a;b;c;ab;ac;bc;abc.
-            retQuota = retQuota + getMultiGroup(xmlDoc, "", quota);
+            sGroupList = sGroupList + getMultiGroup(dicOptionIndex, "", aOption);
             // Drops the comma in front of a separator that the ",|" split left behind, then the
             // final ';'. The rest becomes a quoted, comma-separated list.
-            retQuota = retQuota.Replace(",;", ";");
-            retQuota = retQuota.Substring(0, retQuota.Length - 1);
-            retQuota = "'" + retQuota.Replace(";", "','") + "'";
-            return retQuota;
+            sGroupList = sGroupList.Replace(",;", ";");
+            sGroupList = sGroupList.Substring(0, sGroupList.Length - 1);
+            sGroupList = "'" + sGroupList.Replace(";", "','") + "'";
+            return sGroupList;
         }
         /// <summary>
         /// 递归多层次结果集(从前台检查直接引过来的代码)
         /// </summary>
-        /// <param name="dd"></param>
+        /// <param name="dicGroup"></param>
         /// <param name="sResult"></param>
-        /// <param name="a"></param>
+        /// <param name="aOption"></param>
         /// <returns></returns>
-        public string getMultiGroup(Dictionary<string, int> dd, string sResult, string[] a)
+        public string getMultiGroup(Dictionary<string, int> dicGroup, string sResult, string[] aOption)
         {
-            Dictionary<string, int> my = new Dictionary<string, int>();
-            foreach (KeyValuePair<string, int> success in dd)
+            Dictionary<string, int> dicNextGroup = new Dictionary<string, int>();
+            foreach (KeyValuePair<string, int> kvGroup in dicGroup)
             {
                 // A combination is extended only with options that come after its last index. This
                 // keeps the original order and avoids repeats, for example "ab" but never "ba".
-                for (int i = (int)success.Value + 1; i < a.Length; i++)
+                for (int i = kvGroup.Value + 1; i < aOption.Length; i++)
                 {
-                    sResult = sResult + success.Key + a[i] + ";";
-                    my.Add(success.Key + a[i], i);
+                    sResult = sResult + kvGroup.Key + aOption[i] + ";";
+                    dicNextGroup.Add(kvGroup.Key + aOption[i], i);
                 }
             }
             // Recursion stops once no combination can be extended further, which happens after one
             // level per option.
-            if (my.Count > 0)
-                sResult = getMultiGroup(my, sResult, a);
+            if (dicNextGroup.Count > 0)
+                sResult = getMultiGroup(dicNextGroup, sResult, aOption);
             return sResult;
         }
         /// <summary>

@@ -33,7 +33,7 @@ public class ZENTERENFormXML
 			saryFA = sField.Split(',');
 			for (i = 0; i < saryFA.Length; i++)
 			{
-				saryFA[i] = xmlele.GetAttribute(saryFA[i].ToString());
+				saryFA[i] = xmlele.GetAttribute(saryFA[i]);
 			}
 
 		}
@@ -59,7 +59,7 @@ public class ZENTERENFormXML
 			saryFA = sField.Split('|');
 			for (i = 0; i < saryFA.Length; i++)
 			{
-				saryFA[i] = xmlele.GetAttribute(saryFA[i].ToString());
+				saryFA[i] = xmlele.GetAttribute(saryFA[i]);
 			}
 
 		}
@@ -91,27 +91,27 @@ public class ZENTERENFormXML
 		XmlElement xmlele = (XmlElement)xmlDocSource.SelectSingleNode("F");
 		XmlElement xmleleTarget = (XmlElement)xmlDocTarget.SelectSingleNode("F");
 		XmlNodeList xmlChildList = xmlele.ChildNodes;
-		XmlNodeList xmlCList = xmleleTarget.ChildNodes;
-		xmlCList[0].InnerXml = xmlChildList[0].InnerXml;//ResizedText
-		xmlCList[1].InnerXml = xmlChildList[1].InnerXml;//TitleData
-		xmlCList[xmlCList.Count - 2].InnerXml = xmlChildList[xmlChildList.Count - 2].InnerXml;//FootText
-		xmlCList[xmlCList.Count - 3].InnerXml = xmlChildList[xmlChildList.Count - 3].InnerXml;//FootData
+		XmlNodeList xmlChildListTarget = xmleleTarget.ChildNodes;
+		xmlChildListTarget[0].InnerXml = xmlChildList[0].InnerXml;//ResizedText
+		xmlChildListTarget[1].InnerXml = xmlChildList[1].InnerXml;//TitleData
+		xmlChildListTarget[xmlChildListTarget.Count - 2].InnerXml = xmlChildList[xmlChildList.Count - 2].InnerXml;//FootText
+		xmlChildListTarget[xmlChildListTarget.Count - 3].InnerXml = xmlChildList[xmlChildList.Count - 3].InnerXml;//FootData
 		xmlDocTarget.SelectSingleNode("F/CSS").InnerXml = xmlDocSource.SelectSingleNode("F/CSS").InnerXml;
-		string[] sarythis = { "FN", "TempPage", "SwitchValue" };
-		XmlNodeList tempNode, targetNode;
+		string[] saryCopiedAttr = { "FN", "TempPage", "SwitchValue" };
+		XmlNodeList xnlPage, xnlPageTarget;
 		int i, j = 0;
-		for (i = 0; i < sarythis.Length; i++)
+		for (i = 0; i < saryCopiedAttr.Length; i++)
 		{
-			xmleleTarget.SetAttribute(sarythis[i], xmlele.GetAttribute(sarythis[i].ToString()));
+			xmleleTarget.SetAttribute(saryCopiedAttr[i], xmlele.GetAttribute(saryCopiedAttr[i]));
 		}
-		for (i = 2; i < xmlCList.Count - 3; i++)
+		for (i = 2; i < xmlChildListTarget.Count - 3; i++)
 		{ 
-				targetNode = xmlCList[i].ChildNodes;
-				tempNode = xmlChildList[i].ChildNodes;
-				targetNode[0].InnerXml = tempNode[0].InnerXml;//page
-				for (j = 1; j < targetNode.Count; j++)//item
+				xnlPageTarget = xmlChildListTarget[i].ChildNodes;
+				xnlPage = xmlChildList[i].ChildNodes;
+				xnlPageTarget[0].InnerXml = xnlPage[0].InnerXml;//page
+				for (j = 1; j < xnlPageTarget.Count; j++)//item
 				{
-					targetNode[j].FirstChild.InnerXml = tempNode[j].FirstChild.InnerXml;
+					xnlPageTarget[j].FirstChild.InnerXml = xnlPage[j].FirstChild.InnerXml;
 				}
 		}
 		return xmlDocTarget.OuterXml;
@@ -123,32 +123,32 @@ public class ZENTERENFormXML
 		xmlDoc.LoadXml(sFormXML);
 		XmlElement xmlele = (XmlElement)xmlDoc.SelectSingleNode("F");
 		XmlNodeList xmlChildList = xmlele.ChildNodes;
-		string[] saryOz = xmlele.GetAttribute("SwitchValue").ToString().Split('|');
-		XmlNodeList tempNode;
+		string[] sarySwitchValue = xmlele.GetAttribute("SwitchValue").Split('|');
+		XmlNodeList xnlPage;
         sbBodyString.Append("\r\n<form id=\"oqssform\" action=\""+(isPreview?"PreviewSubmit.aspx":"../../sf.aspx")+"\" method=\"post\"  enctype=\"multipart/form-data\">\r\n" +
 			"<div id='PageHead' class='PageHead'>" + xmlChildList[0].InnerText + "</div>\r\n" +
 			"<div id=\"FormTitle\"  class=\"FormTitle\">" + xmlele.GetAttribute("FN") + "</div>");
 		for (i = 2; i < xmlChildList.Count - 3; i++)
 		{
-			tempNode = xmlChildList[i].ChildNodes;
-            sbBodyString.Append("<div id='Page_" + Convert.ToString(i - 1) + "' class='FormPage'>\r\n<div class='PageContent'>" + ((i == 2) ? xmlChildList[1].InnerText + "" : "") + tempNode[0].InnerText + "</div>\r\n");
+			xnlPage = xmlChildList[i].ChildNodes;
+            sbBodyString.Append("<div id='Page_" + Convert.ToString(i - 1) + "' class='FormPage'>\r\n<div class='PageContent'>" + ((i == 2) ? xmlChildList[1].InnerText + "" : "") + xnlPage[0].InnerText + "</div>\r\n");
 
-            for (int j = 1; j < tempNode.Count; j++)
+            for (int j = 1; j < xnlPage.Count; j++)
 			{
-                sbBodyString.Append(tempNode[j].FirstChild.InnerText + "<div class=\"ItemBlank\"></div>\r\n");
+                sbBodyString.Append(xnlPage[j].FirstChild.InnerText + "<div class=\"ItemBlank\"></div>\r\n");
 			}
             sbBodyString.Append("</div>\r\n");
 		}
         sbBodyString.Append("<div id='PageFoot' class='PageFoot'>" + xmlChildList[xmlChildList.Count - 3].InnerText + "</div>\r\n<div id=\"doaction\">" +
-			"<input type=\"button\" name=\"PreviousBt\" id=\"PreviousBt\"  value=\"" + saryOz[34] + "\" class=\"PreviousBt\" />"+
-			"<input type=\"button\" name=\"NextBt\" id=\"NextBt\" value=\"" + saryOz[35] + "\" class=\"NextBt\" />"+
-			"<input type=\"submit\" name=\"SubmitBt\" id=\"SubmitBt\" value=\"" + saryOz[36] + "\" class=\"SubmitBt\" />"+
+			"<input type=\"button\" name=\"PreviousBt\" id=\"PreviousBt\"  value=\"" + sarySwitchValue[34] + "\" class=\"PreviousBt\" />"+
+			"<input type=\"button\" name=\"NextBt\" id=\"NextBt\" value=\"" + sarySwitchValue[35] + "\" class=\"NextBt\" />"+
+			"<input type=\"submit\" name=\"SubmitBt\" id=\"SubmitBt\" value=\"" + sarySwitchValue[36] + "\" class=\"SubmitBt\" />"+
 			"</div>\r\n"+
             "<input style='display:none' type=\"hidden\" name=\"FID\" value=\"" + xmlele.GetAttribute("FID") + "\" />\r\n</form>");
-		string[] sar = new string[2];
-        sar[0] = sbBodyString.ToString();
-		sar[1] = xmlDoc.SelectSingleNode("F/CSS").InnerText;
-		return sar;
+		string[] saryResult = new string[2];
+        saryResult[0] = sbBodyString.ToString();
+		saryResult[1] = xmlDoc.SelectSingleNode("F/CSS").InnerText;
+		return saryResult;
 	} 
 	/// <summary>
 	/// 将FormXML生成为MinformXML
@@ -164,19 +164,19 @@ public class ZENTERENFormXML
 		xml.RemoveChild(xml.LastChild);
 		xml.RemoveChild(xml.LastChild.PreviousSibling);
 		XmlNodeList xmlList = xml.ChildNodes;
-		XmlNodeList xmlList2;
+		XmlNodeList xmlItemList;
 		int i = 0, j = 0;
 		for (i = 0; i < xmlList.Count; i++)
 		{
 			if (xmlList[i].Name == "P")
 			{
 				xmlList[i].RemoveChild(xmlList[i].FirstChild);
-				xmlList2 = xmlList[i].ChildNodes;
-				for (j = 0; j < xmlList2.Count; j++)
+				xmlItemList = xmlList[i].ChildNodes;
+				for (j = 0; j < xmlItemList.Count; j++)
 				{
-					xmlList2[j].RemoveChild(xmlList2[j].FirstChild);
-					xmlList2[j].RemoveChild(xmlList2[j].FirstChild);
-					xmlList2[j].RemoveChild(xmlList2[j].FirstChild);
+					xmlItemList[j].RemoveChild(xmlItemList[j].FirstChild);
+					xmlItemList[j].RemoveChild(xmlItemList[j].FirstChild);
+					xmlItemList[j].RemoveChild(xmlItemList[j].FirstChild);
 				}
 			}
 		}
@@ -241,14 +241,14 @@ public class ZENTERENFormXML
 	public string xmlToJs(XmlDocument xml)
 	{
 		StringBuilder sb = new StringBuilder();
-        StringBuilder iList = new StringBuilder();
+        StringBuilder sbIIDList = new StringBuilder();
 		XmlNode xnF = xml.ChildNodes[1];
 		XmlElement F = (XmlElement)xnF;
 		XmlNodeList xnlPP = xnF.SelectSingleNode("Expand").ChildNodes;//扩展属性（存储的是逻辑判断，引用脚本等内容）
 		sb.Append("\r\nF.iPageNum=" + F.GetAttribute("PageNum") + ";\r\n");
-        string[] aoTabInfo = F.GetAttribute("SwitchValue").ToString().Split('|');
-        sb.Append("F.aSwitchValue=[" + aoTabInfo[3]+","+aoTabInfo[6]+","+aoTabInfo[22]+","+
-			aoTabInfo[23]+","+aoTabInfo[24]+","+aoTabInfo[29]+",'"+aoTabInfo[30]+"'];");
+        string[] sarySwitchValue = F.GetAttribute("SwitchValue").Split('|');
+        sb.Append("F.aSwitchValue=[" + sarySwitchValue[3]+","+sarySwitchValue[6]+","+sarySwitchValue[22]+","+
+			sarySwitchValue[23]+","+sarySwitchValue[24]+","+sarySwitchValue[29]+",'"+sarySwitchValue[30]+"'];");
 		string sIID = "";
 		string sIT = "";
 		int i = 0;
@@ -258,7 +258,7 @@ public class ZENTERENFormXML
 			XmlElement xnePI = (XmlElement)xnlPI[i];
 			sIID = xnePI.GetAttribute("IID");
 			sIT = xnePI.GetAttribute("IT");
-            iList.Append(sIID + ",");
+            sbIIDList.Append(sIID + ",");
             sb.Append("F.I[" + sIID + "]=[" + sIT + ",'"+ xnePI.GetAttribute("IN").Replace("\\", "\\\\").Replace("'", "\\'") + "',0," +
 				xnePI.GetAttribute("PageNo") + ",'" + xnePI.GetAttribute("DF") + "'," +
                 "'" + xnePI.GetAttribute("OS") + "','" + xnePI.GetAttribute("SI") + "','" +
@@ -286,12 +286,12 @@ public class ZENTERENFormXML
 		sb.Append("F.sDropDownBox='" + (xnlPP[3].HasChildNodes ? xnlPP[3].FirstChild.Value : "") + "';");
 		sb.Append("F.sMultiReject='" + (xnlPP[4].HasChildNodes ? xnlPP[4].FirstChild.Value : "") + "';");
         sb.Append("F.sPSK='" + (xnlPP[5].HasChildNodes ? xnlPP[5].FirstChild.Value : "") + "';");
-        string ilistStr = iList.ToString();
-        if (ilistStr.Length > 0)
+        string sIIDList = sbIIDList.ToString();
+        if (sIIDList.Length > 0)
         {
-            ilistStr = ilistStr.Substring(0,ilistStr.Length-1);
+            sIIDList = sIIDList.Substring(0,sIIDList.Length-1);
         }
-        sb.Append("F.sIList='"+ ilistStr + "';");
+        sb.Append("F.sIList='"+ sIIDList + "';");
 		sb.Append(getAnswerQuoteJs(xnlPP[7]));//答案引用
 		return sb.ToString();
 	}
