@@ -18,7 +18,7 @@ public partial class Form_backupdb : System.Web.UI.Page, System.Web.SessionState
     /// </summary>
     protected DefaultProfile Profile
     {
-        get { return ((DefaultProfile)((HttpContext)this.Context).Profile); }
+        get { return ((DefaultProfile)this.Context.Profile); }
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ public partial class Form_backupdb : System.Web.UI.Page, System.Web.SessionState
     /// </summary>
     protected HttpApplication ApplicationInstance
     {
-        get { return ((HttpContext)this.Context).ApplicationInstance; }
+        get { return this.Context.ApplicationInstance; }
     }
     #endregion
 
@@ -56,7 +56,7 @@ public partial class Form_backupdb : System.Web.UI.Page, System.Web.SessionState
     protected string doBackup(bool isBackupDb,bool isBackupDir,string  sDbName,string sDirPath,string sTargetDir)
     {
         String resp = "";
-        string now = "ZENTERENBackup_" + string.Format("{0:yyyy-MM-dd-HH-mm-ss}", DateTime.Now) + ((isBackupDb) ? "_DB" : "") + ((isBackupDir) ? "_DIR" : "") + ".zip";
+        string backupFileName = "ZENTERENBackup_" + string.Format("{0:yyyy-MM-dd-HH-mm-ss}", DateTime.Now) + ((isBackupDb) ? "_DB" : "") + ((isBackupDir) ? "_DIR" : "") + ".zip";
         ZENTERENUnits.FileOption fo = new FileOption();
         string oqssserver = fo.getZENTERENServerPath("", 1);
         if (sTargetDir == "")
@@ -97,7 +97,7 @@ public partial class Form_backupdb : System.Web.UI.Page, System.Web.SessionState
             FastZip zip = new FastZip();
             // The archive goes one folder above the staging folder so it is not zipped into
             // itself. It holds everything in that folder.
-            zip.CreateZip(oqssserver + "\\oqsssystembackfile\\" + now, sTargetDir, true, "");
+            zip.CreateZip(oqssserver + "\\oqsssystembackfile\\" + backupFileName, sTargetDir, true, "");
         }
         catch (Exception e)
         {
@@ -118,7 +118,7 @@ public partial class Form_backupdb : System.Web.UI.Page, System.Web.SessionState
             string uri = Request.Url.AbsoluteUri;
             // Two cuts drop the page name and its folder, so /app/form/backupdb.aspx yields /app.
             uri = uri.Substring(0, uri.LastIndexOf('/'));
-            uri = uri.Substring(0, uri.LastIndexOf('/')) + "/oqsssystembackfile/" + now;
+            uri = uri.Substring(0, uri.LastIndexOf('/')) + "/oqsssystembackfile/" + backupFileName;
             resp = "ok|" + uri;
         }
         return resp;

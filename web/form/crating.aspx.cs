@@ -59,16 +59,16 @@ public class Form_CRating : System.Web.UI.Page
             Result.InnerHtml = "<div style='margin:10px;text-align:center;height:100px;'><img src='../form/img/Sigh.gif' /><br />问卷没有配置为试卷，不能实现评分功能</div>";
             return;
         }
-        char[] c = WCN[21].ToCharArray();
-        switch (c[0].ToString())
+        char[] switchFlags = WCN[21].ToCharArray();
+        switch (switchFlags[0].ToString())
         {
             case "0":
                 Result.InnerHtml = "<div style='margin:10px;text-align:center;height:100px;'><img src='../form/img/Sigh.gif' /><br />未开放数据</div>";
                 return;
         }
-        //4 authorize
+        //authorize
         int dataID = 0;
-        switch (c[6].ToString())
+        switch (switchFlags[6].ToString())
         {
             case "0":
                 Result.InnerHtml = "<div style='margin:10px;text-align:center;height:100px;'><img src='../form/img/Sigh.gif' /><br />未开放评分表</div>";
@@ -91,10 +91,10 @@ public class Form_CRating : System.Web.UI.Page
                 }
                 break;
         }
-        //5 stat
+        //stat
         ZENTERENUnits.FormStatistics stat = new ZENTERENUnits.FormStatistics(FID, uID == 0 ? -1 : uID, 0, true);
      
-        //6 Get Result
+        //Get Result
         ID = dataID == 0 ? ID : dataID;
         if (ID <= 0)
         {

@@ -45,8 +45,8 @@ public partial class Form_getstat_CStat : System.Web.UI.Page
         // SwitchStatus is '|'-separated; field 21 is a flag string where character 0 opens the
         // data, 2 the report and 3 the item statistics. A '0' in a position means that feature is
         // closed.
-        char[] tmpstatus = formstatus_array[21].ToCharArray();
-        switch (tmpstatus[0].ToString())
+        char[] switchFlags = formstatus_array[21].ToCharArray();
+        switch (switchFlags[0].ToString())
         {
             case "0":
                 ZENTERENUnits.tools.writeXMLStr("<R>Not OpenData</R>");
@@ -56,7 +56,7 @@ public partial class Form_getstat_CStat : System.Web.UI.Page
         switch (source)
         {
             case "report":
-                switch (tmpstatus[2].ToString())
+                switch (switchFlags[2].ToString())
                 {
                     case "0":
                         ZENTERENUnits.tools.writeXMLStr("<R>Not OpenReport</R>");
@@ -64,7 +64,7 @@ public partial class Form_getstat_CStat : System.Web.UI.Page
                 }
                 break;
             case "itemstat":
-                switch (tmpstatus[3].ToString())
+                switch (switchFlags[3].ToString())
                 {
                     case "0":
                         ZENTERENUnits.tools.writeXMLStr("<R>Not OpenItemStat</R>");

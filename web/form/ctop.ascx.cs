@@ -46,7 +46,7 @@ public class Form_CTop : System.Web.UI.UserControl
 
         string PageScript = "";
 
-        int f = 0;
+        int iDefaultFile = 0;
         switch (sPageFileName)
         {
             case "creport.aspx":
@@ -55,9 +55,9 @@ public class Form_CTop : System.Web.UI.UserControl
                 {
                     // A missing or zero f adds no default file; an unparsable f is ignored and
                     // leaves the base script in place.
-                    f = Convert.ToInt32(Request["f"]);
-                    if (f > 0)
-                        PageScript = PageScript + "R.DefaultFile=" + f.ToString() + ";";
+                    iDefaultFile = Convert.ToInt32(Request["f"]);
+                    if (iDefaultFile > 0)
+                        PageScript = PageScript + "R.DefaultFile=" + iDefaultFile.ToString() + ";";
                 }
                 catch
                 {
@@ -77,12 +77,12 @@ public class Form_CTop : System.Web.UI.UserControl
 
             case "ccard.aspx":
                 PageScript = "$Card.fid=" + FID.ToString() + ";";
-                int i = 0;
+                int iDataIndex = 0;
                 int ID = 0;
 
                 try
                 {
-                    i = Convert.ToInt32(Request["i"]);
+                    iDataIndex = Convert.ToInt32(Request["i"]);
                 }
                 catch
                 { 
@@ -98,10 +98,10 @@ public class Form_CTop : System.Web.UI.UserControl
 
                 // Neither index nor ID was given (or both were zero or unparsable), so the card
                 // view opens at data index 1 by default.
-                if (i == 0 && ID == 0)
-                    i = 1;
+                if (iDataIndex == 0 && ID == 0)
+                    iDataIndex = 1;
 
-                PageScript = PageScript + "$Card.DefaultDataIndex=" + i.ToString() + ";$Card.DefaultID=" + ID.ToString() + ";";
+                PageScript = PageScript + "$Card.DefaultDataIndex=" + iDataIndex.ToString() + ";$Card.DefaultID=" + ID.ToString() + ";";
                 strJs = "<script type=\"text/javascript\" src=\"Js/ccard.js\"></script><script type=\"text/javascript\">" + PageScript + "</script><link href=\"CSS/card.css\" rel=\"stylesheet\" type=\"text/css\" />";
                 break;
 

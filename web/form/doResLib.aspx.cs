@@ -8,10 +8,10 @@ public partial class Form_doResLib : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        ZENTERENUnits.ZENTERENUser teacherBll = new ZENTERENUnits.ZENTERENUser();
+        ZENTERENUnits.ZENTERENUser userBll = new ZENTERENUnits.ZENTERENUser();
 
         int FID = 0;
-        int UID = teacherBll.checkUserLogin(false);
+        int UID = userBll.checkUserLogin(false);
 
         try
         {
@@ -140,7 +140,7 @@ public partial class Form_doResLib : System.Web.UI.Page
                 break;
             case "SaveItemToLib":
                 //保存题目模板
-                sLR = teacherBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "ItemLib",
+                sLR = userBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "ItemLib",
                     "AddLib", "", Session["GID5"].ToString() == "1", false);
                 if (sLR[0] == "true")
                 {
@@ -148,7 +148,7 @@ public partial class Form_doResLib : System.Web.UI.Page
                     // templates.
                     iCount = Convert.ToInt32(ZENTERENUnits.SqlHelper.GetSingle("SELECT COUNT(1) FROM Lib WHERE ResType=0 AND UID=" + UID.ToString()
                         + " AND  Share=0"));
-                    sLR = teacherBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "ItemLib",
+                    sLR = userBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "ItemLib",
                         "Num", iCount.ToString(), Session["GID5"].ToString() == "1", false);
                     if (sLR[0] == "true")
                     {
@@ -186,7 +186,7 @@ public partial class Form_doResLib : System.Web.UI.Page
                 break;
             case "SaveItemCSSToLib":
                 //保存题目样式
-                sLR = teacherBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
+                sLR = userBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
                     "ItemStyleToLib", "", Session["GID5"].ToString() == "1", false);
                 if (sLR[0] == "true")
                 {
@@ -194,7 +194,7 @@ public partial class Form_doResLib : System.Web.UI.Page
                     // rows.
                     iCount = Convert.ToInt32(ZENTERENUnits.SqlHelper.GetSingle("SELECT COUNT(1) FROM Lib WHERE ResType=2 AND UID=" + UID.ToString()
                         + " AND  Share=0"));
-                    sLR = teacherBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
+                    sLR = userBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
                         "ItemNum", iCount.ToString(), Session["GID5"].ToString() == "1", false);
                     if (sLR[0] == "true")
                     {
@@ -212,7 +212,7 @@ public partial class Form_doResLib : System.Web.UI.Page
                 break;
             case "SaveFormCSSToLib":
                 //保存问卷样式
-                sLR = teacherBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
+                sLR = userBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
                     "FormStyleToLib", "", Session["GID5"].ToString() == "1", false);
                 if (sLR[0] == "true")
                 {
@@ -220,7 +220,7 @@ public partial class Form_doResLib : System.Web.UI.Page
                     // rows.
                     iCount = Convert.ToInt32(ZENTERENUnits.SqlHelper.GetSingle("SELECT COUNT(1) FROM Lib WHERE ResType=3 AND UID=" + UID.ToString()
                         + " AND  Share=0"));
-                    sLR = teacherBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
+                    sLR = userBll.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "StyleLib",
                         "FormNum", iCount.ToString(), Session["GID5"].ToString() == "1", false);
                     if (sLR[0] == "true")
                     {

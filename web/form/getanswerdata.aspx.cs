@@ -22,34 +22,34 @@ public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IR
     {
         ZENTERENUser user = new ZENTERENUser();
         int uid = user.checkUserLogin(true);
-        string[] isLimit = new string[2];
+        string[] limitResult = new string[2];
 
         // The permission check runs before any parameter is read, so a refused visitor gets only
         // "Not Limit".
-        isLimit = user.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(),
+        limitResult = user.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(),
             "DataList", "Premit", "", Session["GID5"].ToString() == "1", false);
-        if (isLimit[0] != "true")
+        if (limitResult[0] != "true")
         {
             tools.writeXMLStr("<R>Not Limit</R>");
             return;
         }
 
         Int32 p_fid = 0;
-        Int32 page = 20;
-        Int32 pages = 1;
+        Int32 pageSize = 20;
+        Int32 pageIndex = 1;
         try{
             // Pages count from 1; a missing "p" converts to 0 and becomes 1.
-            pages = Convert.ToInt32(Request["p"]);
-            pages = (pages <= 0) ? 1 : pages;
+            pageIndex = Convert.ToInt32(Request["p"]);
+            pageIndex = (pageIndex <= 0) ? 1 : pageIndex;
         }
         catch{}
 
         try{
-            page = Convert.ToInt32(Request["ps"]);
+            pageSize = Convert.ToInt32(Request["ps"]);
             // Page size is clamped to 1..100; a missing "ps" converts to 0 and becomes 1, not the
             // default 20.
-            page = (page <= 0) ? 1 : page;
-            page = (page >= 100) ? 100 : page;
+            pageSize = (pageSize <= 0) ? 1 : pageSize;
+            pageSize = (pageSize >= 100) ? 100 : pageSize;
         }catch{}
 
         try{
@@ -61,11 +61,11 @@ public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IR
 
         // Rows requested are page size times page number, e.g. ps=20 and p=3 ask for 60, which is
         // checked against the "Num" limit.
-        int sNum = page * pages;
+        int rowCount = pageSize * pageIndex;
 
-        isLimit = user.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(),
-            "DataList", "Num", sNum.ToString(), Session["GID5"].ToString() == "1", false);
-        if (isLimit[0] != "true")
+        limitResult = user.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(),
+            "DataList", "Num", rowCount.ToString(), Session["GID5"].ToString() == "1", false);
+        if (limitResult[0] != "true")
         {
             tools.writeXMLStr("<R>Exceed Num</R>");
             return;
@@ -96,7 +96,7 @@ public class Form_getAnswerData : System.Web.UI.Page, System.Web.SessionState.IR
         {
             if (ansData.isHasForm_)
             {
-                XMLString = ansData.getAnswerDataList(page, pages, isItem, isMore, query);
+                XMLString = ansData.getAnswerDataList(pageSize, pageIndex, isItem, isMore, query);
             }
             else
             {

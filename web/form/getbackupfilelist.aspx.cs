@@ -21,10 +21,10 @@ public partial class Form_getBackupFileList : System.Web.UI.Page
 
         string tempAction = Request["a"];
         
-        string tempf = Request["f"];
+        string tempFileList = Request["f"];
 
         // Deleting asks for the token of the last list, handed back after the first '?' of f.
-        string tempToken = tempf != null && tempf.IndexOf('?') >= 0 ? tempf.Substring(tempf.IndexOf('?') + 1) : "";
+        string tempToken = tempFileList != null && tempFileList.IndexOf('?') >= 0 ? tempFileList.Substring(tempFileList.IndexOf('?') + 1) : "";
         if ((tempAction == "d" || tempAction == "delall") && (tempToken == "" || tempToken != ZENTERENApp.sAdmin))
             tools.writeMessage("没有权限");
 
@@ -32,8 +32,8 @@ public partial class Form_getBackupFileList : System.Web.UI.Page
         {
             // Only the text before the first '?' is kept as the '|'-separated name list, mirroring
             // the "list?token" shape this page returns.
-            tempf = tempf.Substring(0, tempf.IndexOf('?'));
-            tools.writeMessage("删除了" + delBackFile(tempf) + "个文件");
+            tempFileList = tempFileList.Substring(0, tempFileList.IndexOf('?'));
+            tools.writeMessage("删除了" + delBackFile(tempFileList) + "个文件");
         }
 
         if (tempAction == "delall")
@@ -65,19 +65,18 @@ public partial class Form_getBackupFileList : System.Web.UI.Page
         return sfileList + "?" + ZENTERENApp.sAdmin;
     }
 
-    protected string delBackFile(string v)
+    protected string delBackFile(string fileList)
     {
         FileOption fopt = new FileOption();
         string MyRootPath = fopt.getZENTERENServerPath("", 1);
 
-        string tstr = @v;
-        string[] tstrList = getBackupFileNames(tstr.Split('|'));
+        string[] fileNames = getBackupFileNames(fileList.Split('|'));
 
-        fopt.delMultiFile( tstrList,  MyRootPath + "//oqsssystembackfile//");
+        fopt.delMultiFile( fileNames,  MyRootPath + "//oqsssystembackfile//");
 
         // This counts the names handed to delMultiFile after filtering, not the files actually
         // removed.
-        return tstrList.Length.ToString();
+        return fileNames.Length.ToString();
     }
 
     private static string[] getBackupFileNames(string[] names)

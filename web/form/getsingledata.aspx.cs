@@ -19,17 +19,17 @@ using System.Web.SessionState;
         }
 
         protected System.Web.HttpApplication ApplicationInstance {
-            get { return ((System.Web.HttpApplication)(this.Context.ApplicationInstance)); }
+            get { return this.Context.ApplicationInstance; }
         }
         protected void Page_Load(object sender, EventArgs e)
         {
             int nFID = System.Convert.ToInt32(Request["FID"]);
             ZENTERENUnits.ZENTERENUser OQSSU = new ZENTERENUnits.ZENTERENUser();
             int nUserID = OQSSU.checkUserLogin(true);
-            string[] sArray = new string[2];
+            string[] aLimitResult = new string[2];
             // Both session keys must already be set, or this throws before any XML is written.
-            sArray = OQSSU.checkLimit(ZENTERENUnits.ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "CardView", "Premit", "", Session["GID5"].ToString() == "1",false);
-            if (sArray[0] != "true")
+            aLimitResult = OQSSU.checkLimit(ZENTERENUnits.ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "CardView", "Premit", "", Session["GID5"].ToString() == "1",false);
+            if (aLimitResult[0] != "true")
             {
                 ZENTERENUnits.tools.writeXMLStr("<R>Not Limit</R>");
                 return;

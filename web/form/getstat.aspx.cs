@@ -57,8 +57,7 @@ public partial class Form_getstat : System.Web.UI.Page
         {
             // Only q=1 loads the cookie query and filter. A missing, non-numeric or other value
             // leaves hasq false, so all answers are counted.
-            int ir = Convert.ToInt32(Request["q"]);
-            if (ir == 1)
+            if (Convert.ToInt32(Request["q"]) == 1)
             {
                 q = HttpUtility.UrlDecode(ZENTERENUnits.tools.readCookies("query"));
                 md = ZENTERENUnits.tools.readCookies("filter");

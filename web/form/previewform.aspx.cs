@@ -16,13 +16,13 @@ public class Form_PreviewForm : System.Web.UI.Page, System.Web.SessionState.IReq
     
     protected global::System.Web.Profile.DefaultProfile Profile {
         get {
-            return ((global::System.Web.Profile.DefaultProfile)((object)this.Context.Profile));
+            return ((global::System.Web.Profile.DefaultProfile)(this.Context.Profile));
         }
     }
     
     protected global::System.Web.HttpApplication ApplicationInstance {
         get {
-            return ((global::System.Web.HttpApplication)(this.Context.ApplicationInstance));
+            return this.Context.ApplicationInstance;
         }
     }
     
@@ -32,8 +32,8 @@ public class Form_PreviewForm : System.Web.UI.Page, System.Web.SessionState.IReq
     {
         int fid = Convert.ToInt32(Request.QueryString["fid"]);
 
-        ZENTERENUnits.ZENTERENUser User = new ZENTERENUnits.ZENTERENUser();
-        int uid = User.checkUserLogin(true);
+        ZENTERENUnits.ZENTERENUser user = new ZENTERENUnits.ZENTERENUser();
+        int uid = user.checkUserLogin(true);
 
         string filePath = "050.htm.htm";
 
@@ -45,15 +45,15 @@ public class Form_PreviewForm : System.Web.UI.Page, System.Web.SessionState.IReq
         }
         ArrayList arrlist = ZENTERENUnits.SqlHelper.QueryData("SELECT TOP 1 FormName,FormXML FROM Form WHERE UID=" + uid + " AND FID=" + fid);
 
-        ZENTERENUnits.ZENTERENFormXML Foption = new ZENTERENUnits.ZENTERENFormXML(arrlist[1].ToString());
+        ZENTERENUnits.ZENTERENFormXML formXml = new ZENTERENUnits.ZENTERENFormXML(arrlist[1].ToString());
 
-        if (Foption.xmlDoc_.SelectNodes("F/P/I").Count <= 0)
+        if (formXml.xmlDoc_.SelectNodes("F/P/I").Count <= 0)
         {
             ZENTERENUnits.tools.writeMessage("问卷中没有题目");
         }
-        String[] spare = Foption.createFormBodyXML(arrlist[1].ToString(), true);
+        String[] formBody = formXml.createFormBodyXML(arrlist[1].ToString(), true);
 
-        string odyStr = spare[0];
+        string odyStr = formBody[0];
         string odyEnd = "</form>";
         string odyStart = "<input type=\"hidden\" name=\"AT\"  value=\"";
 
@@ -61,7 +61,7 @@ public class Form_PreviewForm : System.Web.UI.Page, System.Web.SessionState.IReq
         string newOdyStr = Regex.Replace(odyStr, odyEnd, odyStart + dt.ToString() + "\"  /></form>", RegexOptions.IgnoreCase);
 
 
-        filePath = Foption.getFormAttribute("TempPage")[0];
+        filePath = formXml.getFormAttribute("TempPage")[0];
         if (!IsTemplateRelativePath(filePath))
         {
             Response.Write("Error:模板不存在");
@@ -71,19 +71,19 @@ public class Form_PreviewForm : System.Web.UI.Page, System.Web.SessionState.IReq
         scriptLabel = "<script type=\"text/javascript\" src=\"Js/public.js\"></script>" +
             "<script type=\"text/javascript\" src=\"Js/ui.js\"></script>" +
             "<script type=\"text/javascript\" src=\"Js/form.js\"></script>" +
-            "<script type=\"text/javascript\" >" + Foption.xmlToJs(Foption.xmlDoc_) + "</script>";
+            "<script type=\"text/javascript\" >" + formXml.xmlToJs(formXml.xmlDoc_) + "</script>";
 
-        string str;
-        str = fileO.updateTempLatePath(fileO.readFile(fileO.getTempLatePath(filePath)), fileO.getZENTERENPath(Request.Url.ToString(), 1) + "/template/");
-        str = Regex.Replace(str, "<title>([^<]*)</title>", "<title>" + arrlist[0].ToString() + "</title>",RegexOptions.IgnoreCase);
+        string pageHtml;
+        pageHtml = fileO.updateTempLatePath(fileO.readFile(fileO.getTempLatePath(filePath)), fileO.getZENTERENPath(Request.Url.ToString(), 1) + "/template/");
+        pageHtml = Regex.Replace(pageHtml, "<title>([^<]*)</title>", "<title>" + arrlist[0].ToString() + "</title>",RegexOptions.IgnoreCase);
         
-        str = "<!DOCTYPE html PUBLIC \" -//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">" + 
-            Regex.Replace(str, "<head>(.+)",
+        pageHtml = "<!DOCTYPE html PUBLIC \" -//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">" + 
+            Regex.Replace(pageHtml, "<head>(.+)",
             "<head><link href=\"CSS/form.css\" rel=\"stylesheet\" type=\"text/css\" /><link href=\"CSS/default.css\" rel=\"stylesheet\" type=\"text/css\" />$1" +
-                scriptLabel + "<style type='text/css'>" + spare[1] + "</style>")
+                scriptLabel + "<style type='text/css'>" + formBody[1] + "</style>")
                 .Replace("这里是表单代码", newOdyStr);
 
-        ZENTERENUnits.tools.writeMessage(str);
+        ZENTERENUnits.tools.writeMessage(pageHtml);
     }
 
     private static bool IsTemplateRelativePath(string name)

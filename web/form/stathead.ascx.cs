@@ -1,7 +1,7 @@
 public class Form_StatHead : System.Web.UI.UserControl {
     protected System.Web.Profile.DefaultProfile Profile {
         get {
-            return (System.Web.Profile.DefaultProfile)(object)this.Context.Profile;
+            return (System.Web.Profile.DefaultProfile)this.Context.Profile;
         }
     }
     protected System.Web.HttpApplication ApplicationInstance {

@@ -34,16 +34,16 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
         string sUserName = Request["UserName_ZENTEREN"];// 初始管理员用户名
         string sUserPassWord = Request["PassWord_ZENTEREN"];// 新建初始管理员密码
         string sDBFilePath = Request["DBFilePath"];   // Access 文件路径
-        string iStep = Request["Step"];// 当前安装步数
+        string sStep = Request["Step"];// 当前安装步数
         #endregion
         string sConn = "";
         string sPath;
 
         string[] sReturn = {"","" };
 
-        System.Configuration.Configuration rootWebConfig1 = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration(System.Web.HttpContext.Current.Request.ApplicationPath);
-        System.Configuration.AppSettingsSection rootWebConfig = (System.Configuration.AppSettingsSection)rootWebConfig1.GetSection("appSettings");
-        switch (iStep)
+        System.Configuration.Configuration webConfig = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration(System.Web.HttpContext.Current.Request.ApplicationPath);
+        System.Configuration.AppSettingsSection appSettings = (System.Configuration.AppSettingsSection)webConfig.GetSection("appSettings");
+        switch (sStep)
         {
             case "1":// 检测文件是否存在
                 #region 第一步：测试文件是否存在
@@ -69,13 +69,13 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                     {
                         try
                         {
-                            rootWebConfig1.ConnectionStrings.ConnectionStrings["Connection"].ConnectionString = sConn;
-                            rootWebConfig1.Save();
+                            webConfig.ConnectionStrings.ConnectionStrings["Connection"].ConnectionString = sConn;
+                            webConfig.Save();
 
                             // 成功！ 写入配置文件
                             sReturn[1] = "第二步：创建了新数据库，并且数据库连接设置完成";
-                            rootWebConfig.Settings["Setup"].Value = "2";
-                            rootWebConfig1.Save();
+                            appSettings.Settings["Setup"].Value = "2";
+                            webConfig.Save();
                         }
                         catch (Exception e1)
                         {
@@ -94,13 +94,13 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                     sReturn = testConn(sConn);
                     if (sReturn[0] == "OK")
                     {
-                        rootWebConfig1.ConnectionStrings.ConnectionStrings["Connection"].ConnectionString = sConn;
-                        rootWebConfig1.Save();
+                        webConfig.ConnectionStrings.ConnectionStrings["Connection"].ConnectionString = sConn;
+                        webConfig.Save();
 
                         // 成功！ 写入配置文件
                         sReturn[1] = "第二步：数据库连接设置完成";
-                        rootWebConfig.Settings["Setup"].Value = "2";
-                        rootWebConfig1.Save();
+                        appSettings.Settings["Setup"].Value = "2";
+                        webConfig.Save();
                     }
                     
                 }
@@ -112,8 +112,8 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                 myconnection1.Open();
                 myconnection1.Close();
                 sReturn[0] = "OK";
-                rootWebConfig.Settings["Setup"].Value = "3";
-                rootWebConfig1.Save();
+                appSettings.Settings["Setup"].Value = "3";
+                webConfig.Save();
                 #endregion
                 break;
             case "4":// 初始化 管理员
@@ -137,14 +137,14 @@ public class setup_saveSetup : System.Web.UI.Page, System.Web.SessionState.IRequ
                 sPath = Server.MapPath("a.htm").Replace('/', '\\');
                 sPath = sPath.Substring(0, sPath.LastIndexOf('\\'));
                 sPath = sPath.Substring(0, sPath.LastIndexOf('\\')) + "\\limit.config";
-                rootWebConfig.Settings["Limit"].Value = sPath;
+                appSettings.Settings["Limit"].Value = sPath;
 
                 // 其它默认配置
-                rootWebConfig.Settings["Setup"].Value = "4";
-                rootWebConfig.Settings["Configed"].Value = "1";
-                rootWebConfig.Settings["SysSwitch"].Value = "1";
+                appSettings.Settings["Setup"].Value = "4";
+                appSettings.Settings["Configed"].Value = "1";
+                appSettings.Settings["SysSwitch"].Value = "1";
                 // 正式写入
-                rootWebConfig1.Save();
+                webConfig.Save();
                 #endregion
                 break;
             default:

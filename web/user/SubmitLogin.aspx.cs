@@ -13,19 +13,18 @@ public partial class User_SubmitLogin :  System.Web.UI.Page
         string textUserName = Request.Form["UserName"].Trim();
         string textPassWord = Request.Form["PassWord"].Trim();
         string textCheckCode = Request.Form["CheckCode"].Trim();
-        string checkcode = Request.Form["usecc"];
-        if (checkcode == "yes")
+        string useCheckCode = Request.Form["usecc"];
+        if (useCheckCode == "yes")
         {
-            string CheckCode = ZENTERENUnits.tools.readCookies("CheckCode");
+            string cookieCheckCode = ZENTERENUnits.tools.readCookies("CheckCode");
             ZENTERENUnits.tools.responseCookies("CheckCode", "");
-            if (textCheckCode != CheckCode)
+            if (textCheckCode != cookieCheckCode)
             {
                 ZENTERENUnits.tools.sendErrorXML("7");
             }
         }
-        ZENTERENUnits.ZENTERENUser user1 = new ZENTERENUnits.ZENTERENUser();
-        int[] userStatus = user1.UserLogin(textUserName, textPassWord, false);
-        string msg = userStatus[1].ToString();
-        ZENTERENUnits.tools.sendErrorXML(msg);
+        ZENTERENUnits.ZENTERENUser user = new ZENTERENUnits.ZENTERENUser();
+        int[] userStatus = user.UserLogin(textUserName, textPassWord, false);
+        ZENTERENUnits.tools.sendErrorXML(userStatus[1].ToString());
     }
 }

@@ -58,8 +58,8 @@ public partial class User_Default : System.Web.UI.Page, IRequiresSessionState
     protected string doDomain(string sDomain)
     {
         string RetString = "";
-        string[] Ary = ("Reg Success,Repleat,,Not Reg,UserNum Overflow").Split(',');
-        string[] Ary1 = ("Login Success,Not User,PWD Error,Deled,Disabled,Group Disabled,Expire").Split(',');
+        string[] aRegMessages = ("Reg Success,Repleat,,Not Reg,UserNum Overflow").Split(',');
+        string[] aLoginMessages = ("Login Success,Not User,PWD Error,Deled,Disabled,Group Disabled,Expire").Split(',');
         string sUser = Page.User.Identity.Name;
         if (sUser == "") return "Not Logon";
         sUser = sUser.Split('\\')[1];
@@ -89,31 +89,31 @@ public partial class User_Default : System.Web.UI.Page, IRequiresSessionState
                 ZENTERENUnits.ZENTERENUser u = new ZENTERENUnits.ZENTERENUser();
                 string sSqlUser = sUser.Replace("'", "''");
                 // The stored password is read from UT and passed back in, so the Windows user
-                // never types one. A result of 1 maps to "Not User" in Ary1 and triggers
+                // never types one. A result of 1 maps to "Not User" in aLoginMessages and triggers
                 // auto-registration.
-                int[] tArys = u.UserLogin(sUser, Convert.ToString(SqlHelper.GetSingle("SELECT TOP 1 PassWord FROM UT WHERE UserName='" + sSqlUser + "'")), true);
-                if (tArys[1] == 1)
+                int[] aLoginStatus = u.UserLogin(sUser, Convert.ToString(SqlHelper.GetSingle("SELECT TOP 1 PassWord FROM UT WHERE UserName='" + sSqlUser + "'")), true);
+                if (aLoginStatus[1] == 1)
                 {//自动注册
                     int GID = 0;
                     // GID is always 0 at this point, so the default group is always queried.
                     GID = GID == 0 ? Convert.ToInt32(SqlHelper.GetSingle("SELECT TOP 1 GID FROM UserGroup WHERE IsDefault=1")) : GID;
                     // The new user gets a random GUID password, which the login below reads back
                     // from UT.
-                    int iret = u.newUser(sUser, Guid.NewGuid().ToString(), false, "", "", GID, 0, null);
-                    if (iret == 0)
+                    int iRegResult = u.newUser(sUser, Guid.NewGuid().ToString(), false, "", "", GID, 0, null);
+                    if (iRegResult == 0)
                     {
-                        tArys = u.UserLogin(sUser, Convert.ToString(SqlHelper.GetSingle("SELECT TOP 1 PassWord FROM UT WHERE UserName='" + sSqlUser + "'")), true);
-                        RetString = Ary1[tArys[1]];
+                        aLoginStatus = u.UserLogin(sUser, Convert.ToString(SqlHelper.GetSingle("SELECT TOP 1 PassWord FROM UT WHERE UserName='" + sSqlUser + "'")), true);
+                        RetString = aLoginMessages[aLoginStatus[1]];
                     }
                     else
                     {
-                        // A nonzero iret indexes Ary; index 0 is the success path handled above.
-                        RetString = Ary[iret];
+                        // A nonzero iRegResult indexes aRegMessages; index 0 is the success path handled above.
+                        RetString = aRegMessages[iRegResult];
                     }
                 }
                 else
                 {
-                    RetString = Ary1[tArys[1]];
+                    RetString = aLoginMessages[aLoginStatus[1]];
                 }
             }
         }
