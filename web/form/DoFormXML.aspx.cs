@@ -33,10 +33,10 @@ public partial class Form_DoFormXML : System.Web.UI.Page
     protected string getFormSource(int UID, int FID)
     {
         // Filtering on UID as well as FID returns only a form owned by the logged-in user.
-        object p = ZENTERENUnits.SqlHelper.GetSingle("SELECT TOP 1 FormXML FROM Form WHERE UID=" + UID.ToString() + " AND FID=" + FID.ToString());
-        if (p != null)
+        object formXML = ZENTERENUnits.SqlHelper.GetSingle("SELECT TOP 1 FormXML FROM Form WHERE UID=" + UID.ToString() + " AND FID=" + FID.ToString());
+        if (formXML != null)
         {
-            return p.ToString();
+            return formXML.ToString();
         } else
         {
             return "";
@@ -50,10 +50,8 @@ public partial class Form_DoFormXML : System.Web.UI.Page
         xmldoc.XmlResolver = null;
         xmldoc.LoadXml(sXML);
         XmlNode xn = xmldoc.SelectSingleNode("F");
-        XmlElement xe = (XmlElement)xn;
 
         Response.ContentType = "text/xml";
-        XmlNodeList nodeList = xn.ChildNodes;
         Response.Write(xn.OuterXml);
         // Ending the response keeps anything else from being written after the XML.
         Response.End();

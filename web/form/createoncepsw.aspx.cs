@@ -12,25 +12,24 @@ public partial class Form_CreateOncePSW : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         ZENTERENUser user = new ZENTERENUser();
-        int uid = 0;
-        int uType = user.checkUserLogin(true);
+        int formId = 0;
+        int userId = user.checkUserLogin(true);
         string action = Request.Form["Action"];
 
         try
         {
-            uid = Convert.ToInt32(Request.Form["FID"]);
+            formId = Convert.ToInt32(Request.Form["FID"]);
         }
         catch
         {
             // Response.End stops the request here, so a missing or non-numeric FID never reaches
-            // the queries with uid left at zero.
+            // the queries with formId left at zero.
             Response.Write("Error");
             Response.End();
         }
 
-        // The form must belong to the logged-in user; uType is matched against the UID column, so
-        // here it serves as the user's id.
-        object o = SqlHelper.GetSingle("SELECT TOP 1 FID FROM Form WHERE FID="+uid.ToString()+" AND UID="+uType.ToString());
+        // The form must belong to the logged-in user.
+        object o = SqlHelper.GetSingle("SELECT TOP 1 FID FROM Form WHERE FID="+formId.ToString()+" AND UID="+userId.ToString());
         if (o == null)
         {
              Response.Write("NotData");
@@ -45,21 +44,21 @@ public partial class Form_CreateOncePSW : System.Web.UI.Page
             {
                 // Counts the passwords this owner already has on this form, so checkLimit can
                 // compare that number with the session quota before more are created.
-                int num = Convert.ToInt32(SqlHelper.GetSingle("SELECT COUNT(1) FROM OncePSW WHERE UID="+uType.ToString()+" AND FID="+uid.ToString()));
-                string[] result = user.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "OncePSW", "Num", num.ToString(), Session["GID5"].ToString() == "1", false);
+                int pswCount = Convert.ToInt32(SqlHelper.GetSingle("SELECT COUNT(1) FROM OncePSW WHERE UID="+userId.ToString()+" AND FID="+formId.ToString()));
+                string[] result = user.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "OncePSW", "Num", pswCount.ToString(), Session["GID5"].ToString() == "1", false);
                 if ("true" != result[0])
                 {
                     Response.Write("Exceed"+result[1]);
                     Response.End();
                 }
             }
-            msg = opt.doOncePSW(action, 1000, 100, uid, uType);
+            msg = opt.doOncePSW(action, 1000, 100, formId, userId);
         }
         else
         {
             // The export writes the spreadsheet straight into the response, so Response.End
             // follows to stop anything else being appended.
-            new FileOption().ExportExcel("ZENTEREN_PSW_" + uid.ToString(), opt.getOncePSWList(uType, uid, 0), ".xls", (Page)HttpContext.Current.Handler);
+            new FileOption().ExportExcel("ZENTEREN_PSW_" + formId.ToString(), opt.getOncePSWList(userId, formId, 0), ".xls", (Page)HttpContext.Current.Handler);
             msg = "ExportComplete";
             Response.End();
         }

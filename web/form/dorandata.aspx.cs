@@ -36,12 +36,10 @@ public partial class Form_doRanData : System.Web.UI.Page
     {
 
         string countCmd = "SELECT COUNT(1) FROM RanData WHERE FID=" + FID.ToString();
-        int itemCount = Convert.ToInt32(SqlHelper.GetSingle(countCmd));
-
-        return itemCount;
+        return Convert.ToInt32(SqlHelper.GetSingle(countCmd));
     }
 
-    private void saveRanData(int UID, int FID, string sRanName, int Num, DateTime dt)
+    private void saveRanData(int UID, int FID, string sRanName, int Num, DateTime dCreateDate)
     {
         if (sRanName.IndexOf("=") >= 0) return;
         if (sRanName.IndexOf(">") >= 0) return;
@@ -56,7 +54,7 @@ public partial class Form_doRanData : System.Web.UI.Page
         }
         string IDValue = sbIDValue.ToString();
         if (IDValue != "") IDValue = IDValue.Substring(0, IDValue.Length - 1);
-        SqlHelper.ExecuteSql("INSERT INTO RanData(UID,FID,RanName,Num,CreateDate,IDValue) Values(" + UID.ToString() + "," + FID.ToString() + ",'" + sRanName.Replace("'", "''") + "'," + Num.ToString() + ",'" + dt.ToString() + "','" + IDValue + "')");
+        SqlHelper.ExecuteSql("INSERT INTO RanData(UID,FID,RanName,Num,CreateDate,IDValue) Values(" + UID.ToString() + "," + FID.ToString() + ",'" + sRanName.Replace("'", "''") + "'," + Num.ToString() + ",'" + dCreateDate.ToString() + "','" + IDValue + "')");
     }
 
     private void delRanData(int UID, int FID, int ID)

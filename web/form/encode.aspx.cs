@@ -26,10 +26,10 @@ public class Form_encode : System.Web.UI.Page, System.Web.SessionState.IRequires
 
         HeaderName = "中";
         // Code page 936 gives two bytes for this character, written each followed by a colon.
-        byte[] bs = System.Text.Encoding.GetEncoding(936).GetBytes(HeaderName);
-        for (int i = 0; i < bs.Length;i++ )
+        byte[] aBytes = System.Text.Encoding.GetEncoding(936).GetBytes(HeaderName);
+        for (int i = 0; i < aBytes.Length;i++ )
         {
-            Response.Write(bs[i].ToString()+":");
+            Response.Write(aBytes[i].ToString()+":");
         }
         string zhong = "中";
         char[] ch = zhong.ToCharArray();
@@ -42,9 +42,9 @@ public class Form_encode : System.Web.UI.Page, System.Web.SessionState.IRequires
             // UrlDecode turns each %XX into one byte and reads the bytes as GB2312, so a character
             // sent as UTF-8 percent escapes decodes to different text. A null "cn" parameter
             // passes null through.
-            string s = System.Web.HttpUtility.UrlDecode(v, System.Text.Encoding.GetEncoding("GB2312"));
+            string sDecoded = System.Web.HttpUtility.UrlDecode(v, System.Text.Encoding.GetEncoding("GB2312"));
             // HtmlEncode keeps markup in the decoded query text from reaching the page as HTML.
-            Response.Write(System.Web.HttpUtility.HtmlEncode(s));
+            Response.Write(System.Web.HttpUtility.HtmlEncode(sDecoded));
 
         }
 

@@ -12,11 +12,11 @@ public partial class Form_exportdata : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         int fid = 0;
-        ZENTERENUser User = new ZENTERENUser();
-        int uid = User.checkUserLogin(true);
+        ZENTERENUser user = new ZENTERENUser();
+        int uid = user.checkUserLogin(true);
         // Throws if the LimitContent5 session entry is missing, so the limit must be loaded into
         // the session at sign-in.
-        int ExportNum = Convert.ToInt32(User.getLimitValue(Session["LimitContent5"].ToString(), "DataList", "ExportNum"));
+        int ExportNum = Convert.ToInt32(user.getLimitValue(Session["LimitContent5"].ToString(), "DataList", "ExportNum"));
         int FileIndex = 1;
         bool OptionCodeReturn = false;
         bool UseDataListSetup = false;

@@ -12,9 +12,9 @@ public partial class Form_getMyLimit : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         ZENTERENUnits.ZENTERENUser user = new ZENTERENUnits.ZENTERENUser();
-        int isLogin = user.checkUserLogin(false);
+        int userId = user.checkUserLogin(false);
         // Response.End stops the page here, so signed-out callers get no content.
-        if (isLogin == 0) Response.End();
+        if (userId == 0) Response.End();
         string OQSSlimit = ZENTERENUnits.ZENTERENApp.sLimit;
         // Cuts the last 7 characters, the closing "</Root>", so MyLimit and Soft land inside the
         // root before it is closed again.

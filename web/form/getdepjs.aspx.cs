@@ -43,7 +43,7 @@ namespace ASP {
             // Access is granted only when the first element is the exact string "true".
             if (limitResult[0] == "true") {
                 ZENTERENUnits.depManage depManager = new ZENTERENUnits.depManage();
-                ZENTERENUnits.tools.writeMessage(depManager.writeDepJs((System.Data.DataTable)null));
+                ZENTERENUnits.tools.writeMessage(depManager.writeDepJs(null));
                 // Returning here keeps "Empty" from being appended after the script.
                 return;
             }

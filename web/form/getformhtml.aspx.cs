@@ -27,16 +27,15 @@ public partial class Form_getformhtml : System.Web.UI.Page
             Response.Write("error");
             return;
         }
-        System.Collections.ArrayList UserReader = SqlHelper.QueryData("SELECT TOP 1 FormName,FormXML FROM Form WHERE UID="+UID+" AND FID="+fid);
+        System.Collections.ArrayList formRow = SqlHelper.QueryData("SELECT TOP 1 FormName,FormXML FROM Form WHERE UID="+UID+" AND FID="+fid);
         string myurl = Request.Url.AbsoluteUri;
         myurl = myurl.Substring(0, myurl.LastIndexOf('/'));
         /**Form Xml Solve**/
-        string[]F = fx.createFormBodyXML(UserReader[1].ToString(),false);
-        System.Xml.XmlDocument XMLDom = new System.Xml.XmlDocument();
+        string[] aFormBody = fx.createFormBodyXML(formRow[1].ToString(),false);
 
-        string strForm = F[0];
+        string strForm = aFormBody[0];
 
-        F[1] = "<style type='text/css'>" + F[1] + "</style>";//formPage css
+        aFormBody[1] = "<style type='text/css'>" + aFormBody[1] + "</style>";//formPage css
         string temppath=fx.getFormAttribute("TempPage")[0];
         string SubMitManner="<style type=\"text/css\">.FormPage{display:block;}</style>";
 
@@ -45,13 +44,13 @@ public partial class Form_getformhtml : System.Web.UI.Page
 
         // The links and styles go just before </body>, so they load after the template's own
         // styles. A template without "</body>" gets none of them.
-        string oddPage =
+        string styledPage =
             pageSource.Replace("</body>", "<link  rel=\"stylesheet\" type=\"text/css\"  href=\"" + myurl + "/CSS/form.css\" />"
                 + "<link rel=\"stylesheet\" type=\"text/css\"  href=\"" + myurl + "/CSS/default.css\" />"
-                + F[1] + SubMitManner + "</body>");
+                + aFormBody[1] + SubMitManner + "</body>");
         // The doctype is prepended, and the template's placeholder text is swapped for the form
         // body.
-        string newPage = "<!DOCTYPE html PUBLIC \" -//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">" + oddPage.Replace("这里是表单代码", strForm);
+        string newPage = "<!DOCTYPE html PUBLIC \" -//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">" + styledPage.Replace("这里是表单代码", strForm);
         tools.writeMessage(newPage);
     }
 

@@ -20,7 +20,7 @@ public partial class Form_getFormSource : System.Web.UI.Page
         int fid = Convert.ToInt32(Request.QueryString["fid"]);
         ZENTERENUser us = new ZENTERENUser();
         int uid = us.checkUserLogin(true);
-        string qString = "";
+        string formXML = "";
         if (fid != 0)
         {
             ArrayList alData = SqlHelper.QueryData("SELECT TOP 1 EditStatus,FormXML FROM Form WHERE UID=" + uid.ToString() + " AND FID=" + fid.ToString());
@@ -29,15 +29,15 @@ public partial class Form_getFormSource : System.Web.UI.Page
                 ZENTERENFormXML xmlC = new ZENTERENFormXML();
                 // Indexes follow the SELECT column order, so index 0 is EditStatus and index 1 is
                 // FormXML; reordering the columns would swap them.
-                qString = xmlC.updateFormXMLField(alData[1].ToString(), "EditStatus", alData[0].ToString());
+                formXML = xmlC.updateFormXMLField(alData[1].ToString(), "EditStatus", alData[0].ToString());
             }
         }
         // Also reached when the stored XML update yields an empty string.
-        if (qString == "")
+        if (formXML == "")
         {
             tools.writeMessage("not data");
             return;
         }
-        tools.writeXMLStr(qString);
+        tools.writeXMLStr(formXML);
     }
 }

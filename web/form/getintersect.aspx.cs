@@ -22,7 +22,7 @@ public partial class Form_getintersect : System.Web.UI.Page,IRequiresSessionStat
             ZENTERENUnits.tools.writeXMLStr("Not Soft");
         }
         ZENTERENUser user = new ZENTERENUser();
-        int isLogin = user.checkUserLogin(true);
+        int userId = user.checkUserLogin(true);
         string[] checkLimit = new string[2];
         // Session values LimitContent5 and GID5 are read with ToString, so both must be set by
         // login first.
@@ -60,7 +60,7 @@ public partial class Form_getintersect : System.Web.UI.Page,IRequiresSessionStat
         {
             Response.Redirect("Error.aspx?Code=100");
         }
-        IntersectAna intersectAna = new IntersectAna(fid,isLogin,row,column);
+        IntersectAna intersectAna = new IntersectAna(fid,userId,row,column);
         string xmlStr = "";
         // No data is reported before a missing form is considered.
         if(intersectAna.isHasData_){

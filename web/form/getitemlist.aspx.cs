@@ -18,10 +18,10 @@ public partial class Form_getItemList : System.Web.UI.Page {
 
     public string getItemListXML(int FID) {
         //从表单定义中获取表单XML
-        string wdList = Convert.ToString(
+        string formXML = Convert.ToString(
             SqlHelper.GetSingle("SELECT TOP 1 FormXML FROM Form WHERE FID=" + FID.ToString()));
 
         // An empty string is returned when no form row matches.
-        return wdList;
+        return formXML;
     }
 }

@@ -17,10 +17,10 @@ public partial class Form_getMemberInfo : System.Web.UI.Page
     #region System Forms Events
     protected void Page_Load(object sender, EventArgs e)
     {
-        ZENTERENUser ZENTERENUser = new ZENTERENUser();
+        ZENTERENUser user = new ZENTERENUser();
         // Both checks must run before the query so that only logged-in administrators reach the
         // data.
-        ZENTERENUser.checkUserLogin(true);          //判断 判断用户是否登陆
+        user.checkUserLogin(true);          //判断 判断用户是否登陆
         tools.checkAdmin();                     //只有管理员才可以操作
 
         // A missing MID converts to 0, and non-numeric text throws FormatException; because of the

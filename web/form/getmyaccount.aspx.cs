@@ -17,8 +17,8 @@ public partial class Form_getMyAccount : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         ZENTERENUser zenterenUser = new ZENTERENUser();
-        int authorityID = zenterenUser.checkUserLogin(true);
-        string account=zenterenUser.getMyAccount(authorityID);
+        int userId = zenterenUser.checkUserLogin(true);
+        string account=zenterenUser.getMyAccount(userId);
         // The account string holds names joined by semicolons, so the browser splits it into the
         // array that other pages read.
         sClientJs = "$Acc.Account='"+account+"'.split(';');";

@@ -25,8 +25,8 @@ public partial class Form_getRanData : System.Web.UI.Page {
     }
 
     protected void Page_Load(object sender, EventArgs e) {
-        ZENTERENUser ZENTERENUser1 = new ZENTERENUser();
-        int UID = ZENTERENUser1.checkUserLogin(false);
+        ZENTERENUser user = new ZENTERENUser();
+        int UID = user.checkUserLogin(false);
         // A missing fid becomes 0 and matches no rows, while non-numeric text throws a
         // FormatException.
         int FID = Convert.ToInt32(Request["fid"]);

@@ -9,28 +9,28 @@ public partial class Form_maintainXML : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        var i_ZENTERENUser = new ZENTERENUnits.ZENTERENUser();
-        int UID = i_ZENTERENUser.checkUserLogin(true);
-        int Identities;
+        var user = new ZENTERENUnits.ZENTERENUser();
+        int UID = user.checkUserLogin(true);
+        int iUpdatedRows;
         string SubmitText = "";
-        int yourFID = Convert.ToInt32(Request.QueryString["FID"]);
-        int OPostBacked = Convert.ToInt32(Request.Form["fid"]);
-        if (!tools.checkFormAtUser(yourFID, UID))
+        int formID = Convert.ToInt32(Request.QueryString["FID"]);
+        int postedFID = Convert.ToInt32(Request.Form["fid"]);
+        if (!tools.checkFormAtUser(formID, UID))
             tools.writeMessage("没有权限");
 
-        if (OPostBacked > 0)
+        if (postedFID > 0)
         {
             //已回发   
             SubmitText = Request.Form["xml"];
-            Identities = SqlHelper.ExecuteSql("UPDATE Form SET FormXML=@content WHERE FID=" + yourFID.ToString(), SubmitText);
+            iUpdatedRows = SqlHelper.ExecuteSql("UPDATE Form SET FormXML=@content WHERE FID=" + formID.ToString(), SubmitText);
 
-            Response.Write("更新报:" + Identities.ToString());
+            Response.Write("更新报:" + iUpdatedRows.ToString());
 
         }
         myxml.Action = Request.Url.ToString();
-        fid.Value = yourFID.ToString();
-        var v_dataSource = SqlHelper.GetSingle("SELECT TOP 1 FormXML FROM Form WHERE FID=" + yourFID.ToString());
-        xml.Value = Convert.ToString(v_dataSource);
+        fid.Value = formID.ToString();
+        var formXML = SqlHelper.GetSingle("SELECT TOP 1 FormXML FROM Form WHERE FID=" + formID.ToString());
+        xml.Value = Convert.ToString(formXML);
     }
    
 }
