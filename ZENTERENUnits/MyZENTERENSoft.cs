@@ -24,7 +24,7 @@ namespace ZENTERENUnits
         /// 14 memory, 15 process memory, 16 64-bit process, 17 server account, 18 web server, 19 time zone, 20 culture,
         /// 21 runtime folder, 22 .NET version.
         /// </summary>
-        public string getMySoftInof()
+        public string getMySoftInfo()
         {
             HttpRequest request = HttpContext.Current.Request;
             string sAppPath = HttpRuntime.AppDomainAppPath;

@@ -64,7 +64,7 @@ namespace ZENTERENTests
 
         public static string ShowData(int fid, int index)
         {
-            return new test_showdata().createSingleDataHTML(new AnswerData(fid, 1).getSingleData("", index, 0, "", true));
+            return new Form_showdata().createSingleDataHTML(new AnswerData(fid, 1).getSingleData("", index, 0, "", true));
         }
 
         static XmlDocument Load(string xml)

@@ -18,7 +18,7 @@ public partial class Form_doRanData : System.Web.UI.Page
         string rePostStr = Request.Form["XMLData"];
         string[] Posts = rePostStr.Split('|');
         //记算是否四到最大个数限制
-        auth = worker.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "RandomData", "Num", Convert.ToString(getRanRataNum(Convert.ToInt32(Posts[1])) + 1), Session["GID5"].ToString() == "1", false);
+        auth = worker.checkLimit(ZENTERENApp.sLimit, Session["LimitContent5"].ToString(), "RandomData", "Num", Convert.ToString(getRanDataNum(Convert.ToInt32(Posts[1])) + 1), Session["GID5"].ToString() == "1", false);
         if (auth[0] != "true")
             tools.writeXMLStr("<R>Exceed Num</R>");
         if (Posts[0] == "Del")
@@ -32,7 +32,7 @@ public partial class Form_doRanData : System.Web.UI.Page
 
         tools.writeMessage("<R>OK</R>");
     }
-    private int getRanRataNum(int FID)
+    private int getRanDataNum(int FID)
     {
 
         string countCmd = "SELECT COUNT(1) FROM RanData WHERE FID=" + FID.ToString();

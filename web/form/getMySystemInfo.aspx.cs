@@ -25,7 +25,7 @@ public partial class Form_getMySystemInfo : System.Web.UI.Page
         ZENTERENUnits.MyZENTERENSoft myZENTEREN = new ZENTERENUnits.MyZENTERENSoft();
 
         // The XML is written directly to the response, not through page markup.
-        ZENTERENUnits.tools.writeXMLStr(myZENTEREN.getMySoftInof());
+        ZENTERENUnits.tools.writeXMLStr(myZENTEREN.getMySoftInfo());
         
 
     }

@@ -54,7 +54,7 @@ public partial class Form_sf : System.Web.UI.Page
         SqlHelper.ExecuteSql("UPDATE Form SET DataNum=DataNum+1,DataVersion=DataVersion+1 WHERE FID=@FID", new OleDbParameter[] { new OleDbParameter("@FID", FormID) });
         // Switch 8 (Prop_AnswerEmailNotice) mails the owner the new answer count.
         if (pl[2].ToString().Split('|')[8] == "1")
-            new test_showdata().sendNewAnswerContentEmail(FormID, Convert.ToInt32(pl[3]), 0, "", "");
+            new Form_showdata().sendNewAnswerContentEmail(FormID, Convert.ToInt32(pl[3]), 0, "", "");
         #endregion
         tools.writeMessage("提交成功");
     }

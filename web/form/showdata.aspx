@@ -1,1 +1,1 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="test_showdata" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Form_showdata" %>

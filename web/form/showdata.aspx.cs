@@ -11,7 +11,7 @@ using ZENTERENUnits;
 using System.Xml;
 using System.Text;
 
-public partial class test_showdata : System.Web.UI.Page
+public partial class Form_showdata : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {

@@ -46,7 +46,7 @@ public class setup_default : System.Web.UI.Page,System.Web.SessionState.IRequire
         {
             //获取系统信息相关，OS、CPU等
             MyZENTERENSoft msoft = new MyZENTERENSoft();
-            String softinfo = msoft.getMySoftInof();
+            String softinfo = msoft.getMySoftInfo();
             
             System.Xml.XmlDocument xml =new System.Xml.XmlDocument();
             xml.LoadXml(softinfo);
